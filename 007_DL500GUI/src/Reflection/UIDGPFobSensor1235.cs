@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.Common;
+using System.Drawing.Design;
+using System.Windows.Forms;
+
+using DL500GUI.Database;
+using DL500GUI.Utils;
+using DL500GUI.UI;
+
+namespace DL500GUI.Reflection
+{
+	class UIDGPFobSensor1235 : UITypeEditor
+	{
+		public override bool GetPaintValueSupported(ITypeDescriptorContext context)
+		{
+			return false;
+		}
+
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+		{
+			if (context != null) { return UITypeEditorEditStyle.Modal; }
+			return UITypeEditorEditStyle.None;
+		}
+
+		[RefreshProperties(RefreshProperties.All)]
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			if (context == null || provider == null || context.Instance == null) { return base.EditValue(provider, value); }
+			PropBag pb = (PropBag)context.Instance;
+			PropBag.PropertySpecDescriptor p = (PropBag.PropertySpecDescriptor)context.PropertyDescriptor;
+            Dictionary<string, int> keyValuePair = new Dictionary<string, int>();
+            TTableData tTableData = (TTableData)pb.AdditionlData;
+            // Only keyValuesList[0] becomes the key; any further key values are ignored.
+            keyValuePair.Add(tTableData.keyFieldName, (int)(tTableData.keyValuesList[0]));
+			keyValuePair.Add(tTableData.selectedFieldName, Convert.ToInt32(p.GetPropId));
+			DGPSensorFob1235 form = new DGPSensorFob1235(keyValuePair, "WDGP_FOB", pb.SystemExplorerDlg.mDbCommand,
+																		pb.SystemExplorerDlg.mCurrentTypeMaker,
+																		pb.mOnServiceFun);
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.ShowDialog();
+			// The value is always returned unchanged.
+			return value;
+		}
+	}
+}

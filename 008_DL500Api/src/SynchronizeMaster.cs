@@ -1,0 +1,13 @@
+namespace DL500.Api
+{
+    /// <summary>Synchronization master.</summary>
+    [System.Runtime.InteropServices.ComVisible(true)]
+    public enum SynchronizeMaster
+    {
+        /// <summary>Data is transferred from database to panel.</summary>
+        Panel,
+
+        /// <summary>Data is transferred from panel to database.</summary>
+        Database
+    }
+}
