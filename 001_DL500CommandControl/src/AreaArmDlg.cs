@@ -27,7 +27,7 @@ namespace DL500.CommandControl
 		private Label labelEvents;
 		
 		private static readonly ClassID[] problemImages = new[] {
-			ClassID.Zone, ClassID.Area, ClassID.CrossZone, ClassID.CrossTransmitter, ClassID.Keypad, ClassID.XP2LE
+			ClassID.Zone, ClassID.Area, ClassID.RAS, ClassID.DGP, ClassID.Panel, ClassID.CommPath
 		};
 
 		public AreaArmDlg(bool set)

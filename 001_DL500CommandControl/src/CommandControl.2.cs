@@ -620,7 +620,7 @@ namespace DL500.CommandControl
 				}
 				// The log type has no record filter, so the filter method selector is switched
 				// off.
-				if (selectedDeviceType == ATSDevices.Log)
+				if (selectedDeviceType == ATSDevices.LogDev)
 					filterMethodChanged(FilterMethods.None);
 				else
 					filterMethodChanged(filterMgr.FilterType);
@@ -663,13 +663,13 @@ namespace DL500.CommandControl
 		{
 			switch (deviceType)
 			{
-				case ATSDevices.Area:
+				case ATSDevices.AreasDev:
 					return areaMenuStrip;
-				case ATSDevices.Zone:
+				case ATSDevices.ZonesDev:
 					return zoneMenuStrip;
-				case ATSDevices.Log:
+				case ATSDevices.LogDev:
 					return logMenuStrip;
-				case ATSDevices.RelayOutput:
+				case ATSDevices.OutputDev:
 					return outputMenuStrip;
 				case ATSDevices.TransmitOutput:
 					// deviceMenuStrip is shared by two device types. The Tag set here tells the
@@ -679,11 +679,11 @@ namespace DL500.CommandControl
 				case ATSDevices.AccessDevice:
 					deviceMenuStrip.Tag = EventSourceType.Door;
 					return deviceMenuStrip;
-				case ATSDevices.RemotePCConnection:
+				case ATSDevices.PCConnDev:
 					return pccMenuStrip;
-				case ATSDevices.User:
+				case ATSDevices.UserDev:
 					return userMenuStrip;
-				case ATSDevices.CentralStation:
+				case ATSDevices.CSDev:
 					return centralStationMenuStrip;
 				default:
 					return setupMenuStrip;
@@ -801,7 +801,7 @@ namespace DL500.CommandControl
 
 		private void setupMenuItem_Click(object sender, EventArgs e)
 		{
-			ShowSetup(ATSDevices.Area);
+			ShowSetup(ATSDevices.AreasDev);
 		}
 
 		private void ShowSetup(ATSDevices deviceType)
@@ -995,10 +995,10 @@ namespace DL500.CommandControl
 					// When Area is already selected the grid is rebuilt directly. Otherwise only
 					// the field changes, and the device combo reset below selects the first
 					// device.
-					if (selectedDeviceType == ATSDevices.Area)
+					if (selectedDeviceType == ATSDevices.AreasDev)
 						SetupGridView((ATSDevices)firstDeviceWithRecords, selectedFilterMethod, null);
 					else
-						selectedDeviceType = ATSDevices.Area;
+						selectedDeviceType = ATSDevices.AreasDev;
 
 					this.selectedFilterMethod = FilterMethods.All;
 					this.filterMgr.SetDefaultSettings();

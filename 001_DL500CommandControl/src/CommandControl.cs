@@ -354,7 +354,7 @@ namespace DL500.CommandControl
                 // States other than the two confirm states do nothing except restart polling.
                 switch (step)
                 {
-                    case ControlState.AlarmsNotConfirmed:
+                    case ControlState.UC_CnfAlarms:
                         foreach (var problem in problems)
                         {
                             if (Control.ConfirmAlarm(problem.EventId))
@@ -367,7 +367,7 @@ namespace DL500.CommandControl
                             }
                         }
                         break;
-                    case ControlState.FaultsNotConfirmed:
+                    case ControlState.UC_CnfFaults:
                         foreach (var problem in problems)
                         {
                             if (Control.ConfirmFault(problem.EventId))
@@ -591,7 +591,7 @@ namespace DL500.CommandControl
                     Dialog.DisplayWarning(CultureResources.GetString("CONTROL_SESSION_DESTROYED"));
                     Dialog.Close();
                     return;
-                case ControlState.OutputTestReady:
+                case ControlState.Out_Active:
                     return;
             }
 
@@ -724,7 +724,7 @@ namespace DL500.CommandControl
             switch (newStatus)
             {
                 // The test call starts from this state; if it cannot start, the dialog is closed.
-                case ControlState.CreatedId:
+                case ControlState.CTS_Ready:
                     Dialog.DisplayState(false, TestCallState.Ready);
                     if (!Control.StartTest(index))
                     {
@@ -739,7 +739,7 @@ namespace DL500.CommandControl
                     Dialog.DisplayState(true, Control.GetTestState());
                     StartStateTimer();
                     return;
-                case ControlState.Finished:
+                case ControlState.CTS_Finished:
                     // Polling ends with the finished state; the dialog stays open showing the
                     // final test state.
                     StopStateTimer();

@@ -5,6 +5,7 @@ using Ace;
 using Ace.Ats;
 using DL500.Panel.Connection.Common;
 using DL500.Panel.Connection.Control;
+using DL500.Panel.Connection.Events;
 using DL500.Utilities;
 
 namespace DL500.Panel.Connection

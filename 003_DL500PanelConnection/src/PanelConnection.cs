@@ -456,6 +456,10 @@ namespace DL500.Panel.Connection {
 			return this.panel.BeginSend(message, this.commandTimeout, this.commandRetries, callback, message);
 		}
 
+		internal IAsyncResult BeginSend(IMessage message) {
+			return this.BeginSend(message, null);
+		}
+
 		/// <summary>
 		/// Only pair this with BeginSend(IMessage, AsyncCallback), which passes the request as the
 		/// async state. The request is cast back from ar.AsyncState so that a failure can record

@@ -340,11 +340,11 @@ namespace DL500.Panel.Connection
                 switch (master)
                 {
                     // With Panel as master, users are read from the panel into the database. With
-                    // PcApplication as master, they are written to the panel.
+                    // Database as master, they are written to the panel.
                     case SynchronizeMaster.Panel:
                         new AllUsersReader(this.connection, conn, progressIndicator).Execute(null);
                         break;
-                    case SynchronizeMaster.PcApplication:
+                    case SynchronizeMaster.Database:
                         new AllUsersWriter(this.connection, conn, progressIndicator).Execute(null);
                         break;
                     default:
@@ -397,12 +397,12 @@ namespace DL500.Panel.Connection
 				// Select synchronization type.
 				switch (master)
 				{
-					// With Panel as master, an upload session runs. With PcApplication as master,
+					// With Panel as master, an upload session runs. With Database as master,
 					// a download session runs.
 					case SynchronizeMaster.Panel:
 						new PanelSessionSynchronizeUpload(connection, conn, progressIndicator, full).Execute(null);
 						break;
-					case SynchronizeMaster.PcApplication:
+					case SynchronizeMaster.Database:
 						new PanelSessionSynchronizeDownload(connection, conn, progressIndicator, full).Execute(null);
 						break;
 					default:

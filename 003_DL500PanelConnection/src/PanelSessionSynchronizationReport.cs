@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading;
-using WeldeLin.Ats;
 using DL500.Api;
 using BlockSynchronizer = DL500.Panel.Connection.Synchronization.BlockSynchronizer;
 using SynchronizeReport = DL500.Panel.Connection.Synchronization.SynchronizeReport;

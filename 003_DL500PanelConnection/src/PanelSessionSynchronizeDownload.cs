@@ -21,7 +21,7 @@ namespace DL500.Panel.Connection
         internal PanelSessionSynchronizeDownload(DbConnection session, DL500.Panel.Connection.PanelConnection panelConnection, IProgressIndicator progressIndicator, bool full) : base(session, panelConnection, progressIndicator) {
             this.full = full;
             this.BlockSynchronizers = BlockSynchronizer.Prepare(Warn, session, panelConnection,
-                full ? SyncMode.FullDownload : SyncMode.PartialDownload);
+                full ? SyncMode.FullDownload : SyncMode.SynchronizeDownloaderMaster);
         }
 
         protected internal override ProcessTask[] PrepareTasks() {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DL500.Api;
 using DbConnection = System.Data.Common.DbConnection;
 using BlockSynchronizer = DL500.Panel.Connection.Synchronization.BlockSynchronizer;
-using ProgramSynchronisation = DL500.Panel.Connection.Synchronization.Program.ProgramSynchronisation;
 using SyncMode = DL500.Panel.Connection.Synchronization.DataTransferMode;
 using ProcessTask = DL500.Panel.Connection.Common.ProcessTask;
 using StandardPanelSession = DL500.Panel.Connection.Common.StandardPanelSession;
@@ -19,7 +18,7 @@ namespace DL500.Panel.Connection
 
         internal PanelSessionSynchronizeUpload(DbConnection session, DL500.Panel.Connection.PanelConnection panelConnection, IProgressIndicator progressIndicator, bool full) : base(session, panelConnection, progressIndicator) {
             this.BlockSynchronizers = BlockSynchronizer.Prepare(Warn, session, panelConnection,
-                full ? SyncMode.FullUpload : SyncMode.PartialUpload);
+                full ? SyncMode.FullUpload : SyncMode.SynchronizePanelMaster);
         }
 
         protected internal override ProcessTask[] PrepareTasks() {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using System.Collections.Generic;
 using System.Data.Common;
-using DL500.Utils.Data;
 using System.IO;
 
 namespace DL500.Panel.Template

@@ -48,6 +48,22 @@ namespace DL500.Utilities {
         FC_Setting = 1284,
         FC_Set = 1285,
 
+        /// <summary>
+        /// Steps of setting areas, shared by the full set, part set and part set 2 controls:
+        /// faults to inhibit, active zones to inhibit and inhibited faults to confirm. Failed is
+        /// the same step after a refused attempt, BreakSystemSVC the same step when service is
+        /// required.
+        /// </summary>
+        Shunting = 1536,
+        ShuntingFailed = 1537,
+        BreakSystemSVC = 1538,
+        ShuntingActive = 1539,
+        ShuntingActiveFailed = 1540,
+        BreakSystemSVCActive = 1541,
+        NotHandledFaults = 1542,
+        NotHandledFaultsFailed = 1543,
+        BreakSystemSVCFaults = 1544,
+
         CTS_Active = 1792,
         CTS_Ready = 1793,
         CTS_Finished = 1794,

@@ -46,6 +46,13 @@ namespace DL500.Utilities
         ActionListDev,//22
         ExceptionDev,//23
         ScheduleDev,//24
-        FobDev//25
+        FobDev,//25
+        // used by the GUI; no device of the panel has them
+        VIRTUAL_EQUIPMENT,//26
+        QuickUsers,//27
+        ATS_BOOST,//28
+        // devices of the command and control menus that have no status of their own
+        TransmitOutput,//29
+        AccessDevice//30
     }
 }

@@ -37,6 +37,10 @@ namespace DL500.Utilities {
         // Event initiated by Calendar
         CalendarEventType = 27,
         // Event initiated by FOB
-        FobEventType = 28
+        FobEventType = 28,
+        // Event initiated by transmit output
+        TransmitOut = 29,
+        // Event initiated by door
+        Door = 30
     }
 }

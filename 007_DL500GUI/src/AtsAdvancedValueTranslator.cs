@@ -23,15 +23,15 @@ namespace DL500GUI
         /// </summary>
         private readonly IDictionary<EventSourceType, string> formatObjectName = new Dictionary<EventSourceType, string>
             {
-                {EventSourceType.Area, CultureResources.GetString ("CTR_OBJECT_AREA")},
-                {EventSourceType.DPC, CultureResources.GetString ("CTR_OBJECT_CENTRAL_STATION")},
-                {EventSourceType.DPGroup, CultureResources.GetString ("CTR_OBJECT_DGP")},
-                {EventSourceType.DPInput, CultureResources.GetString ("CTR_OBJECT_EXTERNAL_TRIGGER")},
-                {EventSourceType.DPInputFilter, CultureResources.GetString ("CTR_OBJECT_CONDITION_FILTER")},
-                {EventSourceType.DoorOutput, CultureResources.GetString ("CTR_OBJECT_OUTPUT")},
-                {EventSourceType.RasMessage, CultureResources.GetString ("CTR_OBJECT_RAS")},
-                {EventSourceType.UserGroup, CultureResources.GetString ("CTR_OBJECT_PANEL_USER")},
-                {EventSourceType.Zone, CultureResources.GetString ("CTR_OBJECT_ZONE")}
+                {EventSourceType.AreaEventType, CultureResources.GetString ("CTR_OBJECT_AREA")},
+                {EventSourceType.CSEventType, CultureResources.GetString ("CTR_OBJECT_CENTRAL_STATION")},
+                {EventSourceType.DGPEventType, CultureResources.GetString ("CTR_OBJECT_DGP")},
+                {EventSourceType.ExternalTriggerType, CultureResources.GetString ("CTR_OBJECT_EXTERNAL_TRIGGER")},
+                {EventSourceType.FilterEventType, CultureResources.GetString ("CTR_OBJECT_CONDITION_FILTER")},
+                {EventSourceType.OutputEventType, CultureResources.GetString ("CTR_OBJECT_OUTPUT")},
+                {EventSourceType.RASEventType, CultureResources.GetString ("CTR_OBJECT_RAS")},
+                {EventSourceType.UserEventType, CultureResources.GetString ("CTR_OBJECT_PANEL_USER")},
+                {EventSourceType.ZoneEventType, CultureResources.GetString ("CTR_OBJECT_ZONE")}
             };
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace DL500GUI
 
         private static TypeMaker LoadEnumerators()
         {
-            var model = PanelModelData.ValueOf(PanelModel.ModelAts1000);
+            var model = PanelModelData.ValueOf(PanelModel.ATS1000A);
 
             return new TypeMaker(model.GetEnumsDefinition(model.LatestFirmware));
         }
@@ -201,34 +201,34 @@ namespace DL500GUI
 
             switch ((FunctionType)functionType)
             {
-                case FunctionType.AlwaysActive:
-                case FunctionType.OutputImpulse:
-                case FunctionType.OutputCommand:
-                case FunctionType.StateFlipFlop:
-                case FunctionType.UserCommand:
-                case FunctionType.Discharged:
-                case FunctionType.MasterSet:
-                case FunctionType.MasterReset:
-                case FunctionType.MasterFlipFlopSet:
-                case FunctionType.MasterFlipFlopReset:
-                case FunctionType.UserPrivilege:
-                case FunctionType.UserAccessLevel:
-                case FunctionType.UserGroup:
+                case FunctionType.None:
+                case FunctionType.InhibitZone:
+                case FunctionType.PerformTestCall:
+                case FunctionType.PCConnection:
+                case FunctionType.EnableServiceIn:
+                case FunctionType.PanicAlarm:
+                case FunctionType.OpenZones:
+                case FunctionType.ZonesInAlarm:
+                case FunctionType.Faults:
+                case FunctionType.AlarmMemory:
+                case FunctionType.ZonesToAck:
+                case FunctionType.FireAlarm:
+                case FunctionType.MedicalAlarm:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     break;
 
-                case FunctionType.FunctionEvent:
-                case FunctionType.FunctionState:
-                case FunctionType.FunctionAnd:
-                case FunctionType.FunctionNand:
-                case FunctionType.FunctionOr:
-                case FunctionType.FunctionNor:
-                case FunctionType.UserLocation:
+                case FunctionType.Set:
+                case FunctionType.Unset:
+                case FunctionType.Partset:
+                case FunctionType.SecondPartset:
+                case FunctionType.SetWithoutExitTimer:
+                case FunctionType.WalkTest:
+                case FunctionType.FireReset:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(" [").Append(FormatIntSet(number, 1)).Append(']');
                     break;
 
-                case FunctionType.Scheduled:
+                case FunctionType.OutputTest:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     // Zero entries are skipped, so an unscheduled slot adds nothing.
                     if (propagateu0 != 0)
@@ -241,26 +241,26 @@ namespace DL500GUI
                         resultBuilder.Append(" #").Append(propagateu4);
                     break;
 
-                case FunctionType.UserFob:
+                case FunctionType.Trigger:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(' ').Append(FormatEnumeratorValue("CalendarSetTrigger", actionType));
                     resultBuilder.Append(" #").Append(propagateu0);
                     break;
 
-                case FunctionType.Door:
-                case FunctionType.UserCode:
+                case FunctionType.DoorBell:
+                case FunctionType.DoorBellRAS:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(' ').Append(FormatEnumeratorValue("CalendarDoorbell", actionType));
                     resultBuilder.Append(" [").Append(FormatIntSet(number, 1)).Append(']');
                     break;
 
-                case FunctionType.WorkstationMonitor:
+                case FunctionType.RasControl:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(' ').Append(FormatEnumeratorValue("CalendarRAS", actionType));
                     resultBuilder.Append(" #").Append(propagateu0);
                     break;
 
-                case FunctionType.WorkstationEvent:
+                case FunctionType.UserGroupControl:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(" #").Append(propagateu0).Append(' ');
                     resultBuilder.Append('[').Append(FormatEnumSet(number, "UGOptions", 1)).Append(']');

@@ -2,7 +2,6 @@ namespace DL500GUI
 {
     using DL500.Config;
     using DL500.Utilities;
-    using PropBag;
     using System;
     using System.ComponentModel;
     using System.Collections.Generic;
@@ -27,7 +26,7 @@ namespace DL500GUI
         protected int mSensorType = -1;
         protected string mTableName;
         private bool mDoNotCheck;
-        protected ServiceFunction mRefreshItemGrid;
+        protected PropBag.ServiceFunction mRefreshItemGrid;
         private int mNumberOfSensors = 1;
         protected Button Clear;
         protected Dictionary<string, object> mFieldsData;
@@ -254,7 +253,7 @@ namespace DL500GUI
             // Needs a DGPS row for this ID_DGP; an empty result makes array[0] throw.
             string str2 = "SELECT ID_PANEL, ID_INDEX FROM DGPS WHERE ID_DGP = " + this.mKeyFields["ID_DGP"];
             List<object[]> array = DBMgr.GetArray(this.mDbCommand, str2);
-            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DGP.ToString(), (int) array[0][1], this.mDbCommand);
+            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DgpDev.ToString(), (int) array[0][1], this.mDbCommand);
         }
 
         /// <summary>
@@ -270,7 +269,7 @@ namespace DL500GUI
             this.OKBtn.Enabled = false;
             string str2 = "SELECT ID_PANEL, ID_INDEX FROM DGPS WHERE ID_DGP = " + this.mKeyFields["ID_DGP"];
             List<object[]> array = DBMgr.GetArray(this.mDbCommand, str2);
-            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DGP.ToString(), (int) array[0][1], this.mDbCommand);
+            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DgpDev.ToString(), (int) array[0][1], this.mDbCommand);
         }
 
         /// <summary>
@@ -393,7 +392,7 @@ namespace DL500GUI
         {
             string str = "SELECT ID_PANEL, ID_INDEX FROM DGPS WHERE ID_DGP = " + keyFields["ID_DGP"];
             List<object[]> array = DBMgr.GetArray(this.mDbCommand, str);
-            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DGP.ToString(), (int) array[0][1], this.mDbCommand);
+            SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DgpDev.ToString(), (int) array[0][1], this.mDbCommand);
             string str2 = null;
             this.RemoveDGPSensor(keyFields["ID_INDEX"]);
             for (int i = 0; i < this.mNumberOfSensors; i++)

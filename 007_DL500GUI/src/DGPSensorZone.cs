@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using DL500.Config;
 using DL500.DB;
-using PropBag;
 
 namespace DL500GUI
 {
@@ -22,7 +21,7 @@ namespace DL500GUI
         }
 
         public DGPSensorZone(System.Collections.Generic.Dictionary<string, int> fields, string tableName,
-            System.Data.Common.DbCommand dbComm, TypeMaker typeMaker, ServiceFunction svrFun)
+            System.Data.Common.DbCommand dbComm, TypeMaker typeMaker, PropBag.ServiceFunction svrFun)
             : base(dbComm, typeMaker, fields, tableName)
         {
             InitializeComponent();

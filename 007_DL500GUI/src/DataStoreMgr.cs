@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Data;
-using DL500.DB.v40;
 using DL500GUI.Reflection;
 using DL500.Utilities;
 
@@ -426,21 +425,21 @@ namespace DL500GUI
 
             switch (funcType)
             {
-                case FunctionType.Unused:
-                case FunctionType.Reset:
-                case FunctionType.ScanDeActivate:
-                case FunctionType.ReEvalutate:
-                case FunctionType.ColdReset:
-                case FunctionType.CloseAllZone:
-                case FunctionType.ResetALL:
-                case FunctionType.CurVESet:
-                case FunctionType.ReleaseBell:
-                case FunctionType.ClearedController:
-                case FunctionType.AreaOpenSchedule:
-                case FunctionType.KeyBoardReEvaluate:
-                case FunctionType.ClearKeyBoardBell:
+                case FunctionType.None:
+                case FunctionType.PerformTestCall:
+                case FunctionType.PCConnection:
+                case FunctionType.EnableServiceIn:
+                case FunctionType.PanicAlarm:
+                case FunctionType.InhibitZone:
+                case FunctionType.OpenZones:
+                case FunctionType.ZonesInAlarm:
+                case FunctionType.Faults:
+                case FunctionType.AlarmMemory:
+                case FunctionType.ZonesToAck:
+                case FunctionType.FireAlarm:
+                case FunctionType.MedicalAlarm:
                     return descrStr;
-                case FunctionType.DevSchedule:
+                case FunctionType.OutputTest:
                     if (param3 > 0)
                     {
                         return string.Format("{0}, {1}, {2}, {3}, {4}", descrStr, devAdr, param1, param2, param3);
@@ -462,33 +461,33 @@ namespace DL500GUI
                         return descrStr;
                     }                    
 
-                case FunctionType.ZoneManA:
-                case FunctionType.SendUser:
-                case FunctionType.AreaSchedule:
-                case FunctionType.ZoneOverride:
-                case FunctionType.ZoneOverrideCancel:
-                case FunctionType.OutputSetOrClearAll:
+                case FunctionType.Set:
+                case FunctionType.Unset:
+                case FunctionType.Partset:
+                case FunctionType.SecondPartset:
+                case FunctionType.SetWithoutExitTimer:
+                case FunctionType.UserGroupControl:
                     area = GetAreasString(areaBits);
                     areasPresent = true;
                     break;
-	            case FunctionType.DevMassClear:
+	            case FunctionType.DoorBell:
                     enumType = typeMaker.GetDefType("CalendarDoorbell");
                     area = GetAreasString(areaBits);
                     areasPresent = true;
                     break;
-                case FunctionType.OutPutSchedule:
+                case FunctionType.Trigger:
                     enumType = typeMaker.GetDefType("CalendarSetTrigger");
                     
                     break;
 
-                case FunctionType.DevMan:
+                case FunctionType.DoorBellRAS:
                     return descrStr;
-                case FunctionType.RAS:
+                case FunctionType.RasControl:
                    
                     enumType = typeMaker.GetDefType("CalendarRAS");
                     break;
-                case FunctionType.RASZone3:
-                case FunctionType.ExtTrig:           
+                case FunctionType.WalkTest:
+                case FunctionType.FireReset:           
                     area = GetAreasString(areaBits);
                     areasPresent = true;
 
@@ -508,7 +507,7 @@ namespace DL500GUI
                     descrStr = string.Format("{0}, {1},", descrStr, monDescr);
                 }
             }            
-            else if (FunctionType.DevMassClear == funcType)
+            else if (FunctionType.DoorBell == funcType)
             {
                 string monDescr = System.Enum.GetName(enumType, data[1]);                                
                 descrStr = string.Format("{0}, {1}, {2}", descrStr, monDescr, area);

@@ -12,8 +12,6 @@ using System.Globalization;
 
 using DL500.Config;
 using DL500.DB;
-using DL500.DB.Error;
-using DL500.Utils;
 using DL500GUI.Reflection;
 
 namespace DL500GUI

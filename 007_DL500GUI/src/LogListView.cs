@@ -27,7 +27,7 @@ namespace DL500GUI
             eventLog.BuildContextMenu();
         }
 
-        public void SelectedPanelChanged(DL500.Panel.Template.DeviceItemData currentPanel)
+        public void SelectedPanelChanged(DeviceItemData currentPanel)
         {
             // The panel is handed over even when it is null, but time zone info is only built for
             // a real panel.

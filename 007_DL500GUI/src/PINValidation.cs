@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
 using DL500.Utilities;
-using DL500.Database;
 using System.Collections;
 
 namespace DL500GUI

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data.Common;
 
-using DL500Api;
 using DL500.Config;
 using DL500.DB;
 using DL500GUI.Reflection;

@@ -1052,7 +1052,7 @@ namespace DL500GUI
 
         private void BuildSecurityLists()
         {
-            foreach (KeyValuePair<string, DL500GUI.Reflection.MenuTreeData> td in this.mXmlTreeParser.GetTreeList())
+            foreach (KeyValuePair<string, DL500GUI.MenuTreeData> td in this.mXmlTreeParser.GetTreeList())
             {
                 if (td.Value.MenuTree != null)
                 {

@@ -1,10 +1,8 @@
 using DL500.Utilities.Configuration;
 using DL500GUI.Reflection;
-using DL500.DB2;
 using System.Data.Common;
 using System;
 using DL500.Utilities; //ATSDevices
-using DL500.DB.Tools; //SqlCommandBuilder
 
 namespace DL500GUI
 {

@@ -639,7 +639,7 @@ namespace DL500GUI
         private void ExceptionalRules(PropertySpec propSpec, object oldValue, ArrayList keyList, DbCommand dbComm, ATSDevices deviceType)
         {
             // special rules for panel
-            if (deviceType == ATSDevices.Panel)
+            if (deviceType == ATSDevices.PanelDev)
             {
 
                 if (propSpec.Id.Equals("CSA_PROT", StringComparison.InvariantCultureIgnoreCase))

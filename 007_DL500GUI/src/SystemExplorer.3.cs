@@ -47,7 +47,7 @@ namespace DL500GUI
                 DBMgr.ModifyData(mDbCommand, updateQuery);
                 // The sync flag is removed after the update, so the reset filter is sent to the
                 // panel again.
-                SyncTableMgr.RemoveSynchFlag(nodeData, ATSDevices.filtersDev.ToString(), mDbCommand);                
+                SyncTableMgr.RemoveSynchFlag(nodeData, ATSDevices.FilterDev.ToString(), mDbCommand);                
             }
             // The view is rebuilt from the database, so the nodes in activeTree before this point
             // are stale. The loop below walks the new nodes.
@@ -168,10 +168,10 @@ namespace DL500GUI
             for (int i = 0; i < selectedNodes.Count; i++)
             {
                 TMenuNodeData nodeData = (selectedNodes[i] as System.Windows.Forms.TreeNode).Tag as TMenuNodeData;
-                if (nodeData.menuTemplate.devType.Equals(ATSDevices.dgpDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (nodeData.menuTemplate.devType.Equals(ATSDevices.DgpDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     //ZONES
-                    RelatedItemService clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.zonesDev.ToString(), ELocation.liDGP, ref firstTime);
+                    RelatedItemService clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.ZonesDev.ToString(), ELocation.liDGP, ref firstTime);
                     if (result == RelatedItemService.notFound)
                     {
                         result = clearEffectResult;
@@ -182,7 +182,7 @@ namespace DL500GUI
                     }
 
                     //OUTPUTS
-                    clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.outputDev.ToString(), ELocation.liDGP, ref firstTime);
+                    clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.OutputDev.ToString(), ELocation.liDGP, ref firstTime);
                     if (result == RelatedItemService.notFound)
                     {
                         result = clearEffectResult;
@@ -193,7 +193,7 @@ namespace DL500GUI
                     }
 
                     //FOBS
-                    clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.fobDev.ToString(), ELocation.liDGP, ref firstTime);
+                    clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.FobDev.ToString(), ELocation.liDGP, ref firstTime);
                     if (result == RelatedItemService.notFound)
                     {
                         result = clearEffectResult;
@@ -203,9 +203,9 @@ namespace DL500GUI
                         return result;
                     }
                 }
-                else if (nodeData.menuTemplate.devType.Equals(ATSDevices.rasDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                else if (nodeData.menuTemplate.devType.Equals(ATSDevices.RasDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    RelatedItemService clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.outputDev.ToString(), ELocation.liRAS, ref firstTime);
+                    RelatedItemService clearEffectResult = DeleteReletedDevices(nodeData, ATSDevices.OutputDev.ToString(), ELocation.liRAS, ref firstTime);
                     if (result == RelatedItemService.notFound)
                     {
                         result = clearEffectResult;
@@ -234,7 +234,7 @@ namespace DL500GUI
             TreeViewMS activeTree = GetActiveTree();
             DeviceLocation devLocation = new DeviceLocation();
             int? reletedTypeValue = null;
-            if (relatedDevType.Equals(ATSDevices.zonesDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (relatedDevType.Equals(ATSDevices.ZonesDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 // .Value throws InvalidOperationException if the location table has no entry for
                 // this location type. The caller only asks for combinations that must exist:
@@ -242,11 +242,11 @@ namespace DL500GUI
                 devLocation = this.GetDeviceLocation(location, GlobalData.zoneLocation).Value;
                 reletedTypeValue = 257;
             }
-            else if (relatedDevType.Equals(ATSDevices.outputDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            else if (relatedDevType.Equals(ATSDevices.OutputDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 devLocation = this.GetDeviceLocation(location, GlobalData.outputLocation).Value;
             }
-            else if (relatedDevType.Equals(ATSDevices.fobDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            else if (relatedDevType.Equals(ATSDevices.FobDev.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 devLocation = this.GetDeviceLocation(location, GlobalData.fobLocation).Value;
             }

@@ -12,20 +12,14 @@ using System.Diagnostics;
 using DL500.Api;
 using DL500.Utilities;
 using DL500.Utilities.Configuration;
-using DL500.Utilities.Configuration.DeviceDef;
 using DL500.CommandControl;
 using System.IO.Ports;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using DL500GUI.Api;
-using DL500GUI.Permissions;
 using System.IO;
-using DeviceConnectionForm;
 using DL500GUI.Reflection;
-using DL500GUI.GeneralUtils;
-using DL500GUI.Tools;
-using DL500GUI.XmlConfig;
 
 namespace DL500GUI
 {

@@ -69,7 +69,7 @@ namespace DL500GUI
             int deviceCount;
             mCurrentDeviceParser.GetDeviceData(deviceName, out deviceTypeName, out deviceCount);
 
-            bool isZones = deviceName.Equals(ATSDevices.ZONES.ToString(), StringComparison.InvariantCultureIgnoreCase);
+            bool isZones = deviceName.Equals(ATSDevices.ZonesDev.ToString(), StringComparison.InvariantCultureIgnoreCase);
 
             // Zones and virtual equipment use fixed upper bounds; every other device takes the
             // count reported by the parser.
@@ -212,11 +212,11 @@ namespace DL500GUI
                 }
                 else
                 {
-                    ISynchronizationRequiredCheck syncCheck = activeSystemControl.BeginControl<ISynchronizationRequiredCheck>(GetSelectedCBPanelIndex(), null);
+                    ISynchronizationRequiredCheck syncCheck = activeSystemControl.BeginControl<ISynchronizationRequiredCheck>(GetSelectedCBPanelIndex(), (int[])null);
                     // A null check result is treated as needing synchronization.
                     syncRequired = syncCheck.Check(mDbConn) ?? true;
 
-                    IUserInfo userInfo = activeSystemControl.BeginControl<IUserInfo>(GetSelectedCBPanelIndex(), null);
+                    IUserInfo userInfo = activeSystemControl.BeginControl<IUserInfo>(GetSelectedCBPanelIndex(), (int[])null);
                     UpdateLoggedUserName(userInfo.Name);
                 }
 

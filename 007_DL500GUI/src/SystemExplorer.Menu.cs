@@ -458,7 +458,7 @@ namespace DL500GUI
             int errorIndex;
             foreach (string curATSDevice in Enum.GetNames(typeof(ATSDevices)))
             {
-                if (usersOnly && !curATSDevice.Equals(ATSDevices.Users.ToString(), StringComparison.InvariantCultureIgnoreCase) && !curATSDevice.Equals(ATSDevices.QuickUsers.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (usersOnly && !curATSDevice.Equals(ATSDevices.UserDev.ToString(), StringComparison.InvariantCultureIgnoreCase) && !curATSDevice.Equals(ATSDevices.QuickUsers.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     continue;
                 }

@@ -123,13 +123,13 @@ namespace DL500GUI
                                         // Statuses other than these three produce no list item.
                                         switch( item.Status )
                                         {
-                                            case RecordChangedStatus.PanelStatusChanged:
+                                            case RecordChangedStatus.Panel:
                                                 writer.WriteElementString("li", string.Format(itemModifiedInPanel, item.Index));
                                                 break;
-                                            case RecordChangedStatus.MasterStatusChanged:
+                                            case RecordChangedStatus.Database:
                                                 writer.WriteElementString("li", string.Format(itemModifiedInDatabase, item.Index));
                                                 break;
-                                            case RecordChangedStatus.PanelAndMasterStatusChanged:
+                                            case RecordChangedStatus.Both:
                                                 writer.WriteElementString("li", string.Format(itemModifiedInBoth, item.Index));
                                                 break;
                                         }
@@ -488,7 +488,7 @@ namespace DL500GUI
             var calendar = DBMgr.GetArray( mDbCommand, SQL );
 
             var scheduleProperties = new PropertyBuilder( mCurrentDeviceParser, mCurrentTypeMaker, mDbCommand, null );
-            scheduleProperties.PropertyCreator( ATSDevices.ContextObjectCalendar.ToString() );
+            scheduleProperties.PropertyCreator( ATSDevices.CalendarDev.ToString() );
             // Expects exactly one calendar row for this index and panel; with no row the index
             // into calendar[0] throws.
             DataStoreMgr.ReadData( scheduleProperties.GerPropertyMainTable(), 
@@ -687,7 +687,7 @@ namespace DL500GUI
             var resultList = new List<CalendarTaskData>();
 
             var builder = new PropertyBuilder( mCurrentDeviceParser, mCurrentTypeMaker, mDbCommand, null );
-            builder.PropertyCreator( ATSDevices.ContextObjectException.ToString() );
+            builder.PropertyCreator( ATSDevices.ExceptionDev.ToString() );
             DataStoreMgr.ReadData( builder.GerPropertyMainTable(),
                                    "ID_EXCEPTION",
                                    data.Id,
@@ -796,7 +796,7 @@ namespace DL500GUI
         private CalendarTaskData GetActionData( UIDeviceData data )
         {
             var builder = new PropertyBuilder( mCurrentDeviceParser, mCurrentTypeMaker, mDbCommand, null );
-            builder.PropertyCreator( ATSDevices.ContextObjectAction.ToString() );
+            builder.PropertyCreator( ATSDevices.ActionDev.ToString() );
             DataStoreMgr.ReadData( builder.GerPropertyMainTable(),
                                    "ID_ACTION",
                                    data.Id,
@@ -828,7 +828,7 @@ namespace DL500GUI
             var resultList = new List<CalendarTaskData>();
 
             var builder = new PropertyBuilder( mCurrentDeviceParser, mCurrentTypeMaker, mDbCommand, null );
-            builder.PropertyCreator( ATSDevices.ContextObjectActionList.ToString() );
+            builder.PropertyCreator( ATSDevices.ActionListDev.ToString() );
             DataStoreMgr.ReadData( builder.GerPropertyMainTable(),
                                    "ID_LIST",
                                    data.Id,

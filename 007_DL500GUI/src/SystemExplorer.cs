@@ -53,7 +53,7 @@ namespace DL500GUI
         private CommandControl mCommandControl;
         public DeviceTreeBuilder mTreeBulder;
         private ActiveSystemControl activeSystemControl;
-        public Configuration.PanelModel  mCurrentPanelModel;
+        public DL500.Utilities.Configuration.PanelModel  mCurrentPanelModel;
         private int mCurrentPanelDbVer;
         public XmlPropertyParser mCurrentDeviceParser;
         private XmlStatusFlagsReader mStatusFlagsParser;
@@ -260,7 +260,7 @@ namespace DL500GUI
             String filePath = "";
             try
             {
-                Control ctrl = mLeftPanelList.GetViewControl("_programming_tree");
+                Control ctrl = mLeftPanelList.GetViewControl(DL500GUI.Reflection.TabPageType.programmingTree.ToString());
                 TreeViewMS tree = (TreeViewMS)ctrl;
                 DataStore.Manager manager = new DataStore.Manager(mDbConn, mActiveSystemId, panelIndex);
                 DeviceItemData panelData = GetSelectedCBPanelData();

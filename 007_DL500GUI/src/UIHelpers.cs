@@ -6,7 +6,6 @@ using DL500.Api;
 using DL500.Config;
 using DL500.DB;
 using DL500.Panel.Connection;
-using DL500GUI.App;
 using DL500GUI.Reflection;
 using Template = DL500.Panel.Template;
 using DL500GUI.Api;

@@ -5,11 +5,8 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 
-using DL500Api;
-using DL500Api.CP;
 
 using DL500.Utilities;
-using DL500Utils;
 using DL500.Config;
 using DL500.DB;
 using DL500GUI.Reflection;

@@ -6,7 +6,6 @@ using DL500.Utilities;
 using DL500.Utilities.Configuration;
 using DL500.DB;
 using DL500.Config;
-using DL500.DB2;
 
 namespace DL500GUI
 {
@@ -53,7 +52,7 @@ namespace DL500GUI
             int qDevType = 16;
 
             string sCol1 = CultureResources.GetString("FOBS_NAME");
-            if (DGPSubType == DGPDeviceType.Zone)
+            if (DGPSubType == DGPDeviceType.DGPZone)
             {
                 qDevType = 32;
                 sCol1 = CultureResources.GetString("ZONES_NAME");

@@ -337,7 +337,7 @@ namespace DL500GUI
                     int panelId = -1;
                     this.mToolStripBuilder.GetSelectedPanel(out panelId);
                     // remove sync flag
-                    SyncTableMgr.RemoveSynchFlag(panelId, ATSDevices.userdevice.ToString(), 1, this.mSystemExplorer.mDbCommand);
+                    SyncTableMgr.RemoveSynchFlag(panelId, ATSDevices.UserDev.ToString(), 1, this.mSystemExplorer.mDbCommand);
                     // write value                                
                     DataStoreMgr.WriteDataToDB(
                         propBuilder.GerPropertyMainTable(),
@@ -363,7 +363,7 @@ namespace DL500GUI
                 int panelId = -1;
                 this.mToolStripBuilder.GetSelectedPanel(out panelId);
                 // remove sync flag
-                SyncTableMgr.RemoveSynchFlag(panelId, ATSDevices.userdevice.ToString(), 1, this.mSystemExplorer.mDbCommand);
+                SyncTableMgr.RemoveSynchFlag(panelId, ATSDevices.UserDev.ToString(), 1, this.mSystemExplorer.mDbCommand);
                 // write value
                 DataStoreMgr.WriteDataToDB(
                     propBuilder.GerPropertyMainTable(),
@@ -1378,7 +1378,7 @@ namespace DL500GUI
             int panelIdx = -1;
             this.mToolStripBuilder.GetSelectedPanel(out panelIdx);
             // remove sync flag
-            SyncTableMgr.RemoveSynchFlag(panelIdx, ATSDevices.userdevice.ToString(), 1, this.mSystemExplorer.mDbCommand);
+            SyncTableMgr.RemoveSynchFlag(panelIdx, ATSDevices.UserDev.ToString(), 1, this.mSystemExplorer.mDbCommand);
 
             return true;
         }
@@ -1445,7 +1445,7 @@ namespace DL500GUI
             int panelIdx = -1;
             this.mToolStripBuilder.GetSelectedPanel(out panelIdx);
             // remove sync flag
-            SyncTableMgr.RemoveSynchFlag(panelIdx, ATSDevices.userdevice.ToString(), 1, this.mSystemExplorer.mDbCommand);
+            SyncTableMgr.RemoveSynchFlag(panelIdx, ATSDevices.UserDev.ToString(), 1, this.mSystemExplorer.mDbCommand);
 
             return (int)resultArray[0];
         }

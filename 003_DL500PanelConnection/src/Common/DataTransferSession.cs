@@ -19,7 +19,7 @@ namespace DL500.Panel.Connection.Common
         }
 
         protected internal override void Login() {
-            this.Panel.Login(WeldeLin.Ats.UserAction.Programming, "SYNCHRONIZATION_NO_ACCESS");
+            this.Panel.Login(UserAction.Programming, "SYNCHRONIZATION_NO_ACCESS");
         }
 
         protected internal GlobalStampsData PrepareGlobalStampsTaskAndData(ICollection<ProcessTask> taskList) {

@@ -37,7 +37,7 @@ namespace DL500.Panel.Connection.Common
 		/// <summary>
 		/// Both getters throw if AddData was never called with the matching property.
 		/// </summary>
-		internal int TopUserGroup	{ get { return stamps[3]; } }
+		internal int TopUserGroup	{ get { return stamps[2]; } }
 
 		internal static IEnumerable<string> ListProperties()
 		{

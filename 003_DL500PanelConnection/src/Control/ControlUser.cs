@@ -34,6 +34,21 @@ namespace DL500.Panel.Connection.Control
 			return ReturnBool(Send(command, true));
 		}
 
+		string IControlUser.GetPhoneNumber(int userNumber)
+		{
+			var command = CreateMessage("fnCC.USER_GETPHONE");
+			command.SetProperty("userID", 0, userNumber);
+			return (string)Send(command, true).GetProperty("userPhoneNum", 0, typeof(string));
+		}
+
+		bool IControlUser.SetPhoneNumber(int userNumber, string phoneNumber)
+		{
+			var command = CreateMessage("fnCC.USER_SETPHONE");
+			command.SetProperty("userID", 0, userNumber);
+			command.SetProperty("userPhoneNum", 0, phoneNumber);
+			return ReturnBool(Send(command, true));
+		}
+
 		/// <summary>
 		/// Factory used in place of the private constructor.
 		/// </summary>

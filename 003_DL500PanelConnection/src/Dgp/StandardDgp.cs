@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using DL500.Panel.Connection.Common;
-using DL500.Utils;
 using Ace;
 using Ace.Ats;
 

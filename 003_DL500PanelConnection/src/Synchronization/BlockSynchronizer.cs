@@ -44,7 +44,7 @@ namespace DL500.Panel.Connection.Synchronization
 
 			protected internal void RunSimpleReverse(Action<int> action)
 			{
-				for (int i2 = BlockSynchronizer.Block.Minimum; i2 <= BlockSynchronizer.Block.Maximum; i2++)
+				for (int i2 = BlockSynchronizer.Block.Maximum; i2 >= BlockSynchronizer.Block.Minimum; i2--)
 				{
 					action(i2);
 					MoveProgress(1);
@@ -306,13 +306,13 @@ namespace DL500.Panel.Connection.Synchronization
 			private void PrepareSynchronizeDownload(int i)
 			{
 				// In this mode a database change wins over a panel change to the same record. If
-				// Shell is not Nothing, unchanged records are uploaded as well.
+				// Shell is not None, unchanged records are uploaded as well.
 				if (BlockSynchronizer.databaseModified[i])
 				{
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataDownload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Download);
 				}
-				else if (BlockSynchronizer.panelModified[i] || BlockSynchronizer.Shell != SyncShell.Nothing)
+				else if (BlockSynchronizer.panelModified[i] || BlockSynchronizer.Shell != SyncShell.None)
 				{
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataUpload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Upload);
@@ -321,9 +321,9 @@ namespace DL500.Panel.Connection.Synchronization
 
 			private void PrepareFastDownload(int i)
 			{
-				// Any change on either side, or a Shell other than Nothing, sends the record as a
+				// Any change on either side, or a Shell other than None, sends the record as a
 				// download.
-				if (BlockSynchronizer.databaseModified[i] || BlockSynchronizer.panelModified[i] || BlockSynchronizer.Shell != SyncShell.Nothing)
+				if (BlockSynchronizer.databaseModified[i] || BlockSynchronizer.panelModified[i] || BlockSynchronizer.Shell != SyncShell.None)
 				{
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataDownload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Download);
@@ -349,7 +349,7 @@ namespace DL500.Panel.Connection.Synchronization
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataDownload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Download);
 				}
-				else if (BlockSynchronizer.Shell != SyncShell.Nothing)
+				else if (BlockSynchronizer.Shell != SyncShell.None)
 				{
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataUpload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Upload);
@@ -364,7 +364,7 @@ namespace DL500.Panel.Connection.Synchronization
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataUpload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Upload);
 				}
-				else if (BlockSynchronizer.Shell != SyncShell.Nothing)
+				else if (BlockSynchronizer.Shell != SyncShell.None)
 				{
 					SyncEvaluator evaluator = new SyncEvaluator(BlockSynchronizer.evaluator, i);
 					BlockSynchronizer.transfer[i] = new DataUpload(BlockSynchronizer, evaluator, BlockSynchronizer.Block.Upload);

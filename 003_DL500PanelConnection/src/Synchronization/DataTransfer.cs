@@ -1,6 +1,5 @@
 using System;
 using Ace;
-using Ace.Util;
 namespace DL500.Panel.Connection.Synchronization
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using DL500.Utils;
 
 namespace DL500.Panel.Connection.Synchronization
     {

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using DL500.Api;
-using DL500.Config.Data.Users;
 using DL500.Panel.Connection.Common;
-using DL500.Panel.Connection.Common.DataModels;
-using DL500.Utils;
 
 namespace DL500.Panel.Connection.Users
 {

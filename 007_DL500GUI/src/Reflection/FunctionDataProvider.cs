@@ -4,11 +4,9 @@ using System.Collections;
 using DL500.Utilities.Configuration;
 using DL500.Utilities;
 using DL500GUI;
-using DL500.Command.ControlLib;
 using DL500.DB;
 using System.Data.Common;
 using System.Windows.Forms;
-using DL500.DB2;
 
 namespace DL500GUI.Reflection
 {

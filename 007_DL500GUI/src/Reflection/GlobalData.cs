@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Utilities.CommandControl;
 using DL500GUI.Reflection;
 using System.Data.Common;
-using TDF;
-using Utilities.Security;
 using System.Diagnostics;
 using DL500.Api;
 

@@ -1,4 +1,3 @@
-using Utilities.CommandControl;
 
 namespace DL500GUI.Reflection
 {

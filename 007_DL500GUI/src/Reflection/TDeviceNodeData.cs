@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Utilities.CommandControl;
 
 namespace DL500GUI.Reflection
 {

@@ -1,5 +1,4 @@
 using System.Collections;
-using Utilities.CommandControl;
 
 namespace DL500GUI.Reflection
 {

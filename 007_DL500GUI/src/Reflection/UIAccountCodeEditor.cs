@@ -7,10 +7,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 
 using DL500.Config;
-using DL500GUI.Config;
-using DL500GUI.Database;
-using DL500GUI.Utils;
-using DL500GUI.UI;
 
 namespace DL500GUI.Reflection
 {
@@ -103,7 +99,7 @@ namespace DL500GUI.Reflection
 
 				foreach(AccountData item in accounsList)
 				{
-					sqlComm = String.Format("INSERT INTO ACCOUNTS (ID_CS, ID_AREA, ACCOUNT) VALUES ({0},{1},{2})", csId, item.AreaId, Utils.Utils.ModifyStringValueToDB(item.AccountCode));
+					sqlComm = String.Format("INSERT INTO ACCOUNTS (ID_CS, ID_AREA, ACCOUNT) VALUES ({0},{1},{2})", csId, item.AreaId, Utils.ModifyStringValueToDB(item.AccountCode));
 					DBMgr.ModifyData(dbComm, sqlComm);
 				}
 			}

@@ -4,9 +4,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms;
 
-using DL500GUI.Database;
-using DL500GUI.Utils;
-using DL500GUI.UI;
 
 namespace DL500GUI.Reflection
 {

@@ -5,12 +5,9 @@ using System.Data.Common;
 using System.Drawing.Design;
 using System.Windows.Forms;
 
-using DL500GUI.Database;
-using DL500GUI.Utils;
 using DL500GUI.UI;
 
 using System.Resources;
-using DL500GUI.Config;
 
 namespace DL500GUI.Reflection
 {
@@ -53,7 +50,7 @@ namespace DL500GUI.Reflection
             string imgResourceName = string.Empty;
             // The table name chooses the image set; ACTIONS and any unknown table use the calendar
             // images.
-            switch ((pb.AdditionlData as TTableData).tableName)
+            switch (((TTableData)pb.AdditionlData).tableName)
             {
                 case "FOBS":
                     imgResourceName = "FobFunctions";
