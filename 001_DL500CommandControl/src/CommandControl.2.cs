@@ -273,7 +273,7 @@ namespace DL500.CommandControl
 
 		public void UpdateTime(TimeSpan timeSpan, int startMonth, int startWeek, int endMonth, int endWeek, int utc)
 		{
-			this.timeZone = new AtsTimeZoneInfo(utc, startMonth, startWeek, endMonth, endWeek);
+			this.timeZone = new AtsTimeZoneInfo(utc, startMonth + 1, startWeek, endMonth + 1, endWeek);
 			this.currentPanelTimeSpan = timeSpan;
 			this.isConected = true;
 
@@ -343,7 +343,7 @@ namespace DL500.CommandControl
 			{
 				try
 				{
-					using (var dateTime = this.panelConnection.BeginControl<IControlChangeDateTime>(this.panelIndex))
+					using (var dateTime = this.panelConnection.BeginControl<IControlChangeDateTime>(this.panelIndex, (int[])null))
 					{
 						if (dateTime.SetTimeDate(newDateTime))
 						{
@@ -1046,7 +1046,7 @@ namespace DL500.CommandControl
 				int[] rows = this.statusControl.GetSelectedRows();
 				using (var control = this.panelConnection.BeginControl<IControlZone>(this.panelIndex, new string[]
 				{
-					"UGP_INHIBIT"
+					"UGP_ISOLATE"
 				}))
 				{
 					foreach (var row in rows)
@@ -1228,7 +1228,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1250,7 +1250,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1276,7 +1276,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1298,7 +1298,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlOutputTrigger>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1336,7 +1336,7 @@ namespace DL500.CommandControl
 
 		private void DoEngineerReset(int engCode)
 		{
-			using (var engineerReset = this.panelConnection.BeginControl<IControlEngineerReset>(this.panelIndex))
+			using (var engineerReset = this.panelConnection.BeginControl<IControlEngineerReset>(this.panelIndex, (int[])null))
 			{
 				engineerReset.DoReset(engCode);
 			}
@@ -1347,7 +1347,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlRemotePCConnection>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlRemotePCConnection>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1369,7 +1369,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] rows = this.statusControl.GetSelectedRows();
-				using (var control = this.panelConnection.BeginControl<IControlRemotePCConnection>(this.panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlRemotePCConnection>(this.panelIndex, (int[])null))
 				{
 					foreach (var row in rows)
 					{
@@ -1396,7 +1396,7 @@ namespace DL500.CommandControl
 			try
 			{
 				int enginerCode;
-				using (var engineerReset = this.panelConnection.BeginControl<IControlEngineerReset>(this.panelIndex))
+				using (var engineerReset = this.panelConnection.BeginControl<IControlEngineerReset>(this.panelIndex, (int[])null))
 				{
 					// The code is fetched from the panel each time the drop-down opens. Any
 					// failure disables every item in it.
@@ -1623,7 +1623,7 @@ namespace DL500.CommandControl
 		{
 			try
 			{
-				using (var control = this.panelConnection.BeginControl<IControlUser>(panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlUser>(panelIndex, (int[])null))
 				{
 					// A null selection makes Array.ForEach throw ArgumentNullException, which the
 					// catch reports.
@@ -1655,7 +1655,7 @@ namespace DL500.CommandControl
 		{
 			try
 			{
-				using (var control = this.panelConnection.BeginControl<IControlUser>(panelIndex))
+				using (var control = this.panelConnection.BeginControl<IControlUser>(panelIndex, (int[])null))
 				{
 					// The mode comes from the menu handlers: 0 stops reporting, 1 starts it, and 2
 					// stops until the next system set.
@@ -1695,7 +1695,7 @@ namespace DL500.CommandControl
 				// rows[0] is that row.
 				var deviceIndex = rows[0];
 
-				using (var testControl = this.panelConnection.BeginControl<IControlTestCall>(panelIndex))
+				using (var testControl = this.panelConnection.BeginControl<IControlTestCall>(panelIndex, (int[])null))
 				{
 					using (var dialog = new TestCallDialog(CultureResources.Format("TEST_CALL_TITLE", deviceIndex)))
 					{

@@ -736,14 +736,14 @@ namespace DL500.CommandControl
                     // The timer is stopped while the test state is read and shown. Restarting it
                     // then gives a full interval before the next poll.
                     StopStateTimer();
-                    Dialog.DisplayState(true, Control.GetTestState());
+                    Dialog.DisplayState(true, (TestCallState)Control.GetTestState());
                     StartStateTimer();
                     return;
                 case ControlState.CTS_Finished:
                     // Polling ends with the finished state; the dialog stays open showing the
                     // final test state.
                     StopStateTimer();
-                    Dialog.DisplayState(false, Control.GetTestState());
+                    Dialog.DisplayState(false, (TestCallState)Control.GetTestState());
                     return;
                 case ControlState.Unknown:
                 case ControlState.Destroyed:

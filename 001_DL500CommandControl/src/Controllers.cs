@@ -52,8 +52,8 @@ namespace DL500.CommandControl
     partial class AreaArmController
     {
         /// <summary>
-        /// Polling stops while a problem list waits for the user; SolveAllProblems and ForcedSet
-        /// start it again.
+        /// The problem steps are those SolveAllProblems handles. Polling stops while a problem
+        /// list waits for the user; SolveAllProblems and ForcedSet start it again.
         /// </summary>
         protected override void StatusChange(ControlState newStatus)
         {
@@ -66,27 +66,18 @@ namespace DL500.CommandControl
                 case ControlState.PC2_Ready:
                     SetAreas();
                     return;
-                case ControlState.FC_Faults:
-                case ControlState.PC_Faults:
-                case ControlState.PC2_Faults:
                 case ControlState.Shunting:
                 case ControlState.ShuntingFailed:
                 case ControlState.BreakSystemSVC:
                     StopStateTimer();
                     ShowProblems(Control.GetFault, ArmDisarmOperationStep.InhibitFaults);
                     return;
-                case ControlState.FC_ActiveStates:
-                case ControlState.PC_ActiveStates:
-                case ControlState.PC2_ActiveStates:
                 case ControlState.ShuntingActive:
                 case ControlState.ShuntingActiveFailed:
                 case ControlState.BreakSystemSVCActive:
                     StopStateTimer();
                     ShowProblems(Control.GetActive, ArmDisarmOperationStep.InhibitActive);
                     return;
-                case ControlState.FC_Inhibited:
-                case ControlState.PC_Inhibited:
-                case ControlState.PC2_Inhibited:
                 case ControlState.NotHandledFaults:
                 case ControlState.NotHandledFaultsFailed:
                 case ControlState.BreakSystemSVCFaults:
@@ -124,11 +115,11 @@ namespace DL500.CommandControl
                 case ControlState.UC_Unsetting:
                     Dialog.SetCurrentStep(ArmDisarmOperationStep.Disarming);
                     return;
-                case ControlState.AlarmsNotConfirmed:
+                case ControlState.UC_CnfAlarms:
                     StopStateTimer();
                     ShowProblems(Control.GetAlarm, ArmDisarmOperationStep.ConfirmAlarms);
                     return;
-                case ControlState.FaultsNotConfirmed:
+                case ControlState.UC_CnfFaults:
                     StopStateTimer();
                     ShowProblems(Control.GetFault, ArmDisarmOperationStep.ConfirmFaults);
                     return;

@@ -680,8 +680,8 @@ namespace DL500GUI
 
         /// <summary>
         /// Lets the user pick a sync mode for each panel; in auto mode every panel is treated as
-        /// panel-master. PanelMaster and Download map to DownloadMaster, while DLMaster and Upload
-        /// map to UploadMaster. The second flag is true only for the one-way Download and Upload
+        /// panel-master. PanelMaster and Upload map to Panel (panel to database), while DLMaster and
+        /// Download map to Database (database to panel). The second flag is true only for the one-way Download and Upload
         /// modes.
         /// </summary>
         private void SelectSyncPannels(bool autoMode)
@@ -722,19 +722,19 @@ namespace DL500GUI
                         case PanelSyncType.PanelMaster:
                             // Dictionary.Add throws on a duplicate key, so panel indexes must be
                             // unique within mPanelList.
-                            masterDict.Add(item.Index, SynchronizeMaster.DownloadMaster);
+                            masterDict.Add(item.Index, SynchronizeMaster.Panel);
                             dirDict.Add(item.Index, false);
                             break;
                         case PanelSyncType.DLMaster:
-                            masterDict.Add(item.Index, SynchronizeMaster.UploadMaster);
+                            masterDict.Add(item.Index, SynchronizeMaster.Database);
                             dirDict.Add(item.Index, false);
                             break;
                         case PanelSyncType.Download:
-                            masterDict.Add(item.Index, SynchronizeMaster.DownloadMaster);
+                            masterDict.Add(item.Index, SynchronizeMaster.Database);
                             dirDict.Add(item.Index, true);
                             break;
                         case PanelSyncType.Upload:
-                            masterDict.Add(item.Index, SynchronizeMaster.UploadMaster);
+                            masterDict.Add(item.Index, SynchronizeMaster.Panel);
                             dirDict.Add(item.Index, true);
                             break;
                         case PanelSyncType.None:

@@ -395,7 +395,7 @@ namespace DL500GUI
             string progDialogTitle = string.Format(CultureResources.GetString("TRANSFERING_USERS_FROM_DATABASE_TO_PANEL"), panelIndex);
 
             // Transfer users data from database to panel
-            activeSystemControl.TransferUsersData(panelIndex, SynchronizeMaster.Parameterless, null);
+            activeSystemControl.TransferUsersData(panelIndex, SynchronizeMaster.Database, null);
         }
 
         internal void ReadLogEvents(int panelIndex)
@@ -731,7 +731,7 @@ namespace DL500GUI
             string progDialogTitle = string.Format(CultureResources.GetString("SYNCHRONIZATION_DATABASE_PANEL"), panelIndex);
             try
             {
-                activeSystemControl.Synchronize(panelIndex, SynchronizeMaster.Parameterless, null, full);
+                activeSystemControl.Synchronize(panelIndex, SynchronizeMaster.Database, null, full);
                 return true;
             }
             catch (ProgressDialogException pIEx)

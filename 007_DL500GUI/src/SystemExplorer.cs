@@ -211,7 +211,7 @@ namespace DL500GUI
                 {
                     ctl.SetUser(panelIndex, installerPinCode);
                     ctl.Connect(panelIndex, connection, timeout, retries);
-                    if (!ctl.Synchronize(panelIndex, SynchronizeMaster.PC, progress, true))
+                    if (!ctl.Synchronize(panelIndex, SynchronizeMaster.Database, progress, true))
                     {
                         throw new Exception(CultureResources.GetString("OPERATION_CANCELED"));
                     }

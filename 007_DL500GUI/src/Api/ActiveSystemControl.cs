@@ -120,10 +120,10 @@ namespace DL500GUI.Api
         switch (master)
         {
           case SynchronizeMaster.Database:
-            title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_PANEL_DATABASE", panel);
+            title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_DATABASE_PANEL", panel);
             break;
           case SynchronizeMaster.Panel:
-            title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_DATABASE_PANEL", panel);
+            title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_PANEL_DATABASE", panel);
             break;
           default:
             // Reached only for SynchronizeMaster values other than Database and Panel, and only
@@ -151,10 +151,10 @@ namespace DL500GUI.Api
         switch (master)
         {
           case SynchronizeMaster.Database:
-            title = DL500.Config.CultureResources.Format("TRANSFERING_USERS_FROM_PANEL_TO_DATABASE", panel);
+            title = DL500.Config.CultureResources.Format("TRANSFERING_USERS_FROM_DATABASE_TO_PANEL", panel);
             break;
           case SynchronizeMaster.Panel:
-            title = DL500.Config.CultureResources.Format("TRANSFERING_USERS_FROM_DATABASE_TO_PANEL", panel);
+            title = DL500.Config.CultureResources.Format("TRANSFERING_USERS_FROM_PANEL_TO_DATABASE", panel);
             break;
           default:
             throw new ArgumentException("master");
@@ -272,10 +272,10 @@ namespace DL500GUI.Api
             switch (item.Value)
             {
               case SynchronizeMaster.Database:
-                title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_PANEL_DATABASE", item.Key);
+                title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_DATABASE_PANEL", item.Key);
                 break;
               case SynchronizeMaster.Panel:
-                title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_DATABASE_PANEL", item.Key);
+                title = DL500.Config.CultureResources.Format("SYNCHRONIZATION_PANEL_DATABASE", item.Key);
                 break;
               default:
                 throw new ArgumentException("master");

@@ -6,7 +6,6 @@ using System.Resources;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-using DL500GUI.UI;
 
 namespace DL500GUI.Reflection
 {

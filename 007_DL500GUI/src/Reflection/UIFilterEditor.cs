@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Drawing.Design;
 using System.Windows.Forms;
 
-using DL500GUI.UI;
 
 namespace DL500GUI.Reflection
 {
