@@ -42,14 +42,14 @@ namespace DL500.Api
         /// commit the configuration changes into the panel or sync to the database.</summary>
         /// <param name="panel">DL500 panel index</param>
         /// <param name="progressIndicator">UI callback this can be null</param>
-        /// <param name="master">Setting this to Panel does a down synchronization that writes configuration from the database into the panel. Setting this to Database does an up synchronization that copies the configuration from the panel into the database.</param>
+        /// <param name="master">Setting this to Panel does an up synchronization that copies the configuration from the panel into the database. Setting this to Database does a down synchronization that writes configuration from the database into the panel.</param>
         /// <param name="full">If this parameter is true then the synchronization is done regardless of the information if the panel is already in sync with the database. Otherwise last change times are compared, and if configuration is already equal the synchronization is not done.</param>
         /// <returns>True if the operation succeeded as intended, false otherwise.</returns>
         bool Synchronize(int panel, SynchronizeMaster master, IProgressIndicator progressIndicator, bool full);
 
         /// <summary>Upload / download all users and their authorization data only. Performs much faster than the full sync, but transfers less data.</summary>
         /// <param name="panel">Panel index.</param>
-        /// <param name="master">If Panel then download users from database to panel. If Database then upload users from panel to database.</param>
+        /// <param name="master">If Panel then upload users from panel to database. If Database then download users from database to panel.</param>
         /// <param name="progressIndicator">UI callback, this can be null.</param>
         void TransferUsersData(int panel, SynchronizeMaster master, IProgressIndicator progressIndicator);
 

@@ -4,10 +4,10 @@ namespace DL500.Api
     [System.Runtime.InteropServices.ComVisible(true)]
     public enum SynchronizeMaster
     {
-        /// <summary>Data is transferred from database to panel.</summary>
+        /// <summary>Data is transferred from panel to database.</summary>
         Panel,
 
-        /// <summary>Data is transferred from panel to database.</summary>
+        /// <summary>Data is transferred from database to panel.</summary>
         Database
     }
 }

@@ -1,4 +1,9 @@
 using System.Windows.Forms;
+using Xunit;
+
+// Windows Forms under mono crashes when forms are made on several threads at once, so the test
+// classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DL500.Tests.GUI
 {

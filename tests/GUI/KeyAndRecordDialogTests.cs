@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Ace.Ats;
 using DL500GUI;
@@ -41,11 +42,12 @@ namespace DL500.Tests.GUI
         }
 
         [Theory]
-        [InlineData(ENewRec.nrFirst, 0, 0)]
-        [InlineData(ENewRec.nrAtPos, 5, 5)]
-        [InlineData(ENewRec.nrRange, 3, 9)]
-        public void AddRecordDialogGivesTheModeAndItsNumbers(ENewRec mode, int from, int to)
+        [InlineData("nrFirst", 0, 0)]
+        [InlineData("nrAtPos", 5, 5)]
+        [InlineData("nrRange", 3, 9)]
+        public void AddRecordDialogGivesTheModeAndItsNumbers(string modeName, int from, int to)
         {
+            var mode = (ENewRec)Enum.Parse(typeof(ENewRec), modeName);
             using (var form = new AddNewRecord(mode))
             {
                 form.Show();

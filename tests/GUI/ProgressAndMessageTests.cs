@@ -32,10 +32,11 @@ namespace DL500.Tests.GUI
         }
 
         [Theory]
-        [InlineData(new[] { ButtonType.Cancel, ButtonType.Convert }, "ConvertBtn", DialogResult.Yes)]
-        [InlineData(new[] { ButtonType.Cancel, ButtonType.OK }, "CancelBtn", DialogResult.Cancel)]
-        public void MessageBoxAnswersWithTheButtonPressed(ButtonType[] buttons, string pressed, DialogResult result)
+        [InlineData("Cancel,Convert", "ConvertBtn", DialogResult.Yes)]
+        [InlineData("Cancel,OK", "CancelBtn", DialogResult.Cancel)]
+        public void MessageBoxAnswersWithTheButtonPressed(string buttonNames, string pressed, DialogResult result)
         {
+            var buttons = Array.ConvertAll(buttonNames.Split(','), n => (ButtonType)Enum.Parse(typeof(ButtonType), n));
             using (var box = new MsgBox("Warning", "The panel differs.", SystemIcons.Warning, buttons))
             {
                 box.Show();

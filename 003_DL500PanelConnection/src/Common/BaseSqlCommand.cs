@@ -26,7 +26,7 @@ namespace DL500.Panel.Connection.Common {
 
     #region Dispose
 
-    void IDisposable.Dispose() {
+    public void Dispose() {
       Dispose(true);
       GC.SuppressFinalize(this);
     }

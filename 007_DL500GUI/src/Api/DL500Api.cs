@@ -25,8 +25,8 @@ namespace DL500GUI.Api
 
         public void CreateSystem(string databasePath, string password, int system, string description)
         {
-            // Opens with CreateAlways, unlike Browse and OpenSystem, which use OpenExisting.
-            using (DbConnection connection = CreateDbProvider(databasePath, password, DBCreationDisposition.CreateAlways).CreateConnection())
+            // Opens with OpenAlways: the file is created when missing, and the systems it holds stay.
+            using (DbConnection connection = CreateDbProvider(databasePath, password, DBCreationDisposition.OpenAlways).CreateConnection())
             {
                 connection.Open();
 
@@ -71,8 +71,8 @@ namespace DL500GUI.Api
 
         public void DeleteSystem(string databasePath, string password, int system)
         {
-            // Uses CreateAlways, the same disposition as CreateSystem.
-            using (DbConnection connection = CreateDbProvider(databasePath, password, DBCreationDisposition.CreateAlways).CreateConnection())
+            // Uses OpenAlways, the same disposition as CreateSystem.
+            using (DbConnection connection = CreateDbProvider(databasePath, password, DBCreationDisposition.OpenAlways).CreateConnection())
             {
                 connection.Open();
 
