@@ -47,7 +47,7 @@ namespace DL500.Host
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine(ex.ToString());
+                Console.Error.WriteLine(ex.Message);
                 return 1;
             }
             finally

@@ -29,10 +29,6 @@ namespace DL500.Tests.Data
         {
             connection = database.Open(DBCreationDisposition.CreateNew).CreateConnection();
             connection.Open();
-            foreach (string ddl in new[] { "ALTER TABLE CENTRAL_STATIONS ADD CSA_NAME nvarchar(32)", "ALTER TABLE COMMUNICATION_PATHS ADD CPA_NAME nvarchar(32)",
-                "ALTER TABLE ACTIONS ADD ACTION_NAME nvarchar(32)", "ALTER TABLE ACTION_LISTS ADD LIST_NAME nvarchar(32)",
-                "CREATE TABLE FOBS (ID_FOB int IDENTITY(1,1) NOT NULL PRIMARY KEY, ID_PANEL int NOT NULL, ID_INDEX int NOT NULL, FOB_NAME nvarchar(32), FOREIGN KEY (ID_PANEL) REFERENCES PANELS (ID_PANEL) ON DELETE CASCADE)" })
-                { var c = connection.CreateCommand(); c.CommandText = ddl; c.ExecuteNonQuery(); }
         }
 
         public void Dispose()

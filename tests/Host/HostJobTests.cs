@@ -78,7 +78,7 @@ namespace DL500.Tests.Host
             {
                 editor.ActivateSystem(null);
                 Assert.Equal(1, editor.CreatePanel());
-                Sql("UPDATE PANELS SET ID_NAME='north', ID_FIRMWARE='old'");
+                Sql("UPDATE PANELS SET ID_NAME='north', ID_FIRMWARE='PR_021.021.0001'");
 
                 bool timedOut = RunGuarded(() => editor.Convert(1, firmware));
 

@@ -40,11 +40,6 @@ namespace DL500.Panel.Connection.Control
 			this.handle = (int) reply.GetProperty("ccID", 0, typeof(int));
 		}
 
-		protected CommandAndControlSession Session
-		{
-			get { return this.session; }
-		}
-
 		/// <summary>
 		/// Reads the state of the control object; a panel that no longer has the object gives
 		/// Destroyed.

@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using Ace.Ats;
 using DL500.Config;
 using DL500.Utilities;
 using DL500.Utilities.Configuration;
@@ -26,6 +27,8 @@ namespace PanelStandIn
         internal List<string> Reads = new List<string>();
         internal List<string> Updates = new List<string>();
         internal List<string> Deletes = new List<string>();
+        // The fault for a read of a missing record.
+        internal AtsFaultCode Missing = AtsFaultCode.NoObject;
     }
 
     internal sealed class Definitions

@@ -210,7 +210,7 @@ namespace PanelStandIn
             return new HashSet<string>(((string)attribute ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
-        private static byte[] FromHex(string text)
+        internal static byte[] FromHex(string text)
         {
             if (string.IsNullOrEmpty(text))
                 return null;
