@@ -72,6 +72,7 @@ namespace DL500.Tests.Data
                 string firmware = (string)Scalar("SELECT ID_FIRMWARE FROM PANELS WHERE ID_PANEL = " + panelId);
                 Assert.NotNull(PanelModelData.ValueOf(model).GetSynchronizationDefinition(firmware));
                 Assert.Equal(2, Scalar("SELECT COUNT(*) FROM USER_GROUPS WHERE ID_PANEL = " + panelId));
+                Assert.Equal(84, Scalar("SELECT COUNT(*) FROM SIA_EVENTS WHERE ID_PANEL = " + panelId));
                 Assert.NotNull(template.Name);
             }
         }

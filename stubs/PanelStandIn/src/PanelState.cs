@@ -90,32 +90,34 @@ namespace PanelStandIn
                 state.Firmware = PanelModelData.ValueOf(state.Model).LatestFirmware;
                 return state;
             }
+            // An attribute or element left out keeps its value of a new panel.
             XElement root = XDocument.Load(path).Root;
-            state.Model = (string)root.Attribute("model");
-            state.Firmware = (string)root.Attribute("firmware");
-            state.Serial = (string)root.Attribute("serial");
-            state.Name = (string)root.Attribute("name");
-            state.Language = (int)root.Attribute("language");
-            state.Norm = (int)root.Attribute("norm");
-            state.EncryptionMode = (int)root.Attribute("encryption");
-            state.Mac = (string)root.Attribute("mac");
-            state.UtcOffset = (int)root.Attribute("utcOffset");
-            state.Dst1Month = (int)root.Attribute("dst1Month");
-            state.Dst1Mode = (int)root.Attribute("dst1Mode");
-            state.Dst2Month = (int)root.Attribute("dst2Month");
-            state.Dst2Mode = (int)root.Attribute("dst2Mode");
+            state.Model = (string)root.Attribute("model") ?? state.Model;
+            state.Firmware = (string)root.Attribute("firmware") ?? PanelModelData.ValueOf(state.Model).LatestFirmware;
+            state.Serial = (string)root.Attribute("serial") ?? state.Serial;
+            state.Name = (string)root.Attribute("name") ?? state.Name;
+            state.Language = (int?)root.Attribute("language") ?? state.Language;
+            state.Norm = (int?)root.Attribute("norm") ?? state.Norm;
+            state.EncryptionMode = (int?)root.Attribute("encryption") ?? state.EncryptionMode;
+            state.Mac = (string)root.Attribute("mac") ?? state.Mac;
+            state.UtcOffset = (int?)root.Attribute("utcOffset") ?? state.UtcOffset;
+            state.Dst1Month = (int?)root.Attribute("dst1Month") ?? state.Dst1Month;
+            state.Dst1Mode = (int?)root.Attribute("dst1Mode") ?? state.Dst1Mode;
+            state.Dst2Month = (int?)root.Attribute("dst2Month") ?? state.Dst2Month;
+            state.Dst2Mode = (int?)root.Attribute("dst2Mode") ?? state.Dst2Mode;
             state.MasterKey = FromHex((string)root.Attribute("masterKey"));
             state.StampCounter = (int?)root.Attribute("stamps") ?? 0;
             state.EventCounter = (int?)root.Attribute("events") ?? 0;
             state.ClockOffset = (long?)root.Attribute("clock") ?? 0;
-            state.Sys0 = root.Element("sys0").Attributes().ToDictionary(a => a.Name.LocalName, a => (int)a);
-            XElement installer = root.Element("installer");
-            state.Pin = (string)installer.Attribute("pin");
-            state.UserId = (int)installer.Attribute("id");
-            state.UserName = (string)installer.Attribute("name");
-            state.UserLanguage = (int)installer.Attribute("language");
-            state.Rights = Words(installer.Attribute("rights"));
-            state.Privileges = Words(installer.Attribute("privileges"));
+            foreach (XAttribute value in root.Elements("sys0").Attributes())
+                state.Sys0[value.Name.LocalName] = (int)value;
+            XElement installer = root.Element("installer") ?? new XElement("installer");
+            state.Pin = (string)installer.Attribute("pin") ?? state.Pin;
+            state.UserId = (int?)installer.Attribute("id") ?? state.UserId;
+            state.UserName = (string)installer.Attribute("name") ?? state.UserName;
+            state.UserLanguage = (int?)installer.Attribute("language") ?? state.UserLanguage;
+            state.Rights = Words(installer.Attribute("rights")) ?? state.Rights;
+            state.Privileges = Words(installer.Attribute("privileges")) ?? state.Privileges;
             foreach (XElement block in root.Elements("block"))
             {
                 var records = state.Records((int)block.Attribute("kind"));
@@ -123,10 +125,10 @@ namespace PanelStandIn
                     records[(int)record.Attribute("index")] = new Record { Stamp = (int)record.Attribute("stamp"), Tokens = Tokens(record) };
             }
             foreach (XElement status in root.Elements("status"))
-                state.Status[(string)status.Attribute("type") + ":" + (string)status.Attribute("index")] = Words(status.Attribute("flags"));
+                state.Status[(string)status.Attribute("type") + ":" + (string)status.Attribute("index")] = Words(status.Attribute("flags")) ?? new HashSet<string>();
             foreach (XElement device in root.Elements("device"))
             {
-                var sub = new SubDevice { Version = (string)device.Attribute("version"), Unit = (int)device.Attribute("unit") };
+                var sub = new SubDevice { Version = (string)device.Attribute("version"), Unit = (int?)device.Attribute("unit") ?? 0 };
                 foreach (XElement record in device.Elements("record"))
                     sub.Records[(string)record.Attribute("name")] = Tokens(record);
                 state.Devices[(string)device.Attribute("target")] = sub;
@@ -172,7 +174,7 @@ namespace PanelStandIn
                 new XElement("installer", new XAttribute("pin", Pin), new XAttribute("id", UserId), new XAttribute("name", UserName),
                     new XAttribute("language", UserLanguage), new XAttribute("rights", string.Join(" ", Rights)),
                     new XAttribute("privileges", string.Join(" ", Privileges))));
-            foreach (var block in Blocks)
+            foreach (var block in Blocks.Where(b => b.Value.Count > 0))
                 root.Add(new XElement("block", new XAttribute("kind", block.Key),
                     block.Value.Select(r => new XElement("record", new XAttribute("index", r.Key), new XAttribute("stamp", r.Value.Stamp), Elements(r.Value.Tokens)))));
             foreach (var status in Status)
@@ -207,7 +209,7 @@ namespace PanelStandIn
 
         private static HashSet<string> Words(XAttribute attribute)
         {
-            return new HashSet<string>(((string)attribute ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            return attribute == null ? null : new HashSet<string>(attribute.Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         internal static byte[] FromHex(string text)
