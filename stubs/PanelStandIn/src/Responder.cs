@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using Ace;
 using Ace.Ats;
 using Ace.Utilities;
@@ -157,12 +158,14 @@ namespace PanelStandIn
                 }
                 catch (AtsFaultException fault)
                 {
+                    after.Clear();
                     reply = new Frame('F', frame.Sequence, frame.Target, WireCodec.EncodeFault(fault.Code, fault.Message));
                 }
                 catch (Exception exception)
                 {
                     // A request that does not hold what it must.
                     Console.Error.WriteLine(frame + ": " + exception.Message);
+                    after.Clear();
                     reply = new Frame('F', frame.Sequence, frame.Target, WireCodec.EncodeFault((int)AtsFaultCode.InvalidData, "FAULT_INVALID_DATA"));
                 }
                 reply.Encrypted = frame.Encrypted;
@@ -364,10 +367,10 @@ namespace PanelStandIn
                     int level = (int)request.GetProperty("level", 0, typeof(int));
                     int first = (int)request.GetProperty("block", 0, typeof(int));
                     int[] stamps = Stamps(block);
-                    reply.SetProperty("blockID", 0, AtsAdvancedPanel.CalculateSynchronizationStamp(level, first, stamps));
+                    reply.SetProperty("blockID", 0, Stamp(level, first, stamps));
                     int last = Math.Min(first + 15, MaxBlock(stamps.Length, level));
                     for (int i = first; i <= last; i++)
-                        reply.SetProperty("blockIDM", i - first + 1, AtsAdvancedPanel.CalculateSynchronizationStamp(level, i, stamps));
+                        reply.SetProperty("blockIDM", i - first + 1, Stamp(level, i, stamps));
                     reply.Count = Math.Max(0, last - first + 1);
                     return reply;
                 case 'A':
@@ -514,7 +517,7 @@ namespace PanelStandIn
                     }
                     break;
             }
-            if (doneStates.ContainsKey(id))
+            if (result && doneStates.ContainsKey(id))
                 control.State = doneStates[id];
             if (types.Count > 0)
                 after.Add(() => SendEvent(factory, "msgCOS.ALL", statusObjects.Select(s => new KeyValuePair<string, object>(s.CosFlag, types.Contains(s.Type)))));
@@ -617,6 +620,17 @@ namespace PanelStandIn
             return stamps;
         }
 
+        /// <summary>
+        /// The stamp of a node of the stamp tree: on level 0 the record's own stamp (which the
+        /// program stores as it comes, as it stores the stamp an update gives), above it the
+        /// stamp calculated over the records.
+        /// </summary>
+        private static int Stamp(int level, int block, int[] stamps)
+        {
+            int stamp = AtsAdvancedPanel.CalculateSynchronizationStamp(level, block, stamps);
+            return level == 0 ? stamps[block - 1] : stamp;
+        }
+
         // The levels above the records: the base-16 digits of the count less one.
         private static int TopLevel(int count)
         {
@@ -686,7 +700,8 @@ namespace PanelStandIn
 
         private static AtsFaultException Fault(AtsFaultCode code)
         {
-            return new AtsFaultException("FAULT_" + code, (int)code);
+            // e.g. NoObject gives "FAULT_NO_OBJECT".
+            return new AtsFaultException("FAULT" + Regex.Replace(code.ToString(), "([A-Z])", "_$1").ToUpperInvariant(), (int)code);
         }
 
         /// <summary>
