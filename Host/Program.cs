@@ -247,27 +247,21 @@ namespace DL500.Host
 
         #region IApplicationControl
 
+        // Connects the panel before an online job; a returned text refuses the job.
         string IApplicationControl.ConnectAcquire(IActiveSystemControl sender, int panel)
         {
-            try
+            if (listenPort != null)
             {
-                if (listenPort != null)
-                {
-                    if (channel == null)
-                        return "The panel has not called in yet.";
-                }
-                else
-                {
-                    Dial();
-                }
-                sender.Connect(panel, channel, Timeout, Retries);
-                sender.SetUser(panel, pin);
-                return null;
+                if (channel == null)
+                    return "The panel has not called in yet.";
             }
-            catch (Exception ex)
+            else
             {
-                return ex.Message;
+                Dial();
             }
+            sender.Connect(panel, channel, Timeout, Retries);
+            sender.SetUser(panel, pin);
+            return null;
         }
 
         void IApplicationControl.ConnectRelease(IActiveSystemControl sender, int panel)

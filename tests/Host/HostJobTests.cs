@@ -7,6 +7,7 @@ using DL500.Api;
 using DL500.DB;
 using DL500.DB.SqlServerCE;
 using DL500.Tests.Database;
+using DL500.Utilities.Configuration;
 using Xunit;
 
 namespace DL500.Tests.Host
@@ -70,14 +71,15 @@ namespace DL500.Tests.Host
         [Fact]
         public void ConvertKeepsTheProgrammingUnderTheGivenFirmware()
         {
-            string firmware = DL500.Utilities.Configuration.PanelModelData.ValueOf("ATS1000A").LatestFirmware;
             api.CreateSystem(database.Path, null, 1, "first");
             IDBEditor editor = api.OpenSystem(database.Path, null, 1);
             string[] backups = Backups();
+            string firmware;
             try
             {
                 editor.ActivateSystem(null);
                 Assert.Equal(1, editor.CreatePanel());
+                firmware = PanelModelData.ValueOf((string)Sql("SELECT ID_MODEL FROM PANELS")).LatestFirmware;
                 Sql("UPDATE PANELS SET ID_NAME='north', ID_FIRMWARE='PR_021.021.0001'");
 
                 bool timedOut = RunGuarded(() => editor.Convert(1, firmware));
@@ -91,6 +93,50 @@ namespace DL500.Tests.Host
                     File.Delete(backup);
             }
             Assert.Equal("north " + firmware, Sql("SELECT ID_NAME || ' ' || ID_FIRMWARE FROM PANELS"));
+        }
+
+        [Theory]
+        [InlineData("User groups", "1. Panel, User groups, 1. Installer, 2. Master")]
+        [InlineData("zon*", "1. Panel, Zones")]
+        [InlineData("", "1. Panel, Zones, Areas, User groups, 1. Installer, 2. Master, DGPs")]
+        public void TreeFilterKeepsTheMatchingDevicesAndAnEmptyFilterShowsAll(string filter, string shown)
+        {
+            api.CreateSystem(database.Path, null, 1, "first");
+            IDBEditor editor = api.OpenSystem(database.Path, null, 1);
+            try
+            {
+                editor.CreatePanel();
+                Control window = (Control)editor;
+                TreeView tree = Controls(window).OfType<TreeView>().Single();
+                ToolStripTextBox filterBox = Controls(tree.Parent.Parent).OfType<ToolStrip>().SelectMany(strip => strip.Items.OfType<ToolStripTextBox>()).Single();
+
+                filterBox.Text = "Areas";
+                filterBox.Text = filter;
+
+                Assert.StartsWith(shown, string.Join(", ", Nodes(tree.Nodes)));
+            }
+            finally
+            {
+                editor.Close();
+            }
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            yield return parent;
+            foreach (Control child in parent.Controls)
+                foreach (Control control in Controls(child))
+                    yield return control;
+        }
+
+        private static IEnumerable<string> Nodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node.Text;
+                foreach (string child in Nodes(node.Nodes))
+                    yield return child;
+            }
         }
 
         private int AddPanel(int system)

@@ -1,10 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
-using Ace.Communication;
 using DL500.Api;
 using DL500.Panel.Connection;
 using DL500.Tests.PanelConnection;
@@ -19,42 +13,14 @@ namespace DL500.Tests.StandIn
     public class LoginTests : IDisposable
     {
         private const string MasterKey = "00112233445566778899AABBCCDDEEFF";
-        private readonly string stateFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
-        private readonly Process standIn;
-        private readonly int port;
-
-        public LoginTests()
-        {
-            File.WriteAllText(stateFile,
-                "<panel serial='0000000ABCDE' encryption='1' masterKey='" + MasterKey + "'><installer pin='5678'/>"
-                + "<event><p>timeStamp#0=l:1000</p><p>unique_id#0=i:7</p><p>logType#0=i:1</p><p>event_ID#0=i:40</p>"
-                + "<p>event_source#0=i:1</p><p>source_ID#0=i:3</p><p>event_text#0=s:Zone%203</p><p>Area#0=i:1</p></event></panel>");
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(LoginTests).Assembly.Location),
-                "..", "..", "..", "..", "stubs", "PanelStandIn", "bin", "Debug", "net48", "PanelStandIn.exe");
-            standIn = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --listen 127.0.0.1:0 --state \"" + stateFile + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            Task<string> ready = standIn.StandardOutput.ReadLineAsync();
-            Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the stand-in did not start");
-            port = int.Parse(ready.Result.Substring(ready.Result.LastIndexOf(':') + 1));
-        }
+        private readonly StandInProcess standIn = new StandInProcess(
+            "<panel serial='0000000ABCDE' encryption='1' masterKey='" + MasterKey + "'><installer pin='5678'/>"
+            + "<event><p>timeStamp#0=l:1000</p><p>unique_id#0=i:7</p><p>logType#0=i:1</p><p>event_ID#0=i:40</p>"
+            + "<p>event_source#0=i:1</p><p>source_ID#0=i:3</p><p>event_text#0=s:Zone%203</p><p>Area#0=i:1</p></event></panel>");
 
         public void Dispose()
         {
-            if (!standIn.HasExited)
-                standIn.Kill();
-            standIn.WaitForExit(5000);
             standIn.Dispose();
-            File.Delete(stateFile);
-        }
-
-        private TcpCommunicationChannel Dial()
-        {
-            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(new IPEndPoint(IPAddress.Loopback, port));
-            return new TcpCommunicationChannel(socket);
         }
 
         [Theory]
@@ -62,7 +28,7 @@ namespace DL500.Tests.StandIn
         [InlineData("1111", 0)]
         public void DiscoveredPanelIsConnectedAndLoggedIntoOnlyWithItsPin(string pin, int eventsRead)
         {
-            using (var channel = Dial())
+            using (var channel = standIn.Dial())
             {
                 var info = PanelConnectionManager.Discover(channel, 5000, 0);
                 Assert.Equal("ATS2000A", info.Model);
@@ -76,7 +42,7 @@ namespace DL500.Tests.StandIn
                 {
                     manager.SetupEncryptionKey(1, MasterKey);
                     manager.SetUser(1, pin);
-                    manager.Connect(1, Dial(), 2000, 0);
+                    manager.Connect(1, standIn.Dial(), 2000, 0);
                     // Reading the event log logs in under a fresh session key first.
                     if (eventsRead == 0)
                         Assert.Throws<NoAccessOnConnectException>(() => manager.ReadLogEvents(1, new NoProgress()));

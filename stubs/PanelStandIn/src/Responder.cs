@@ -13,7 +13,7 @@ using DL500.Utilities;
 
 namespace PanelStandIn
 {
-    internal sealed class Responder
+    internal sealed partial class Responder
     {
         // The properties of the global stamp reply and the record kinds they stand for.
         private static readonly Dictionary<string, int> globalKinds = new Dictionary<string, int>
@@ -44,64 +44,18 @@ namespace PanelStandIn
             new StatusObject("FOB", 25, "APPOBJ_FOB", EventSourceType.FobEventType)
         };
 
-        // The status flags a control function sets or clears, on the areas of the control object
-        // or on the object the function names.
-        private static readonly Effect[] effects =
-        {
-            new Effect("fnCC.A_FULLSET_SET", 1, "SET", true, true),
-            new Effect("fnCC.A_FULLSET_FORCEDSET", 1, "SET", true, true),
-            new Effect("fnCC.A_PARTSET_SET", 1, "PARTSET", true, true),
-            new Effect("fnCC.A_PARTSET_FORCEDSET", 1, "PARTSET", true, true),
-            new Effect("fnCC.A_PARTSET2_SET", 1, "PARTSET", true, true),
-            new Effect("fnCC.A_PARTSET2_FORCEDSET", 1, "PARTSET", true, true),
-            new Effect("fnCC.A_UNSET_UNSET", 1, "SET", false, true),
-            new Effect("fnCC.A_UNSET_UNSET", 1, "PARTSET", false, true),
-            new Effect("fnCC.A_CNFALARM_START", 1, "ALARM", false, true),
-            new Effect("fnCC.ZONE_ISOLATE", 0, "ISOLATED", true, false),
-            new Effect("fnCC.ZONE_UNISOLATE", 0, "ISOLATED", false, false),
-            new Effect("fnCC.ZONE_INHIBIT", 0, "INHIBITED", true, false),
-            new Effect("fnCC.ZONE_UNINHIBIT", 0, "INHIBITED", false, false),
-            new Effect("fnCC.OUTPUT_ACTIVATE", 14, "ACTIVE", true, false),
-            new Effect("fnCC.OUTPUT_DEACTIVATE", 14, "ACTIVE", false, false),
-            new Effect("fnCC.OUTTEST_ACTIVATE", 14, "ACTIVE", true, false),
-            new Effect("fnCC.OUTTEST_DEACTIVATE", 14, "ACTIVE", false, false)
-        };
-
-        // The state of a new control object.
-        private static readonly Dictionary<string, ControlState> readyStates = new Dictionary<string, ControlState>
-        {
-            { "A_FULLSET", ControlState.FC_Ready }, { "A_PARTSET", ControlState.PC_Ready }, { "A_PARTSET2", ControlState.PC2_Ready },
-            { "A_UNSET", ControlState.UC_Ready }, { "A_WALKTST", ControlState.WC_Ready }, { "A_CNFALARM", ControlState.CC_Ready },
-            { "ZONE", ControlState.ZIC_Active }, { "DEVICE", ControlState.DIC_Active }, { "OUTTEST", ControlState.OC_Active },
-            { "OUTPUT", ControlState.Out_Active }, { "ENGRESET", ControlState.ERC_Ready }, { "TIMEDATE", ControlState.TDC_Active },
-            { "PCC", ControlState.PCSC_Active }, { "TESTCALL", ControlState.CTS_Ready }
-        };
-
-        // The state a control object is in once a function has run (read with getStateCC).
-        private static readonly Dictionary<string, ControlState> doneStates = new Dictionary<string, ControlState>
-        {
-            { "fnCC.A_FULLSET_SET", ControlState.FC_Set }, { "fnCC.A_FULLSET_FORCEDSET", ControlState.FC_Set },
-            { "fnCC.A_PARTSET_SET", ControlState.PC_Set }, { "fnCC.A_PARTSET_FORCEDSET", ControlState.PC_Set },
-            { "fnCC.A_PARTSET2_SET", ControlState.PC2_Set }, { "fnCC.A_PARTSET2_FORCEDSET", ControlState.PC2_Set },
-            { "fnCC.A_UNSET_UNSET", ControlState.UC_Unset }, { "fnCC.A_WALKTST_START", ControlState.WC_Active },
-            { "fnCC.A_CNFALARM_START", ControlState.CC_Confirmed }, { "fnCC.ENGRESET_RESET", ControlState.ERC_Finished },
-            { "fnCC.TESTCALL_START", ControlState.CTS_Finished }
-        };
-
         private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
 
         private readonly PanelState state;
         private readonly Definitions definitions;
         private readonly FrameLink link;
         private readonly Dictionary<string, Route> routes = new Dictionary<string, Route>();
-        private readonly Dictionary<int, ControlObject> controls = new Dictionary<int, ControlObject>();
         // Status type → the objects changed since its getCOS was last read.
         private readonly Dictionary<int, HashSet<int>> changed = new Dictionary<int, HashSet<int>>();
         private Dictionary<int, SortedDictionary<int, Record>> pendingUsers;
         private byte[] sessionKey;
         private bool monitor;
         private bool encrypted;
-        private int handles;
 
         internal Responder(PanelState state, Definitions definitions, ICommunicationChannel channel, Action<Exception> closed)
         {
@@ -243,7 +197,9 @@ namespace PanelStandIn
                 case "add.Users":
                     return AddUser(factory, 16, request);
                 case "get.privileges":
-                    return Reply(factory, "return.privileges", state.Privileges.Select(privilege => new KeyValuePair<string, object>(privilege, true)));
+                    // Every privilege the program asks for, held or not.
+                    return Reply(factory, "return.privileges", new[] { "UGP_ISOLATE", "UGP_INHIBIT", "UGP_LOGSACC" }.Union(state.Privileges)
+                        .Select(privilege => new KeyValuePair<string, object>(privilege, state.Privileges.Contains(privilege))));
                 case "get.timedate":
                     return Reply(factory, "return.timedate", new KeyValuePair<string, object>("timeStamp", Now()));
                 case "start.MONITOR":
@@ -275,19 +231,10 @@ namespace PanelStandIn
                 case "getCOS.":
                     return ChangedObjects(factory, name);
                 case "createCC.":
-                    var control = new ControlObject { Name = name, State = readyStates.ContainsKey(name) ? readyStates[name] : ControlState.Created };
-                    for (int i = 1; i <= request.Count; i++)
-                        control.Areas.Add((int)request.GetProperty("areaID", i, typeof(int)));
-                    controls[++handles] = control;
-                    return Reply(factory, "return.void", new KeyValuePair<string, object>("ccID", handles), new KeyValuePair<string, object>("ccState", (int)control.State));
                 case "getStateCC.":
-                    return Reply(factory, "return.void", new KeyValuePair<string, object>("ccState", (int)FindControl(request, name).State));
                 case "destroyCC.":
-                    FindControl(request, name);
-                    controls.Remove((int)request.GetProperty("ccID", 0, typeof(int)));
-                    return factory.CreateMessage("return.void");
                 case "fnCC.":
-                    return Function(factory, request, after);
+                    return Control(factory, verb, name, request, after);
             }
             throw Fault(AtsFaultCode.NoObject);
         }
@@ -452,85 +399,6 @@ namespace PanelStandIn
                 if (index >= 1 && index <= size)
                     bitSet[(index - 1) / 8] |= (byte)(1 << ((index - 1) % 8));
             return Reply(factory, "return.COS", new KeyValuePair<string, object>("bitSet", bitSet));
-        }
-
-        private IMessage Function(IMessageFactory factory, IMessage request, List<Action> after)
-        {
-            string id = request.Info.Id;
-            int handle = (int?)request.GetProperty("ccID", 0, typeof(int)) ?? 0;
-            ControlObject control;
-            if (!controls.TryGetValue(handle, out control) || !id.StartsWith("fnCC." + control.Name + "_", StringComparison.Ordinal))
-                throw Fault(AtsFaultCode.NoObject);
-            // A list function: its list is empty.
-            if (request.GetPropertyStatus("next", 0) == PropertyStatus.Enabled)
-                return factory.CreateMessage("return.list");
-            IMessage reply = factory.CreateMessage("return.bool");
-            bool result = true;
-            var types = new HashSet<int>();
-            foreach (Effect effect in effects.Where(e => e.Function == id))
-            {
-                IEnumerable<int> objects = effect.OnAreas ? control.Areas : new List<int> { (int)request.GetProperty("objectID", 0, typeof(int)) };
-                foreach (int index in objects)
-                {
-                    if (!Exists(effect.Type, index))
-                        result = false;
-                    else if (SetFlag(factory, effect.Type, index, effect.Flag, effect.On, after))
-                        types.Add(effect.Type);
-                }
-            }
-            Record user;
-            int userId = (int?)request.GetProperty("userID", 0, typeof(int)) ?? 0;
-            state.Records(16).TryGetValue(userId, out user);
-            switch (id)
-            {
-                case "fnCC.ENGRESET_GETCODE":
-                    byte[] code = new byte[4];
-                    random.GetBytes(code);
-                    reply.SetProperty("code", 0, 10000 + (int)(BitConverter.ToUInt32(code, 0) % 90000));
-                    break;
-                case "fnCC.TESTCALL_START":
-                    control.TestState = (int)TestCallState.CallSuccess;
-                    break;
-                case "fnCC.TESTCALL_GETSTATE":
-                    reply.SetProperty("state", 0, control.TestState);
-                    break;
-                case "fnCC.TIMEDATE_SET":
-                    var wallClock = new DateTime((int)request.GetProperty("year", 0, typeof(int)), (int)request.GetProperty("month", 0, typeof(int)),
-                        (int)request.GetProperty("day", 0, typeof(int)), (int)request.GetProperty("hour", 0, typeof(int)),
-                        (int)request.GetProperty("minute", 0, typeof(int)), (int)request.GetProperty("second", 0, typeof(int)), DateTimeKind.Utc);
-                    state.ClockOffset = (long)(wallClock - DateTime.UtcNow).TotalSeconds;
-                    state.Save();
-                    break;
-                case "fnCC.USER_GETPHONE":
-                    if (user == null)
-                        throw Fault(AtsFaultCode.NoObject);
-                    reply = FromTokens(factory, "return.bool", user.Tokens.Where(t => TokenName(t) == "userPhoneNum#0"));
-                    break;
-                case "fnCC.USER_SETPHONE":
-                case "fnCC.USER_SETCONTROL":
-                case "fnCC.USER_SETREPORT":
-                    result = user != null;
-                    if (result)
-                    {
-                        Merge(user.Tokens, Tokens(request).Where(t => TokenName(t) != "ccID#0" && TokenName(t) != "userID#0"));
-                        state.Save();
-                    }
-                    break;
-            }
-            if (result && doneStates.ContainsKey(id))
-                control.State = doneStates[id];
-            if (types.Count > 0)
-                after.Add(() => SendEvent(factory, "msgCOS.ALL", statusObjects.Select(s => new KeyValuePair<string, object>(s.CosFlag, types.Contains(s.Type)))));
-            reply.SetProperty("result", 0, result);
-            return reply;
-        }
-
-        private ControlObject FindControl(IMessage request, string name)
-        {
-            ControlObject control;
-            if (!controls.TryGetValue((int?)request.GetProperty("ccID", 0, typeof(int)) ?? 0, out control) || control.Name != name)
-                throw Fault(AtsFaultCode.NoObject);
-            return control;
         }
 
         /// <summary>
@@ -757,36 +625,6 @@ namespace PanelStandIn
             internal string CosFlag { get; private set; }
 
             internal EventSourceType Source { get; private set; }
-        }
-
-        private sealed class Effect
-        {
-            internal Effect(string function, int type, string flag, bool on, bool onAreas)
-            {
-                Function = function;
-                Type = type;
-                Flag = flag;
-                On = on;
-                OnAreas = onAreas;
-            }
-
-            internal string Function { get; private set; }
-
-            internal int Type { get; private set; }
-
-            internal string Flag { get; private set; }
-
-            internal bool On { get; private set; }
-
-            internal bool OnAreas { get; private set; }
-        }
-
-        private sealed class ControlObject
-        {
-            internal string Name;
-            internal ControlState State;
-            internal List<int> Areas = new List<int>();
-            internal int TestState = (int)TestCallState.Ready;
         }
     }
 }
