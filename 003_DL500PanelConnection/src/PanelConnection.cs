@@ -305,6 +305,8 @@ namespace DL500.Panel.Connection {
 					// it.
 					if (this.activation.IsActive(ActivationProcess.Disconnecting, status)) {
 						this.panel.Close();
+						// As in DropConnection: the next Connect starts in clear, not under this session's key.
+						this.panel.SetEncryptionKey(null);
 						this.activation.End(ActivationProcess.Disconnecting);
 					}
 				}

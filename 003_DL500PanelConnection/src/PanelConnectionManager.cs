@@ -73,7 +73,7 @@ namespace DL500.Panel.Connection
 		}
 
         // Dummy progress indicator.
-        private class DummyProgressIndicator : IProgressIndicator
+        internal class DummyProgressIndicator : IProgressIndicator
         {
             void IProgressIndicator.Progress(int percent, string message)
             {
@@ -278,7 +278,7 @@ namespace DL500.Panel.Connection
 			// number, firmware and MAC address back to its PANELS row. A serial number that was
 			// NULL before is filled in here.
 			UpdateDeviceDiscoveryData(conn.PanelId, conn.Info);
-			NotifyPanelStateChanged(panel);
+			NotifyConnectionState(panel, true);
 		}
 
 		/// <summary>
@@ -295,7 +295,7 @@ namespace DL500.Panel.Connection
 			if (channel.IsConnected)
 			{
 				channel.Disconnect();
-				NotifyPanelStateChanged(panel);
+				NotifyConnectionState(panel, false);
 			}
 		}
 
@@ -803,8 +803,8 @@ namespace DL500.Panel.Connection
         // Makes application control notification.
         internal void NotifyConnectionState(int panelIndex, bool online)
         {
-            // Unlike AcquireConnection, this path has no null check on the application control.
-            applicationControl.ConnectionState(activeSystemControl, panelIndex, online);
+            if (applicationControl != null)
+                applicationControl.ConnectionState(activeSystemControl, panelIndex, online);
             NotifyPanelStateChanged(panelIndex);
         }
 

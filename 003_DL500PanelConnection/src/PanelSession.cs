@@ -19,7 +19,8 @@ namespace DL500.Panel.Connection
         internal PanelSession(PanelConnection panelConnection, IProgressIndicator progressIndicator)
         {
             this.panelConnection = panelConnection;
-            this.progressIndicator = progressIndicator;
+            // A null indicator is allowed (see PanelConnectionManager): progress then goes nowhere.
+            this.progressIndicator = progressIndicator ?? new PanelConnectionManager.DummyProgressIndicator();
         }
 
         internal PanelConnection Panel

@@ -257,17 +257,17 @@ namespace DL500GUI
         }
 
         /// <summary>
-        /// Deletes by slot index rather than by ID and type; SaveData uses it to clear the slot
-        /// before inserting.
+        /// Deletes by slot index rather than by ID and type; SaveData uses it to clear the slot it
+        /// writes, which is on another DGP when a copied sensor is pasted.
         /// </summary>
-        private void RemoveDGPSensor(int sensorIndex)
+        private void RemoveDGPSensor(Dictionary<string, int> keyFields)
         {
-            string sql = string.Format("DELETE FROM {0} WHERE ID_DGP = {1} AND ID_INDEX = {2}", this.mTableName, this.mKeyFields["ID_DGP"], sensorIndex);
+            string sql = string.Format("DELETE FROM {0} WHERE ID_DGP = {1} AND ID_INDEX = {2}", this.mTableName, keyFields["ID_DGP"], keyFields["ID_INDEX"]);
             DBMgr.ModifyData(this.mDbCommand, sql);
             this.sensorID.Text = "";
             this.sensorType.Text = "";
             this.OKBtn.Enabled = false;
-            string str2 = "SELECT ID_PANEL, ID_INDEX FROM DGPS WHERE ID_DGP = " + this.mKeyFields["ID_DGP"];
+            string str2 = "SELECT ID_PANEL, ID_INDEX FROM DGPS WHERE ID_DGP = " + keyFields["ID_DGP"];
             List<object[]> array = DBMgr.GetArray(this.mDbCommand, str2);
             SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DgpDev.ToString(), (int) array[0][1], this.mDbCommand);
         }
@@ -394,7 +394,7 @@ namespace DL500GUI
             List<object[]> array = DBMgr.GetArray(this.mDbCommand, str);
             SyncTableMgr.RemoveSynchFlag((int) array[0][0], ATSDevices.DgpDev.ToString(), (int) array[0][1], this.mDbCommand);
             string str2 = null;
-            this.RemoveDGPSensor(keyFields["ID_INDEX"]);
+            this.RemoveDGPSensor(keyFields);
             for (int i = 0; i < this.mNumberOfSensors; i++)
             {
                 int num2 = 0;

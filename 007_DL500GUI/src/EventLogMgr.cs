@@ -267,14 +267,15 @@ namespace DL500GUI
             mListView.GridLines = true;
             mListView.Font = new Font(new FontFamily(GenericFontFamilies.SansSerif), (float)8.25, FontStyle.Regular, GraphicsUnit.Point, ((byte)(238)));
 
-            mListView.Columns.Add(CultureResources.GetString("s_dateTime"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("AREA_NAME"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("s_eventType"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("s_eventSrc"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("s_eventSrcId"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("EVENT_SRC_NAME"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("s_evCategory"), -2, HorizontalAlignment.Left);
-            mListView.Columns.Add(CultureResources.GetString("s_eventDetails"), -2, HorizontalAlignment.Center);
+            // Fixed widths: mono's ListView cannot auto-size (-2) the columns of an empty virtual list.
+            mListView.Columns.Add(CultureResources.GetString("s_dateTime"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("AREA_NAME"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("s_eventType"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("s_eventSrc"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("s_eventSrcId"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("EVENT_SRC_NAME"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("s_evCategory"), 100, HorizontalAlignment.Left);
+            mListView.Columns.Add(CultureResources.GetString("s_eventDetails"), 100, HorizontalAlignment.Center);
 
             mListView.RetrieveVirtualItem += mListView_RetrieveVirtualItem;
             FilterEvents();

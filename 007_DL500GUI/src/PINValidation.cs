@@ -178,8 +178,8 @@ namespace DL500GUI
                 {
                     byte[] pinData = ConvertStringIntoByte(pin);
 
-                    // Decrypt the data
-                    string decryptedData = EncryptDecrypt.DecryptData(pinData);
+                    // Decrypt the data; the block padding is cut off, as the duress PIN changes the last digit
+                    string decryptedData = EncryptDecrypt.DecryptData(pinData).TrimEnd('\0');
 
                     if (!IsPanelUserPINValid(decryptedData, panelId, duressType, dbComm))
                     {

@@ -472,7 +472,8 @@ namespace DL500GUI
 
             /// <summary>
             /// With no default, reset is not offered. Otherwise reset is offered only when the
-            /// current value differs from the default, and a null current value throws here.
+            /// current value differs from the default. The value is still null when mono's grid
+            /// asks on getting its object, before the values are read.
             /// </summary>
             public override bool CanResetValue(object component)
                 {
@@ -482,7 +483,7 @@ namespace DL500GUI
                     }
                 else
                     {
-                    return !GetValue(component).Equals(pSpec.DefaultValue);
+                    return !Equals(GetValue(component), pSpec.DefaultValue);
                     }
                 }
 

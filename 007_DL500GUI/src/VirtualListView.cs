@@ -80,9 +80,9 @@ namespace DL500GUI
             mXmlConfigData = treeBuilder.GetTreeData(pageId);
             this.Font = new Font(new FontFamily(GenericFontFamilies.SansSerif), 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(238)));
 
-            // add columns
-            this.Columns.Add(CultureResources.GetString("s_number"), -2, HorizontalAlignment.Left);
-            this.Columns.Add(CultureResources.GetString("s_name"), -2, HorizontalAlignment.Left);
+            // add columns (fixed widths: mono's ListView cannot auto-size, -2, an empty virtual list)
+            this.Columns.Add(CultureResources.GetString("s_number"), 60, HorizontalAlignment.Left);
+            this.Columns.Add(CultureResources.GetString("s_name"), 150, HorizontalAlignment.Left);
 
             // selected index change
             this.RetrieveVirtualItem += new RetrieveVirtualItemEventHandler(listView_RetrieveVirtualItem);

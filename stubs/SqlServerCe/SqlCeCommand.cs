@@ -84,13 +84,18 @@ namespace System.Data.SqlServerCe
 			}
 		}
 
+		/// <summary>
+		/// SQL CE let a command be changed and run again while a reader it gave was still open (SQLite
+		/// does not), so each reader runs on its own copy of the bound command, disposed with it.
+		/// </summary>
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 		{
-			SqliteCommand command = Bind();
+			SqliteCommand command = (SqliteCommand)Bind().Clone();
 			try {
-				return new SqlCeDataReader(command.ExecuteReader(behavior));
+				return new SqlCeDataReader(command.ExecuteReader(behavior), command);
 			}
 			catch (SqliteException ex) {
+				command.Dispose();
 				throw SqlCeException.From(ex);
 			}
 		}

@@ -11,10 +11,12 @@ namespace System.Data.SqlServerCe
 	internal sealed class SqlCeDataReader : DbDataReader
 	{
 		private readonly SqliteDataReader inner;
+		private readonly SqliteCommand command;
 
-		internal SqlCeDataReader(SqliteDataReader inner)
+		internal SqlCeDataReader(SqliteDataReader inner, SqliteCommand command)
 		{
 			this.inner = inner;
+			this.command = command;
 		}
 
 		public override object GetValue(int ordinal)
@@ -197,6 +199,7 @@ namespace System.Data.SqlServerCe
 		public override void Close()
 		{
 			inner.Close();
+			command.Dispose();
 		}
 
 		private bool IsBigInt(int ordinal)

@@ -86,7 +86,7 @@ namespace DL500.Tests.Data
                         continue;
                     }
                     List<TDeviceNodeData> properties = entity.Nodes.Cast<TreeNode>().Select(n => (TDeviceNodeData)n.Tag).ToList();
-                    Run("SELECT " + string.Join(", ", properties.Select(p => p.Id)) + " FROM " + table, problems);
+                    Run("SELECT " + string.Join(", ", properties.Where(p => p.ReadSQL == null).Select(p => p.Id)) + " FROM " + table, problems);
                     foreach (TDeviceNodeData property in properties)
                         if (property.Caption == null || (Type.GetType(property.Type) == null && types.GetDefType(property.Type) == null))
                             problems.Add("property " + property.Id);

@@ -79,8 +79,8 @@ namespace DL500.Tests.Host
             {
                 editor.ActivateSystem(null);
                 Assert.Equal(1, editor.CreatePanel());
-                firmware = PanelModelData.ValueOf((string)Sql("SELECT ID_MODEL FROM PANELS")).LatestFirmware;
-                Sql("UPDATE PANELS SET ID_NAME='north', ID_FIRMWARE='PR_021.021.0001'");
+                firmware = PanelModelData.ValueOf((string)Sql(database, "SELECT ID_MODEL FROM PANELS")).LatestFirmware;
+                Sql(database, "UPDATE PANELS SET ID_NAME='north', ID_FIRMWARE='PR_021.021.0001'");
 
                 bool timedOut = RunGuarded(() => editor.Convert(1, firmware));
 
@@ -92,7 +92,7 @@ namespace DL500.Tests.Host
                 foreach (string backup in Backups().Except(backups))
                     File.Delete(backup);
             }
-            Assert.Equal("north " + firmware, Sql("SELECT ID_NAME || ' ' || ID_FIRMWARE FROM PANELS"));
+            Assert.Equal("north " + firmware, Sql(database, "SELECT ID_NAME || ' ' || ID_FIRMWARE FROM PANELS"));
         }
 
         [Theory]
@@ -121,7 +121,7 @@ namespace DL500.Tests.Host
             }
         }
 
-        private static IEnumerable<Control> Controls(Control parent)
+        internal static IEnumerable<Control> Controls(Control parent)
         {
             yield return parent;
             foreach (Control child in parent.Controls)
@@ -129,7 +129,7 @@ namespace DL500.Tests.Host
                     yield return control;
         }
 
-        private static IEnumerable<string> Nodes(TreeNodeCollection nodes)
+        internal static IEnumerable<string> Nodes(TreeNodeCollection nodes)
         {
             foreach (TreeNode node in nodes)
             {
@@ -175,7 +175,7 @@ namespace DL500.Tests.Host
             return string.Join("; ", systems);
         }
 
-        private object Sql(string sql)
+        internal static object Sql(TempDatabase database, string sql)
         {
             DBProvider provider = database.Open(DBCreationDisposition.OpenExisting);
             try

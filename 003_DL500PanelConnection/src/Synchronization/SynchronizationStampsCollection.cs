@@ -158,7 +158,8 @@ namespace DL500.Panel.Connection.Synchronization
 
         internal int CalculateStamp(int level, int block)
         {
-            return AtsAdvancedPanel.CalculateSynchronizationStamp(level, block, this.basicStamps);
+            // A level-0 node is one record: the panel gives the record's own stamp for it.
+            return level == 0 ? this[block] : AtsAdvancedPanel.CalculateSynchronizationStamp(level, block, this.basicStamps);
         }
     }
 }

@@ -296,7 +296,7 @@ namespace PanelStandIn
             {
                 SyncBlock block = routes.Values.Select(r => r.Block).FirstOrDefault(b => b.Kind == kind.Value);
                 int[] stamps = block == null ? null : Stamps(block);
-                reply.SetProperty(kind.Key, 0, stamps == null ? 0 : AtsAdvancedPanel.CalculateSynchronizationStamp(TopLevel(stamps.Length), 1, stamps));
+                reply.SetProperty(kind.Key, 0, stamps == null ? 0 : Stamp(TopLevel(stamps.Length), 1, stamps));
             }
             return reply;
         }

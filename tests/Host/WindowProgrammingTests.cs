@@ -1,0 +1,338 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DL500.Api;
+using DL500.Tests.Database;
+using DL500GUI;
+using DL500GUI.Reflection;
+using Xunit;
+using static DL500.Tests.GUI.DialogTestHelp;
+using static DL500.Tests.Host.HostJobTests;
+
+namespace DL500.Tests.Host
+{
+    /// <summary>
+    /// The programming jobs of the main window, opened through the real DL500Api as the host
+    /// example opens it, on a database in the temp folder. The window is driven through its own
+    /// handlers (toolstrip buttons, context menu handlers, the property grid's change event) and
+    /// the results are read back from the database.
+    /// </summary>
+    public class WindowProgrammingTests : IDisposable
+    {
+        private readonly IDL500Api api = new DL500GUI.Api.DL500Api();
+        private readonly TempDatabase database = new TempDatabase();
+        private readonly IDBEditor editor;
+        private readonly Form window;
+        private readonly TreeViewMS tree;
+        private readonly Queue<Action<Form>> answers = new Queue<Action<Form>>();
+        private readonly List<string> unexpected = new List<string>();
+        private readonly Timer dialogs = new Timer { Interval = 100 };
+
+        public WindowProgrammingTests()
+        {
+            api.CreateSystem(database.Path, null, 1, "first");
+            editor = api.OpenSystem(database.Path, null, 1);
+            window = (Form)editor;
+            dialogs.Tick += AnswerDialogs;
+            dialogs.Start();
+            // Shown as ShowEditor shows it, but not modal: the tree only selects with a handle.
+            window.Show();
+            tree = Controls(window).OfType<TreeViewMS>().Single();
+            ToolStripItem newButton = Controls(tree.Parent.Parent).OfType<ToolStrip>().SelectMany(strip => strip.Items.Cast<ToolStripItem>()).Single(item => item.Name == GlobalData.addNewRecBtnName);
+            newButton.PerformClick();
+        }
+
+        public void Dispose()
+        {
+            dialogs.Dispose();
+            editor.Close();
+            database.Dispose();
+        }
+
+        [Fact]
+        public void NewPanelButtonFillsThePanelFromTheBuiltInTemplate()
+        {
+            AssertDialogsAnswered();
+            Assert.Equal("ATS1000A Panel 2 84", Sql(database, "SELECT p.ID_MODEL || ' ' || p.ID_NAME || ' ' || (SELECT COUNT(*) FROM USER_GROUPS) || ' ' || (SELECT COUNT(*) FROM SIA_EVENTS) FROM PANELS p"));
+            Assert.Equal("1. Panel", tree.Nodes[0].Text);
+        }
+
+        [Fact]
+        public void EditingAPropertyInTheGridStoresItAndRenamesTheNode()
+        {
+            tree.SelectedNode = Node("User groups", "2. Master");
+
+            Edit("UGA_NAME", "Boss");
+
+            AssertDialogsAnswered();
+            Assert.Equal("Boss", Sql(database, "SELECT UGA_NAME FROM USER_GROUPS WHERE ID_INDEX = 2"));
+            Assert.Equal("2. Boss", tree.SelectedNode.Text);
+        }
+
+        [Theory]
+        [InlineData("firstRadio", 0, 0, "1")]
+        [InlineData("posRadio", 5, 5, "5")]
+        [InlineData("rangeRadio", 3, 6, "3,4,5,6")]
+        public void NewAddsTheZonesTheDialogAsksFor(string mode, int from, int to, string zones)
+        {
+            AddZones(mode, from, to);
+
+            AssertDialogsAnswered();
+            Assert.Equal(zones, Sql(database, "SELECT group_concat(ID_INDEX) FROM (SELECT ID_INDEX FROM ZONES ORDER BY ID_INDEX)"));
+            Assert.Equal(string.Join(",", zones.Split(',').Select(zone => "Zone " + zone)), Sql(database, "SELECT group_concat(ZNA_NAME) FROM (SELECT ZNA_NAME FROM ZONES ORDER BY ID_INDEX)"));
+            Assert.Equal(zones.Split(',').Length, Node("Zones").Nodes.Count);
+        }
+
+        [Fact]
+        public void NewAtLocationAddsTheCheckedNumbersOfThePanel()
+        {
+            tree.SelectedNode = Node("Zones");
+            Answer<AddNewRecOnLocation>(form =>
+            {
+                Find<CheckBox>(form, "slot2").Checked = true;
+                Find<CheckBox>(form, "slot3").Checked = true;
+                Click(form, "okBtn");
+            });
+
+            Popup("popup_NewOnLocation");
+
+            AssertDialogsAnswered();
+            Assert.Equal("2,3", Sql(database, "SELECT group_concat(ID_INDEX) FROM (SELECT ID_INDEX FROM ZONES ORDER BY ID_INDEX)"));
+            Assert.Equal("3. Zone 3", tree.SelectedNode.Text);
+        }
+
+        [Fact]
+        public void DeletingADgpDeletesItsZonesAfterAsking()
+        {
+            AddZones("rangeRadio", 15, 17);
+            tree.SelectedNode = Node("DGPs");
+            Answer<AddNewRecord>(form => Click(form, "okBtn"));
+            Popup("popup_New");
+            tree.SelectedNode = Node("DGPs", "1. DGP 1");
+            AnswerBox(DialogResult.OK);
+            AnswerBox(DialogResult.OK);
+
+            Popup("popup_Delete");
+
+            AssertDialogsAnswered();
+            Assert.Equal("15,16 0", Sql(database, "SELECT group_concat(ID_INDEX) || ' ' || (SELECT COUNT(*) FROM DGPS) FROM (SELECT ID_INDEX FROM ZONES ORDER BY ID_INDEX)"));
+            Assert.Equal(0, Node("DGPs").Nodes.Count);
+        }
+
+        [Theory]
+        [InlineData("popup_New", "1 1")]
+        [InlineData("popup_Clear", "0 0")]
+        public void AFilterOnAMissingZoneIsMarkedUntilTheZoneIsAddedOrTheFilterCleared(string mend, string zonesAndConditions)
+        {
+            tree.SelectedNode = Node("Condition filters");
+            Answer<AddNewRecord>(form => Click(form, "okBtn"));
+            Popup("popup_New");
+            Answer<FilterDlg>(form =>
+            {
+                ComboBox source = Controls(form).OfType<ComboBox>().First();
+                source.SelectedIndex = source.FindStringExact(Enum.GetName(((SystemExplorer)window).mCurrentTypeMaker.GetDefType("FilterEventSources"), 1));
+                Controls(form).OfType<NumericUpDown>().First().Value = 3;
+                Click(form, "okBtn");
+            });
+
+            EditWithEditor("FLT_LOGIC");
+
+            AssertDialogsAnswered();
+            Assert.Equal("1 3", Sql(database, "SELECT FLT_EV_SRC_CLASS1 || ' ' || FLT_EV_OBJ_NO1 FROM CONDITION_FILTERS"));
+            Assert.Equal("BulletWarning", Mark(Node("Condition filters").Nodes[0]));
+
+            if (mend == "popup_New")
+            {
+                AddZones("posRadio", 3, 3);
+            }
+            else
+            {
+                AnswerBox(DialogResult.OK);
+                Popup(mend);
+            }
+
+            AssertDialogsAnswered();
+            Assert.Equal(zonesAndConditions, Sql(database, "SELECT (SELECT COUNT(*) FROM ZONES) || ' ' || COUNT(FLT_EV_SRC_CLASS1) FROM CONDITION_FILTERS"));
+            Assert.Equal("BulletUnsync", Mark(Node("Condition filters").Nodes[0]));
+        }
+
+        [Theory]
+        [InlineData(2, 1, "1 1 1234 1 2 3 4;2 1 1234 1 2 3 4")]
+        [InlineData(1, 2, "1 1 1234 1 2 3 4")]
+        public void AFobCopiedFromA1235DgpIsPastedOnAnotherDgpButNotTwiceOnItsOwn(int dgp, int slot, string fobs)
+        {
+            // Two 1235 DGPs as the panel gave them, the first with a fob.
+            for (int index = 1; index <= 2; index++)
+            {
+                Sql(database, "INSERT INTO DGPS (ID_PANEL, ID_INDEX, DGPA_NAME, DGP_TYPE) SELECT ID_PANEL, " + index + ", 'DGP " + index + "', 3 FROM PANELS");
+                Sql(database, "INSERT INTO WDGP_GENERAL (ID_DGP, DGP_MODE, BACK_TAMPER, LONG_SUPERVISION) SELECT ID_DGP, 0, 0, 0 FROM DGPS WHERE ID_INDEX = " + index);
+            }
+            Sql(database, "INSERT INTO WDGP_FOB (ID_DGP, ID_INDEX, SENSOR_TYPE, SENSOR_ID, BS1_TYPE, BS1_VALUE, BS2_TYPE, BS2_VALUE) SELECT ID_DGP, 1, 1, 1234, 1, 2, 3, 4 FROM DGPS WHERE ID_INDEX = 1");
+            editor.RefreshEditor();
+            tree.SelectedNode = Node("DGPs", "1. DGP 1");
+            FobMenu(1).MenuItems[0].PerformClick();
+            tree.SelectedNode = Node("DGPs", dgp + ". DGP " + dgp);
+            if (dgp == 1)
+                AnswerBox(DialogResult.OK);
+
+            FobMenu(slot).MenuItems[1].PerformClick();
+            Application.DoEvents();
+
+            Assert.Equal(fobs, Sql(database, "SELECT group_concat(f) FROM (SELECT d.ID_INDEX || ' ' || f.ID_INDEX || ' ' || SENSOR_ID || ' ' || BS1_TYPE || ' ' || BS1_VALUE || ' ' || BS2_TYPE || ' ' || BS2_VALUE AS f FROM WDGP_FOB f JOIN DGPS d ON d.ID_DGP = f.ID_DGP ORDER BY d.ID_INDEX)").ToString().Replace(",", ";"));
+            AssertDialogsAnswered();
+        }
+
+        /// <summary>
+        /// The copy and paste menu of the fob grid of the selected DGP, with the given fob slot
+        /// selected.
+        /// </summary>
+        private ContextMenu FobMenu(int slot)
+        {
+            PropertyGrid fobs = Controls(window).OfType<PropertyGrid>().Single(grid => grid.Text == "DgpSubDevFobs");
+            GridItems(Root(fobs)).Single(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == slot.ToString()).Select();
+            return fobs.ContextMenu;
+        }
+
+        /// <summary>
+        /// Adds zones with New on the zones folder, answering its dialog with the given mode.
+        /// </summary>
+        private void AddZones(string mode, int from, int to)
+        {
+            tree.SelectedNode = Node("Zones");
+            Answer<AddNewRecord>(form =>
+            {
+                Find<RadioButton>(form, mode).Checked = true;
+                Find<NumericUpDown>(form, "fromNumber").Value = from;
+                Find<NumericUpDown>(form, "toNumber").Value = to;
+                Click(form, "okBtn");
+            });
+            Popup("popup_New");
+        }
+
+        private static string Mark(TreeNode node)
+        {
+            return GlobalData.imageList.Images.Keys[node.ImageIndex];
+        }
+
+        private TreeNode Node(params string[] path)
+        {
+            TreeNode node = tree.Nodes[0];
+            foreach (string text in path)
+                node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == text);
+            return node;
+        }
+
+        /// <summary>
+        /// Runs a context menu handler of the window, as a click on its menu item does.
+        /// </summary>
+        private void Popup(string handler)
+        {
+            window.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Types a value into the grid of the selected device, as a user does: the grid stores it
+        /// in the property and raises its change event.
+        /// </summary>
+        private void Edit(string property, object value)
+        {
+            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
+            GridItem item = GridItem(property);
+            object old = item.Value;
+            item.PropertyDescriptor.SetValue(grid.SelectedObject, value);
+            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new PropertyValueChangedEventArgs(item, old) });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Opens the editor of a property of the selected device, as its button in the grid does,
+        /// and stores what the editor gives back.
+        /// </summary>
+        private void EditWithEditor(string property)
+        {
+            GridItem item = GridItem(property);
+            UITypeEditor propertyEditor = (UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
+            Edit(property, propertyEditor.EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value));
+        }
+
+        private GridItem GridItem(string property)
+        {
+            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
+            return GridItems(Root(grid)).Single(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == property);
+        }
+
+        private static GridItem Root(PropertyGrid grid)
+        {
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            return root;
+        }
+
+        private static IEnumerable<GridItem> GridItems(GridItem parent)
+        {
+            foreach (GridItem item in parent.GridItems)
+            {
+                if (item.GridItemType == GridItemType.Property)
+                    yield return item;
+                foreach (GridItem child in GridItems(item))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Answers the next dialog the window opens, which must be a T.
+        /// </summary>
+        private void Answer<T>(Action<T> answer) where T : Form
+        {
+            answers.Enqueue(form =>
+            {
+                Assert.IsType<T>(form);
+                answer((T)form);
+            });
+        }
+
+        /// <summary>
+        /// Answers the next message box with the given button (mono's message box names its buttons
+        /// after their results).
+        /// </summary>
+        private void AnswerBox(DialogResult result)
+        {
+            answers.Enqueue(form => Controls(form).OfType<Button>().Single(button => button.Text.Replace("&", "") == result.ToString()).PerformClick());
+        }
+
+        private void AssertDialogsAnswered()
+        {
+            Assert.Empty(unexpected);
+            Assert.Empty(answers);
+        }
+
+        /// <summary>
+        /// Answers the dialogs the window opens in the queued order; any other box is noted by its
+        /// text (mono's message box keeps it in msgbox_text) and closed.
+        /// </summary>
+        private void AnswerDialogs(object sender, EventArgs e)
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form != window && form.Visible).ToArray())
+            {
+                try
+                {
+                    if (answers.Count == 0)
+                        throw new InvalidOperationException("unexpected");
+                    answers.Dequeue()(form);
+                }
+                catch (Exception ex)
+                {
+                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    unexpected.Add(form.Text + ": " + (text != null ? text.GetValue(form) : "") + " (" + ex.Message + ")");
+                    form.Close();
+                }
+            }
+        }
+    }
+}

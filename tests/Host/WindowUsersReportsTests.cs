@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DL500.Api;
+using DL500.Tests.Database;
+using DL500GUI;
+using Xunit;
+using static DL500.Tests.Host.HostJobTests;
+
+namespace DL500.Tests.Host
+{
+    /// <summary>
+    /// The users list, template, report, scheduler and event log jobs of the main window, opened
+    /// through the real DL500Api on a database in the temp folder and driven through its own menu
+    /// items and handlers; the dialogs they open are answered as a user would answer them.
+    /// </summary>
+    public class WindowUsersReportsTests : IDisposable
+    {
+        private readonly IDL500Api api = new DL500GUI.Api.DL500Api();
+        private readonly TempDatabase database = new TempDatabase();
+        private readonly IDBEditor editor;
+        private readonly Form window;
+        private readonly Queue<Action<Form>> answers = new Queue<Action<Form>>();
+        private readonly List<string> unexpected = new List<string>();
+        private readonly Timer dialogs = new Timer { Interval = 100 };
+        private readonly List<string> files = new List<string>();
+
+        public WindowUsersReportsTests()
+        {
+            api.CreateSystem(database.Path, null, 1, "first");
+            editor = api.OpenSystem(database.Path, null, 1);
+            editor.CreatePanel();
+            window = (Form)editor;
+            dialogs.Tick += AnswerDialogs;
+            dialogs.Start();
+            window.Show();
+        }
+
+        public void Dispose()
+        {
+            dialogs.Stop();
+            editor.Close();
+            database.Dispose();
+            foreach (string file in files)
+                File.Delete(file);
+        }
+
+        [Fact]
+        public void NewUsersGetUnusedPinsOfThePanelsLength()
+        {
+            ListView users = Page<ListView>("userTree");
+
+            AddUsers(users, 2, 3);
+
+            Assert.Equal("1,2,3", Shown(users));
+            string[] pins = Pins();
+            Assert.All(pins, pin => Assert.Matches("^[0-9]{4}$", pin));
+            Assert.NotEqual(pins[0], pins[1]);
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void DeleteRemovesTheSelectedUserAfterAskingButNeverUserOne()
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 3);
+            users.SelectedIndices.Clear();
+            users.SelectedIndices.Add(1);
+            AnswerBox(DialogResult.OK);
+
+            Click(users, "cmiDelete");
+
+
+            Assert.Equal("1,3", Shown(users));
+            Assert.Equal("1,3", Sql("SELECT group_concat(ID_INDEX) FROM (SELECT ID_INDEX FROM PANELUSERS ORDER BY ID_INDEX)"));
+            users.SelectedIndices.Clear();
+            users.SelectedIndices.Add(0);
+            Assert.DoesNotContain("cmiDelete", Enabled(users));
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void CutUserIsPastedBackWithItsPin()
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 2);
+            string[] pins = Pins();
+            AnswerBox(DialogResult.OK);
+            Click(users, "cmiCut");
+            Assert.Equal("1", Shown(users));
+            AnswerBox(DialogResult.OK);
+
+            Click(users, "cmiPaste");
+
+            Assert.Equal("1,2", Shown(users));
+            Assert.Equal(pins, Pins());
+            Assert.Empty(unexpected);
+        }
+
+        [Theory]
+        [InlineData(0, 0)]
+        [InlineData(1, 1)]
+        public void CopiedUserIsNotPastedWhileItsPinOrWithDuressTheNextPinIsInUse(int duress, int step)
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 2);
+            Click(users, "cmiCopy");
+            string pin = Pins()[0];
+            string inUse = pin.Substring(0, 3) + (pin[3] - '0' + step) % 10;
+            Sql(string.Format("UPDATE PANELS SET SYO_DURESS = {0}", duress));
+            Sql("UPDATE PANELUSERS SET USER_PIN = 0x" + BitConverter.ToString(DL500.Utilities.EncryptDecrypt.EncryptData(inUse)).Replace("-", "") + " WHERE ID_INDEX = 2");
+            AnswerBox(DialogResult.OK);
+            AnswerBox(DialogResult.OK);
+
+            Click(users, "cmiPaste");
+
+            Assert.Empty(answers);
+            Assert.Equal("1,2", Shown(users));
+            Assert.Equal(new[] { inUse }, Pins());
+            Assert.Empty(unexpected);
+        }
+
+        [Theory]
+        [InlineData("3", "", "", "", "3,4")]
+        [InlineData("", "2", "", "", "1,2")]
+        [InlineData("2", "3", "", "", "2,3")]
+        [InlineData("", "", "Inst*", "", "1")]
+        [InlineData("", "", "", "Master", "2,4")]
+        public void FiltersShowTheMatchingUsersUntilCleared(string from, string to, string name, string group, string shown)
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 4);
+            Sql("INSERT INTO UsersUsersGroups (ID_PANELUSER, ID_USER_GROUP) SELECT u.ID_PANELUSER, g.ID_USER_GROUP FROM PANELUSERS u, USER_GROUPS g WHERE u.ID_INDEX IN (2, 4) AND g.UGA_NAME = 'Master'");
+            ToolStrip filters = Controls(users.Parent.Parent).OfType<ToolStrip>().Single(strip => strip.Items.Count > 1);
+            TextBoxes(filters)[0].Text = from;
+            TextBoxes(filters)[1].Text = to;
+            TextBoxes(filters)[2].Text = name;
+            CheckedListBox groups = (CheckedListBox)((ToolStripControlHost)filters.Items.OfType<ToolStripSplitButton>().Single().DropDownItems[0]).Control.Controls[0];
+            for (int i = 0; i < groups.Items.Count; i++)
+                groups.SetItemChecked(i, groups.Items[i].ToString().Contains(group) && group.Length > 0);
+
+            Button(filters, "C+F").PerformClick();
+
+            Assert.Equal(shown, Shown(users));
+            Button(filters, "C+L").PerformClick();
+            Assert.Equal("1,2,3,4", Shown(users));
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void PanelSavedAsTemplateFileIsRestoredFromIt()
+        {
+            TreeView tree = Page<TreeView>("programmingTree");
+            tree.SelectedNode = tree.Nodes[0];
+            Sql("UPDATE USER_GROUPS SET UGA_NAME = 'Boss' WHERE ID_INDEX = 2");
+            string file = Temp(".dtl");
+            AnswerFile(file);
+
+            Popup("popup_SaveAsTemplate");
+
+            Sql("UPDATE USER_GROUPS SET UGA_NAME = 'Other' WHERE ID_INDEX = 2");
+            // As the window restores a panel from its backup file: the record goes, the file comes back.
+            DataStoreMgr.DeletePanelRec(1, (int)Sql("SELECT ID_SYS FROM SYSTEMS"), ((SystemExplorer)window).mDbCommand);
+            window.GetType().GetMethod("ReadTemplateFromFileToDB", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { file, 1 });
+            Assert.Equal("Installer,Boss 1 Installer", Sql("SELECT group_concat(UGA_NAME) || ' ' || (SELECT COUNT(*) FROM PANELS) || ' ' || (SELECT USER_NAME FROM PANELUSERS) FROM (SELECT UGA_NAME FROM USER_GROUPS ORDER BY ID_INDEX)"));
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void PanelComparedWithTheBuiltInTemplateGivesTheDifferencesInAReport()
+        {
+            Sql("UPDATE USER_GROUPS SET UGA_NAME = 'Boss' WHERE ID_INDEX = 2");
+            string file = Temp(".html");
+            Answer<CompareTemplatesDialog>(form =>
+            {
+                Find<ComboBox>(form, "comboBoxRight").SelectedIndex = 2;
+                form.BeginInvoke(new MethodInvoker(Find<Button>(form, "buttonCompare").PerformClick));
+            });
+            AnswerFile(file);
+            // No program opens the report on the test machine, so the dialog shows why.
+            AnswerBox(DialogResult.OK);
+
+            ToolStrip main = Find<ToolStrip>(window, "mainToolStrip");
+            main.Items["toolStripButtonCompare"].PerformClick();
+
+            string report = File.ReadAllText(file);
+            Assert.Contains("Boss", report);
+            Assert.Contains("Master", report);
+            Assert.Empty(answers);
+            Assert.Empty(unexpected);
+        }
+
+        [Theory]
+        [InlineData("", "", "", "2021-01-01 Alarm 1,2020-06-01 Tamper alarm 2,2020-01-10 Alarm 1")]
+        [InlineData("1", "", "", "2021-01-01 Alarm 1,2020-01-10 Alarm 1")]
+        [InlineData("", "Tamper alarm", "", "2020-06-01 Tamper alarm 2")]
+        [InlineData("", "", "2020-12-31", "2020-06-01 Tamper alarm 2,2020-01-10 Alarm 1")]
+        public void EventLogFilterShowsTheMatchingEventsUntilCleared(string area, string type, string end, string shown)
+        {
+            AddEvents();
+            ListView log = Page<ListView>("eventLog");
+            ToolStrip filters = Controls(log.Parent.Parent).OfType<ToolStrip>().Single();
+            ((ToolStripTextBox)filters.Items["areaId"]).Text = area;
+            ToolStripComboBox types = (ToolStripComboBox)filters.Items["eventType"];
+            types.SelectedIndex = type.Length > 0 ? types.Items.IndexOf(type) : 0;
+            if (end.Length > 0)
+                ((DateTimePicker)((ToolStripControlHost)filters.Items["compHost2"]).Control).Value = DateTime.Parse(end);
+
+            Button(filters, "C+F").PerformClick();
+
+            Assert.Equal(shown, Events(log));
+            Button(filters, "C+L").PerformClick();
+            Assert.Equal(3, log.VirtualListSize);
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void EventLogIsDeletedUpToTheChosenDay()
+        {
+            AddEvents();
+            ListView log = Page<ListView>("eventLog");
+            Answer<EventTimeDlg>(form =>
+            {
+                Find<DateTimePicker>(form, "datePicker").Value = new DateTime(2020, 12, 31);
+                Find<Button>(form, "okBtn").PerformClick();
+            });
+            AnswerBox(DialogResult.No);
+
+            Click(log, "cmiDelete");
+
+            Assert.Equal("2021-01-01 Alarm 1", Events(log));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EVENT_LOG")));
+            Assert.Empty(unexpected);
+        }
+
+        [Theory]
+        [InlineData(".html", "<td>Tamper alarm</td>")]
+        [InlineData(".csv", ";Tamper alarm;")]
+        public void EventLogReportWritesTheShownEvents(string extension, string line)
+        {
+            AddEvents();
+            ListView log = Page<ListView>("eventLog");
+            string file = Temp(extension);
+            AnswerFile(file);
+
+            Opening(() => Click(log, "cmiReport"));
+
+            string report = File.ReadAllText(file);
+            Assert.Contains(line, report);
+            Assert.Equal(3, report.Split(new[] { "Installer" }, StringSplitOptions.None).Length - 1);
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void ReportOfTheSelectedNodeListsItsDevices()
+        {
+            TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+            tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(node => node.Text == "User groups");
+            string file = Temp(".html");
+            AnswerFile(file);
+
+            Popup("popup_ViewReport");
+
+            string report = File.ReadAllText(file);
+            Assert.Contains("Installer", report);
+            Assert.Contains("Master", report);
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void UsersReportListsTheUsers()
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 2);
+            string file = Temp(".html");
+            AnswerFile(file);
+
+            Opening(() => Click(users, "cmiReport"));
+
+            string report = File.ReadAllText(file);
+            Assert.Contains("Installer", report);
+            Assert.Contains("User 2", report);
+            Assert.Empty(unexpected);
+        }
+
+        /// <summary>
+        /// Three events of the panel: two in 2020 and one in 2021, in areas 1 and 2, from user 1.
+        /// </summary>
+        private void AddEvents()
+        {
+            Sql("INSERT INTO EVENT_LOG (ID_PANEL, COUNTER, TIMESTAMP, EVENT_ID, SRC_OBJECT, SRC_ID, CATEGORY, AREA_INDEX) " +
+                "SELECT ID_PANEL, 1, '2020-01-10 10:00:00', 1, 6, 1, 1, 1 FROM PANELS UNION ALL " +
+                "SELECT ID_PANEL, 2, '2020-06-01 10:00:00', 2, 6, 1, 2, 2 FROM PANELS UNION ALL " +
+                "SELECT ID_PANEL, 3, '2021-01-01 10:00:00', 1, 6, 1, 1, 1 FROM PANELS");
+        }
+
+        /// <summary>
+        /// The day, type and area of the events the log shows, as it shows them.
+        /// </summary>
+        private static string Events(ListView log)
+        {
+            return string.Join(",", Enumerable.Range(0, log.VirtualListSize).Select(i => log.Items[i]).Select(item =>
+                DateTime.Parse(item.Text).ToString("yyyy-MM-dd") + " " + item.SubItems[2].Text + " " + item.SubItems[1].Text));
+        }
+
+        /// <summary>
+        /// Runs a job that ends by opening the written report with the program the system has for
+        /// it; the test machine has none, which mono reports as a Win32Exception.
+        /// </summary>
+        private static void Opening(Action job)
+        {
+            try
+            {
+                job();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+            }
+        }
+
+        [Fact]
+        public void SchedulerViewShowsTheWeekAndMonthOfTheCalendar()
+        {
+            TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+            tree.SelectedNode = Node(tree, "Calendar", "Calendars");
+            Answer<AddNewRecord>(form => Find<Button>(form, "okBtn").PerformClick());
+            Popup("popup_New");
+            tree.SelectedNode = Node(tree, "Calendar", "Calendars").Nodes[0];
+            string week = null, month = null;
+            Answer<SchedulerForm>(form =>
+            {
+                DataGridView days = Controls(form).OfType<DataGridView>().Single();
+                week = Days(days.Rows[0]);
+                ((ToolStripComboBox)Find<ToolStrip>(form, "toolStrip1").Items["periode"]).SelectedIndex = 1;
+                month = string.Join(" ", days.Rows.Cast<DataGridViewRow>().Select(Days));
+                form.Close();
+            });
+
+            Popup("popup_SchedulerView");
+
+            DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            Assert.Equal(string.Join(",", Enumerable.Range(0, 7).Select(day => monday.AddDays(day).Day)), week);
+            Assert.StartsWith("1,2", month.Trim());
+            Assert.EndsWith(DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month).ToString(), month.Trim());
+            Assert.Empty(unexpected);
+        }
+
+        private static TreeNode Node(TreeView tree, params string[] path)
+        {
+            TreeNode node = tree.Nodes[0];
+            foreach (string text in path)
+                node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == text);
+            return node;
+        }
+
+        private static string Days(DataGridViewRow row)
+        {
+            return string.Join(",", row.Cells.Cast<DataGridViewCell>().Where(cell => cell.Value != null).Select(cell => cell.Value.ToString()));
+        }
+
+        /// <summary>
+        /// Adds the users of the given range through New, as the user does in the dialog.
+        /// </summary>
+        private void AddUsers(ListView users, int from, int to)
+        {
+            Answer<AddNewRecord>(form =>
+            {
+                Find<RadioButton>(form, "rangeRadio").Checked = true;
+                Find<NumericUpDown>(form, "fromNumber").Value = from;
+                Find<NumericUpDown>(form, "toNumber").Value = to;
+                Find<Button>(form, "okBtn").PerformClick();
+            });
+            Click(users, "cmiNew");
+        }
+
+        /// <summary>
+        /// The numbers of the users the list shows, as it shows them.
+        /// </summary>
+        private static string Shown(ListView list)
+        {
+            return string.Join(",", Enumerable.Range(0, list.VirtualListSize).Select(i => list.Items[i].Text));
+        }
+
+        /// <summary>
+        /// The users' PINs in number order, decrypted.
+        /// </summary>
+        private string[] Pins()
+        {
+            var pins = new List<string>();
+            string hex = (string)Sql("SELECT group_concat(pin) FROM (SELECT hex(USER_PIN) AS pin FROM PANELUSERS WHERE USER_PIN IS NOT NULL ORDER BY ID_INDEX)");
+            foreach (string pin in (hex ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                pins.Add(DL500.Utilities.EncryptDecrypt.DecryptData(Enumerable.Range(0, pin.Length / 2).Select(i => Convert.ToByte(pin.Substring(i * 2, 2), 16)).ToArray()).TrimEnd('\0'));
+            return pins.ToArray();
+        }
+
+        private static ToolStripTextBox[] TextBoxes(ToolStrip strip)
+        {
+            return strip.Items.OfType<ToolStripTextBox>().ToArray();
+        }
+
+        private static ToolStripButton Button(ToolStrip strip, string shortcut)
+        {
+            return strip.Items.OfType<ToolStripButton>().Single(button => (string)button.Tag == shortcut);
+        }
+
+        /// <summary>
+        /// Selects the left-hand page of the given id, as a click on its tab does, and gives its view.
+        /// </summary>
+        private T Page<T>(string id) where T : Control
+        {
+            TabControl tabs = Find<TabControl>(window, "treeTabControl");
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => (string)page.Tag == id);
+            return Controls(tabs.SelectedTab).OfType<T>().Single();
+        }
+
+        /// <summary>
+        /// Opens the list's context menu and clicks the item of the given action.
+        /// </summary>
+        private static void Click(ListView list, string action)
+        {
+            Assert.Contains(action, Enabled(list));
+            list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(entry => (string)entry.Tag == action).PerformClick();
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Opens and closes the list's context menu; gives the actions it offered enabled.
+        /// </summary>
+        private static string[] Enabled(ListView list)
+        {
+            ContextMenuStrip menu = list.ContextMenuStrip;
+            menu.Show(list, 5, 5);
+            menu.Close();
+            return menu.Items.Cast<ToolStripItem>().Where(item => item.Enabled).Select(item => (string)item.Tag).ToArray();
+        }
+
+        /// <summary>
+        /// Runs a context menu handler of the window, as a click on its menu item does.
+        /// </summary>
+        private void Popup(string handler)
+        {
+            window.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// A file name in the temp folder, deleted at the end.
+        /// </summary>
+        private string Temp(string extension)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+            files.Add(file);
+            return file;
+        }
+
+        private static T Find<T>(Control form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>
+        /// Answers the next dialog the window opens, which must be a T.
+        /// </summary>
+        private void Answer<T>(Action<T> answer) where T : Form
+        {
+            answers.Enqueue(form =>
+            {
+                Assert.IsType<T>(form);
+                answer((T)form);
+            });
+        }
+
+        /// <summary>
+        /// Answers the next message box with the given button.
+        /// </summary>
+        private void AnswerBox(DialogResult result)
+        {
+            answers.Enqueue(form =>
+            {
+                Assert.NotNull(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance));
+                form.DialogResult = result;
+            });
+        }
+
+        /// <summary>
+        /// Answers the next file dialog: types the file name and clicks its Save or Open button.
+        /// </summary>
+        private void AnswerFile(string file)
+        {
+            answers.Enqueue(form =>
+            {
+                FileDialog dialog = (FileDialog)form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                ((ComboBox)Field(dialog, "fileNameComboBox")).Text = file;
+                ((Button)Field(dialog, "openSaveButton")).PerformClick();
+            });
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Answers the dialog on top in the queued order; any other dialog is noted by its text and
+        /// closed.
+        /// </summary>
+        private void AnswerDialogs(object sender, EventArgs e)
+        {
+            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(open => open.Modal && open.Visible && !(open is SplashForm));
+            if (form == null)
+                return;
+            try
+            {
+                if (answers.Count == 0)
+                    throw new InvalidOperationException("unexpected");
+                answers.Dequeue()(form);
+            }
+            catch (Exception error)
+            {
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                unexpected.Add(string.Format("{0} {1}: {2}", form.Text, text != null ? text.GetValue(form) : "", error.Message));
+                form.Close();
+            }
+        }
+
+        private object Sql(string sql)
+        {
+            return HostJobTests.Sql(database, sql);
+        }
+    }
+}
