@@ -28,17 +28,22 @@ namespace DL500.Tests.Online
         private IDisposable channel;
 
         /// <summary>
-        /// Runs a job on its own thread (the window is made there) and fails it after two minutes.
+        /// Runs a job on its own thread (the window is made there); after two minutes it stops
+        /// the stand-in and fails.
         /// </summary>
         internal static void Run(string state, Action<OnlineSystem> job)
         {
             Exception failure = null;
+            OnlineSystem started = null;
             var thread = new Thread(() =>
             {
                 try
                 {
                     using (var system = new OnlineSystem(state))
+                    {
+                        started = system;
                         job(system);
+                    }
                 }
                 catch (Exception exception)
                 {
@@ -47,7 +52,12 @@ namespace DL500.Tests.Online
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the job did not end");
+            if (!thread.Join(TimeSpan.FromMinutes(2)))
+            {
+                if (started != null)
+                    started.Panel.Dispose();
+                Assert.True(false, "the job did not end");
+            }
             if (failure != null)
                 throw new Exception(failure.Message, failure);
         }

@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using System.Collections.Generic;
-using System.Data.Common;
 using Ace.Ats;
 using DL500.Api;
 using DL500.DB;
+using DL500.DB.SqlServerCE;
 using DL500.Utilities;
 using DL500GUI;
 using DL500GUI.Reflection;
@@ -16,7 +17,9 @@ using Xunit;
 namespace DL500.Tests.Online
 {
     /// <summary>
-    /// The synchronisation jobs through the API against the panel stand-in.
+    /// The synchronisation jobs, through the API as a host calls it and the window where the
+    /// window starts them, against the panel stand-in: each adds the panel online first (the
+    /// template downloaded to it), then changes the panel's state file or the database.
     /// </summary>
     public class SyncTests
     {
@@ -36,8 +39,8 @@ namespace DL500.Tests.Online
 
                 Assert.Equal("ATS2000A", info.Model);
                 Assert.Equal("0000000ABCDE", system.Sql("SELECT ID_SERIALNO FROM PANELS"));
-                XElement state = XElement.Parse(system.Panel.State);
-                Assert.Equal(84, state.Elements("block").Single(b => (int)b.Attribute("kind") == 13).Elements("record").Count());
+                Assert.Contains("name#0=s:Installer", Record(system.Panel.State, 16, 1));
+                Assert.Equal(84, XElement.Parse(system.Panel.State).Elements("block").Single(b => (int)b.Attribute("kind") == 13).Elements("record").Count());
             });
         }
 
@@ -123,11 +126,13 @@ namespace DL500.Tests.Online
                 if (changed == "database")
                     system.Sql("DELETE FROM SYNC_FLAG WHERE ID_TYPE=13 AND ID_INDEX=30");
 
+                // As the window checks at the start of command and control.
+                DBProvider provider = system.Database.Open(DBCreationDisposition.OpenExisting);
                 system.Control.StartCommandAndControl(1, new Observer());
                 try
                 {
                     using (var check = system.Control.BeginControl<ISynchronizationRequiredCheck>(1, (int[])null))
-                    using (DbConnection connection = system.Database.Open(DBCreationDisposition.OpenExisting).CreateConnection())
+                    using (DbConnection connection = provider.CreateConnection())
                     {
                         connection.Open();
                         Assert.Equal(required, check.Check(connection));
@@ -136,6 +141,7 @@ namespace DL500.Tests.Online
                 finally
                 {
                     system.Control.StopCommandAndControl(1);
+                    provider.Close();
                 }
             });
         }
@@ -151,7 +157,7 @@ namespace DL500.Tests.Online
                 system.Control.TransferUsersData(1, SynchronizeMaster.Panel, system);
 
                 Assert.Equal("Anna", system.Sql("SELECT USER_NAME FROM PANELUSERS WHERE ID_INDEX=2"));
-                Assert.Equal(2, system.Sql("SELECT G.ID_INDEX FROM UsersUsersGroups X JOIN USER_GROUPS G ON G.ID_USER_GROUP=X.ID_USER_GROUP"));
+                Assert.Equal(2, system.Sql("SELECT G.ID_INDEX FROM UsersUsersGroups X JOIN USER_GROUPS G ON G.ID_USER_GROUP=X.ID_USER_GROUP JOIN PANELUSERS U ON U.ID_PANELUSER=X.ID_PANELUSER WHERE U.ID_INDEX=2"));
             });
         }
 
@@ -203,6 +209,7 @@ namespace DL500.Tests.Online
             OnlineSystem.Run(NewPanel, system =>
             {
                 system.AddOnline();
+                // The window's "change key" command, its dialog answered as the user does.
                 Form window = (Form)system.Editor;
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += (sender, e) =>

@@ -50,18 +50,23 @@ namespace DL500.Tests.PanelConnection
 
         /// <summary>
         /// The stamp of the node asked for (blockID) and of the nodes that follow it on its level,
-        /// up to 16 (blockIDM).
+        /// up to 16 (blockIDM); on level 0 the record's own stamp.
         /// </summary>
         private IMessage StampReply(IMessage request)
         {
             int level = (int)request.GetProperty("level", 0, typeof(int));
             int block = (int)request.GetProperty("block", 0, typeof(int));
-            IMessage reply = panel.Reply("return.BlockId", "blockID", AtsAdvancedPanel.CalculateSynchronizationStamp(level, block, panelStamps));
+            IMessage reply = panel.Reply("return.BlockId", "blockID", Stamp(level, block));
             int last = Math.Min(block + 15, new SynchronizationStampsCollection(1, Records).CalculateMaxBlock(level));
             for (int node = block; node <= last; node++)
-                reply.SetProperty("blockIDM", node - block + 1, AtsAdvancedPanel.CalculateSynchronizationStamp(level, node, panelStamps));
+                reply.SetProperty("blockIDM", node - block + 1, Stamp(level, node));
             reply.Count = last - block + 1;
             return reply;
+        }
+
+        private int Stamp(int level, int node)
+        {
+            return level == 0 ? panelStamps[node - 1] : AtsAdvancedPanel.CalculateSynchronizationStamp(level, node, panelStamps);
         }
 
         private BlockSynchronizer Synchronizer(DataTransferMode mode, bool shell)

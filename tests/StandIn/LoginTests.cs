@@ -1,5 +1,4 @@
 using System;
-using DL500.Api;
 using DL500.Panel.Connection;
 using DL500.Tests.PanelConnection;
 using Xunit;
@@ -43,11 +42,12 @@ namespace DL500.Tests.StandIn
                     manager.SetupEncryptionKey(1, MasterKey);
                     manager.SetUser(1, pin);
                     manager.Connect(1, standIn.Dial(), 2000, 0);
-                    // Reading the event log logs in under a fresh session key first.
+                    // Reading the event log logs in under a fresh session key first; the progress
+                    // indicator may be null.
                     if (eventsRead == 0)
-                        Assert.Throws<NoAccessOnConnectException>(() => manager.ReadLogEvents(1, new NoProgress()));
+                        Assert.Throws<NoAccessOnConnectException>(() => manager.ReadLogEvents(1, null));
                     else
-                        manager.ReadLogEvents(1, new NoProgress());
+                        manager.ReadLogEvents(1, null);
                     Assert.Equal(eventsRead, Convert.ToInt32(database.Scalar("SELECT COUNT(*) FROM EVENT_LOG WHERE COUNTER=7 AND EVENT_TEXT='Zone 3'")));
                     Assert.Equal("0000000ABCDE", database.Scalar("SELECT ID_SERIALNO FROM PANELS"));
                     manager.Disconnect(1);
@@ -56,13 +56,6 @@ namespace DL500.Tests.StandIn
                 {
                     manager.Dispose();
                 }
-            }
-        }
-
-        private sealed class NoProgress : IProgressIndicator
-        {
-            public void Progress(int percent, string message)
-            {
             }
         }
     }

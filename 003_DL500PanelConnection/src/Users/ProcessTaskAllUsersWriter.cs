@@ -374,6 +374,12 @@ WHERE
 			return message =>
 			{
 				var blob = new byte[16];
+				// A user without a PIN (user 1 of a template) gets an empty one, as AssignText gives.
+				if (reader.IsDBNull(columnIndex))
+				{
+					message.SetProperty(propertyName, 0, string.Empty);
+					return;
+				}
 				reader.GetBytes(columnIndex, 0, blob, 0, blob.Length);
 				message.SetProperty(propertyName, 0, EncryptDecrypt.DecryptData(blob).TrimEnd('\0'));
 			};
