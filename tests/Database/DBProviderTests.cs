@@ -24,7 +24,8 @@ namespace DL500.Tests.Database
                 foreach (string table in new[] { "SYSTEMS", "PANELS", "ZONES", "AREAS", "RASES", "DGPS", "WDGP_GENERAL",
                     "WDGP_ZONE", "WDGP_FOB", "OUTPUTS", "PANELUSERS", "USER_GROUPS", "CONDITION_FILTERS", "CENTRAL_STATIONS",
                     "ACCOUNTS", "COMMUNICATION_PATHS", "CHIRON", "PC_CONNECTION", "PC_CP", "TRIGGERS", "CALENDARS",
-                    "EXCEPTIONS", "REL_CALENDAR_EXCEPTION", "ACTIONS", "ACTION_LISTS", "FUNCTIONS", "SIA_EVENTS",
+                    "EXCEPTIONS", "REL_CALENDAR_EXCEPTION", "ACTIONS", "ACTION_LISTS", "REL_CALENDAR_ACTION", "REL_CALENDAR_ACTION_LIST",
+                    "REL_EXCEPTION_ACTION", "REL_EXCEPTION_ACTION_LIST", "REL_LIST_ACTION", "FUNCTIONS", "SIA_EVENTS",
                     "CS_SIA_EVENT", "SYNC_FLAG", "SYNC_STAMP", "EVENT_LOG", "AreasUserGroups", "FiltersUserGroups",
                     "UsersUsersGroups", "AreasRASA_ARVIEW", "AreasRASA_ARCTRL" })
                     Assert.Equal(0, TempDatabase.Scalar(provider, "SELECT COUNT(*) FROM " + table));

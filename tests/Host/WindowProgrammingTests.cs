@@ -5,8 +5,6 @@ using System.Drawing.Design;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DL500.Api;
-using DL500.Tests.Database;
 using DL500GUI;
 using DL500GUI.Reflection;
 using Xunit;
@@ -21,36 +19,17 @@ namespace DL500.Tests.Host
     /// handlers (toolstrip buttons, context menu handlers, the property grid's change event) and
     /// the results are read back from the database.
     /// </summary>
-    public class WindowProgrammingTests : IDisposable
+    public class WindowProgrammingTests : WindowTest
     {
-        private readonly IDL500Api api = new DL500GUI.Api.DL500Api();
-        private readonly TempDatabase database = new TempDatabase();
-        private readonly IDBEditor editor;
-        private readonly Form window;
         private readonly TreeViewMS tree;
-        private readonly Queue<Action<Form>> answers = new Queue<Action<Form>>();
-        private readonly List<string> unexpected = new List<string>();
-        private readonly Timer dialogs = new Timer { Interval = 100 };
 
         public WindowProgrammingTests()
         {
-            api.CreateSystem(database.Path, null, 1, "first");
-            editor = api.OpenSystem(database.Path, null, 1);
-            window = (Form)editor;
-            dialogs.Tick += AnswerDialogs;
-            dialogs.Start();
-            // Shown as ShowEditor shows it, but not modal: the tree only selects with a handle.
-            window.Show();
+            // Shown, not modal: the tree only selects with a handle.
+            Show();
             tree = Controls(window).OfType<TreeViewMS>().Single();
             ToolStripItem newButton = Controls(tree.Parent.Parent).OfType<ToolStrip>().SelectMany(strip => strip.Items.Cast<ToolStripItem>()).Single(item => item.Name == GlobalData.addNewRecBtnName);
             newButton.PerformClick();
-        }
-
-        public void Dispose()
-        {
-            dialogs.Dispose();
-            editor.Close();
-            database.Dispose();
         }
 
         [Fact]
@@ -220,19 +199,7 @@ namespace DL500.Tests.Host
 
         private TreeNode Node(params string[] path)
         {
-            TreeNode node = tree.Nodes[0];
-            foreach (string text in path)
-                node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == text);
-            return node;
-        }
-
-        /// <summary>
-        /// Runs a context menu handler of the window, as a click on its menu item does.
-        /// </summary>
-        private void Popup(string handler)
-        {
-            window.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
-            Application.DoEvents();
+            return Node(tree, path);
         }
 
         /// <summary>
@@ -286,53 +253,11 @@ namespace DL500.Tests.Host
         }
 
         /// <summary>
-        /// Answers the next dialog the window opens, which must be a T.
+        /// Every form the window opens.
         /// </summary>
-        private void Answer<T>(Action<T> answer) where T : Form
+        protected override IEnumerable<Form> Dialogs()
         {
-            answers.Enqueue(form =>
-            {
-                Assert.IsType<T>(form);
-                answer((T)form);
-            });
-        }
-
-        /// <summary>
-        /// Answers the next message box with the given button (mono's message box names its buttons
-        /// after their results).
-        /// </summary>
-        private void AnswerBox(DialogResult result)
-        {
-            answers.Enqueue(form => Controls(form).OfType<Button>().Single(button => button.Text.Replace("&", "") == result.ToString()).PerformClick());
-        }
-
-        private void AssertDialogsAnswered()
-        {
-            Assert.Empty(unexpected);
-            Assert.Empty(answers);
-        }
-
-        /// <summary>
-        /// Answers the dialogs the window opens in the queued order; any other box is noted by its
-        /// text (mono's message box keeps it in msgbox_text) and closed.
-        /// </summary>
-        private void AnswerDialogs(object sender, EventArgs e)
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form != window && form.Visible).ToArray())
-            {
-                try
-                {
-                    if (answers.Count == 0)
-                        throw new InvalidOperationException("unexpected");
-                    answers.Dequeue()(form);
-                }
-                catch (Exception ex)
-                {
-                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    unexpected.Add(form.Text + ": " + (text != null ? text.GetValue(form) : "") + " (" + ex.Message + ")");
-                    form.Close();
-                }
-            }
+            return Application.OpenForms.Cast<Form>().Where(form => form != window && form.Visible);
         }
     }
 }

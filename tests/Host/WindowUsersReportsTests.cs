@@ -4,10 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DL500.Api;
-using DL500.Tests.Database;
 using DL500GUI;
 using Xunit;
+using static DL500.Tests.GUI.DialogTestHelp;
 using static DL500.Tests.Host.HostJobTests;
 
 namespace DL500.Tests.Host
@@ -17,33 +16,19 @@ namespace DL500.Tests.Host
     /// through the real DL500Api on a database in the temp folder and driven through its own menu
     /// items and handlers; the dialogs they open are answered as a user would answer them.
     /// </summary>
-    public class WindowUsersReportsTests : IDisposable
+    public class WindowUsersReportsTests : WindowTest
     {
-        private readonly IDL500Api api = new DL500GUI.Api.DL500Api();
-        private readonly TempDatabase database = new TempDatabase();
-        private readonly IDBEditor editor;
-        private readonly Form window;
-        private readonly Queue<Action<Form>> answers = new Queue<Action<Form>>();
-        private readonly List<string> unexpected = new List<string>();
-        private readonly Timer dialogs = new Timer { Interval = 100 };
         private readonly List<string> files = new List<string>();
 
         public WindowUsersReportsTests()
         {
-            api.CreateSystem(database.Path, null, 1, "first");
-            editor = api.OpenSystem(database.Path, null, 1);
             editor.CreatePanel();
-            window = (Form)editor;
-            dialogs.Tick += AnswerDialogs;
-            dialogs.Start();
-            window.Show();
+            Show();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            dialogs.Stop();
-            editor.Close();
-            database.Dispose();
+            base.Dispose();
             foreach (string file in files)
                 File.Delete(file);
         }
@@ -310,6 +295,33 @@ namespace DL500.Tests.Host
             Assert.Empty(unexpected);
         }
 
+        [Fact]
+        public void SchedulerWeekViewShowsTheActionOfAnActiveCalendarOnItsWeekday()
+        {
+            TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+            tree.SelectedNode = Node(tree, "Calendar", "Calendars");
+            Answer<AddNewRecord>(form => Find<Button>(form, "okBtn").PerformClick());
+            Popup("popup_New");
+            Sql("UPDATE CALENDARS SET ACTIVE = 1");
+            Sql("INSERT INTO ACTIONS (ID_PANEL, ID_INDEX, ACTION_NAME, ACTIVATION, START_TIME) SELECT ID_PANEL, 1, 'Open', 1, 570 FROM PANELS");
+            // On Wednesdays, the third day of the week.
+            Sql("INSERT INTO REL_CALENDAR_ACTION (ID_CALENDAR, WEEKDAY, ID_ACTION) SELECT ID_CALENDAR, 3, ID_ACTION FROM CALENDARS, ACTIONS");
+            tree.SelectedNode = Node(tree, "Calendar", "Calendars").Nodes[0];
+            string shown = null;
+            Answer<SchedulerForm>(form =>
+            {
+                DataGridView days = Controls(form).OfType<DataGridView>().Single();
+                shown = string.Join(";", days.Rows.Cast<DataGridViewRow>().Skip(1).SelectMany(row => row.Cells.Cast<DataGridViewCell>())
+                    .Where(cell => Convert.ToString(cell.Value).Length > 0).Select(cell => cell.RowIndex + "," + cell.ColumnIndex + " " + cell.Value));
+                form.Close();
+            });
+
+            Popup("popup_SchedulerView");
+
+            Assert.Equal("10,2 09:30 Open", shown);
+            Assert.Empty(unexpected);
+        }
+
         /// <summary>
         /// Three events of the panel: two in 2020 and one in 2021, in areas 1 and 2, from user 1.
         /// </summary>
@@ -343,14 +355,6 @@ namespace DL500.Tests.Host
             catch (System.ComponentModel.Win32Exception)
             {
             }
-        }
-
-        private static TreeNode Node(TreeView tree, params string[] path)
-        {
-            TreeNode node = tree.Nodes[0];
-            foreach (string text in path)
-                node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == text);
-            return node;
         }
 
         /// <summary>
@@ -439,15 +443,6 @@ namespace DL500.Tests.Host
         }
 
         /// <summary>
-        /// Runs a context menu handler of the window, as a click on its menu item does.
-        /// </summary>
-        private void Popup(string handler)
-        {
-            window.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
-            Application.DoEvents();
-        }
-
-        /// <summary>
         /// A file name in the temp folder, deleted at the end.
         /// </summary>
         private string Temp(string extension)
@@ -455,35 +450,6 @@ namespace DL500.Tests.Host
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
             files.Add(file);
             return file;
-        }
-
-        private static T Find<T>(Control form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
-        }
-
-        /// <summary>
-        /// Answers the next dialog the window opens, which must be a T.
-        /// </summary>
-        private void Answer<T>(Action<T> answer) where T : Form
-        {
-            answers.Enqueue(form =>
-            {
-                Assert.IsType<T>(form);
-                answer((T)form);
-            });
-        }
-
-        /// <summary>
-        /// Answers the next message box with the given button.
-        /// </summary>
-        private void AnswerBox(DialogResult result)
-        {
-            answers.Enqueue(form =>
-            {
-                Assert.NotNull(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance));
-                form.DialogResult = result;
-            });
         }
 
         /// <summary>
@@ -505,26 +471,11 @@ namespace DL500.Tests.Host
         }
 
         /// <summary>
-        /// Answers the dialog on top in the queued order; any other dialog is noted by its text and
-        /// closed.
+        /// The dialog on top, if any.
         /// </summary>
-        private void AnswerDialogs(object sender, EventArgs e)
+        protected override IEnumerable<Form> Dialogs()
         {
-            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(open => open.Modal && open.Visible && !(open is SplashForm));
-            if (form == null)
-                return;
-            try
-            {
-                if (answers.Count == 0)
-                    throw new InvalidOperationException("unexpected");
-                answers.Dequeue()(form);
-            }
-            catch (Exception error)
-            {
-                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                unexpected.Add(string.Format("{0} {1}: {2}", form.Text, text != null ? text.GetValue(form) : "", error.Message));
-                form.Close();
-            }
+            return Application.OpenForms.Cast<Form>().Where(open => open.Modal && open.Visible && !(open is SplashForm)).Reverse().Take(1);
         }
 
         private object Sql(string sql)
