@@ -432,10 +432,12 @@ namespace DL500GUI
 
             public override object GetValue(object component)
                 {
-                if (pSpec.Value is Enum)
+                if (pSpec.Value is int && PropertyType.IsEnum)
                     {
-                    // Enum values are shown to the grid as their int value.
-                    return (int)pSpec.Value;
+                    // Enum values are kept as their int value and shown to the grid as the enum,
+                    // because mono's grid reads the value back after setting it and raises the
+                    // change only when it equals the enum it set.
+                    return Enum.ToObject(PropertyType, pSpec.Value);
                     }
                 else
                     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DL500GUI;
 using DL500GUI.Reflection;
@@ -50,6 +49,20 @@ namespace DL500.Tests.Host
             AssertDialogsAnswered();
             Assert.Equal("Boss", Sql(database, "SELECT UGA_NAME FROM USER_GROUPS WHERE ID_INDEX = 2"));
             Assert.Equal("2. Boss", tree.SelectedNode.Text);
+        }
+
+        [Fact]
+        public void AMonthChosenInTheGridIsStoredAndShownAgain()
+        {
+            tree.SelectedNode = tree.Nodes[0];
+
+            Edit("SYSM_DST1_MTH", Enum.ToObject(GridItem("SYSM_DST1_MTH").PropertyDescriptor.PropertyType, 5));
+
+            tree.SelectedNode = Node("Zones");
+            tree.SelectedNode = tree.Nodes[0];
+            AssertDialogsAnswered();
+            Assert.Equal(5, Sql(database, "SELECT SYSM_DST1_MTH FROM PANELS"));
+            Assert.Equal(5, Convert.ToInt32(GridItem("SYSM_DST1_MTH").Value));
         }
 
         [Theory]
@@ -203,16 +216,21 @@ namespace DL500.Tests.Host
         }
 
         /// <summary>
-        /// Types a value into the grid of the selected device, as a user does: the grid stores it
-        /// in the property and raises its change event.
+        /// Types a value into the grid of the selected device, as a user does.
         /// </summary>
         private void Edit(string property, object value)
         {
-            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
-            GridItem item = GridItem(property);
-            object old = item.Value;
-            item.PropertyDescriptor.SetValue(grid.SelectedObject, value);
-            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new PropertyValueChangedEventArgs(item, old) });
+            Edit(GridItem(property), value);
+        }
+
+        /// <summary>
+        /// Stores a value typed or chosen in a grid item as the grid does: mono's grid entry sets
+        /// the property, reads it back and raises the grid's change event if it then equals the
+        /// value set.
+        /// </summary>
+        internal static void Edit(GridItem item, object value)
+        {
+            item.GetType().GetMethod("SetValue").Invoke(item, new[] { value, null });
             Application.DoEvents();
         }
 
@@ -233,7 +251,7 @@ namespace DL500.Tests.Host
             return GridItems(Root(grid)).Single(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == property);
         }
 
-        private static GridItem Root(PropertyGrid grid)
+        internal static GridItem Root(PropertyGrid grid)
         {
             GridItem root = grid.SelectedGridItem;
             while (root.Parent != null)
@@ -241,7 +259,7 @@ namespace DL500.Tests.Host
             return root;
         }
 
-        private static IEnumerable<GridItem> GridItems(GridItem parent)
+        internal static IEnumerable<GridItem> GridItems(GridItem parent)
         {
             foreach (GridItem item in parent.GridItems)
             {
