@@ -66,6 +66,21 @@ namespace DL500.Tests.Host
         }
 
         [Theory]
+        [InlineData("UGA_NAME", "")]
+        [InlineData("UGA_NAME", "A user group name of 44 characters, over 32.")]
+        [InlineData("UGN_DOORACCESS", 2)]
+        public void AValueOutsideItsBoundsIsNotStored(string property, object value)
+        {
+            tree.SelectedNode = Node("User groups", "2. Master");
+
+            Edit(property, value);
+
+            AssertDialogsAnswered();
+            Assert.Equal("Master 0", Sql(database, "SELECT UGA_NAME || ' ' || UGN_DOORACCESS FROM USER_GROUPS WHERE ID_INDEX = 2"));
+            Assert.StartsWith("Valid range: 0 - 1", GridItem("UGN_DOORACCESS").PropertyDescriptor.Description);
+        }
+
+        [Theory]
         [InlineData("firstRadio", 0, 0, "1")]
         [InlineData("posRadio", 5, 5, "5")]
         [InlineData("rangeRadio", 3, 6, "3,4,5,6")]

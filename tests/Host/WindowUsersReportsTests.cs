@@ -107,6 +107,28 @@ namespace DL500.Tests.Host
             Assert.Empty(unexpected);
         }
 
+        [Fact]
+        public void PinTypedInTheGridIsStoredEncryptedAndRefusedToASecondUser()
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 3);
+            string[] pins = Pins();
+            string pin = Enumerable.Range(1000, 3).Select(number => number.ToString()).First(free => !pins.Contains(free));
+            AnswerBox(DialogResult.OK);
+
+            foreach (int user in new[] { 1, 2 })
+            {
+                users.SelectedIndices.Clear();
+                users.SelectedIndices.Add(user);
+                PropertyGrid grid = Controls(window).OfType<PropertyGrid>().Single(shown => shown.Text == "UserDev");
+                WindowProgrammingTests.Edit(WindowProgrammingTests.GridItems(WindowProgrammingTests.Root(grid)).Single(item => ((PropBag.PropertySpecDescriptor)item.PropertyDescriptor).GetPropId == "USER_PIN"), pin);
+            }
+
+            Assert.Equal(new[] { pin, pins[1] }, Pins());
+            Assert.Empty(answers);
+            Assert.Empty(unexpected);
+        }
+
         [Theory]
         [InlineData("3", "", "", "", "3,4")]
         [InlineData("", "2", "", "", "1,2")]
