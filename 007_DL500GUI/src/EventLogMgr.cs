@@ -406,6 +406,7 @@ namespace DL500GUI
             eventId.Name = "eventId";
             eventId.AutoSize = false;
             eventId.Width = 60;
+            eventId.Control.MinimumSize = new Size(60, 0);
             eventId.ToolTipText = CultureResources.GetString("s_selEvSrcIndex");
             eventId.MaxLength = 3;
             eventId.KeyPress += eventId_KeyPress;
@@ -417,6 +418,7 @@ namespace DL500GUI
             areaId.MaxLength = 1;
             areaId.AutoSize = false;
             areaId.Width = 30;
+            areaId.Control.MinimumSize = new Size(30, 0);
             areaId.KeyPress += eventId_KeyPress;
             areaId.TextChanged += eventId_TextChanged;
 

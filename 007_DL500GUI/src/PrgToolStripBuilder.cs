@@ -75,6 +75,7 @@ namespace DL500GUI
             this.filterBox.ToolTipText = CultureResources.GetString("FILTER_NAME");
             this.filterBox.TextChanged += new EventHandler(filterBox_TextChanged);
             this.filterBox.MaxLength = 100;
+            this.filterBox.Control.MinimumSize = new Size(100, 0);
             toolStrip.Items.Add(this.separator);
             toolStrip.Items.Add(this.filterText);
             toolStrip.Items.Add(this.filterBox); 

@@ -80,6 +80,7 @@ namespace DL500GUI
             //Start index
             mStartIndex = new ToolStripTextBox();
             mStartIndex.Size = new Size(40, 25);
+            mStartIndex.Control.MinimumSize = new Size(40, 0);
             mStartIndex.MaxLength = 3;
             mStartIndex.Tag = "panelusers.ID_INDEX >= {0}";        
             mStartIndex.KeyPress += new KeyPressEventHandler(mStartIndex_KeyPress);
@@ -93,6 +94,7 @@ namespace DL500GUI
             //End Index
             mEndIndex = new ToolStripTextBox();
             mEndIndex.Size = new Size(40, 25);
+            mEndIndex.Control.MinimumSize = new Size(40, 0);
             mEndIndex.MaxLength = 3;
             mEndIndex.KeyPress += new KeyPressEventHandler(mStartIndex_KeyPress);
             mEndIndex.TextChanged += new EventHandler(TextChanged);
@@ -109,11 +111,13 @@ namespace DL500GUI
 
             mName = new ToolStripTextBox();
             mName.Size = new Size(80, 25);
+            mName.Control.MinimumSize = new Size(80, 0);
 			mName.MaxLength = 16;
             toolStrip.Items.Add(mName);
             mName.Tag = "(panelusers.USER_NAME LIKE '{0}')";
             //check list
             mCheckList = new ToolStripCheckList();
+            mCheckList.MinimumSize = mCheckList.Size;
             ToolStripControlHost host = new ToolStripControlHost(mCheckList);
             mCheckList.Tag = "Id_paneluser  in (select distinct Id_paneluser from usersUsersGroups where Id_user_group in ({0}))";
 

@@ -16,7 +16,7 @@ namespace DL500.Tests.Host
     /// through the real DL500Api on a database in the temp folder and driven through its own menu
     /// items and handlers; the dialogs they open are answered as a user would answer them.
     /// </summary>
-    public class WindowUsersReportsTests : WindowTest
+    public partial class WindowUsersReportsTests : WindowTest
     {
         private readonly List<string> files = new List<string>();
 
