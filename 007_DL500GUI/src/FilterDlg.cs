@@ -263,6 +263,12 @@ namespace DL500GUI
 					int? source = open ? SelectedValue(sourceBoxes[i]) : null;
 					bool used = source.HasValue;
 					bool hasObject = used && Array.IndexOf(sourcesWithoutObject, source.Value) < 0;
+					// Mono's NumericUpDown may leave a typed number out of Value: the number the field shows is stored.
+					decimal shown;
+					if (hasObject && decimal.TryParse(objectBoxes[i].Text, out shown))
+					{
+						objectBoxes[i].Value = Math.Max(0, Math.Min(ushort.MaxValue, shown));
+					}
 					AddParameter("@S" + n, source);
 					AddParameter("@E" + n, used ? SelectedValue(eventBoxes[i]) : null);
 					AddParameter("@O" + n, hasObject ? (int)objectBoxes[i].Value : 0);

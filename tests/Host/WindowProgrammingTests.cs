@@ -142,7 +142,7 @@ namespace DL500.Tests.Host
             {
                 ComboBox source = Controls(form).OfType<ComboBox>().First();
                 source.SelectedIndex = source.FindStringExact(Enum.GetName(((SystemExplorer)window).mCurrentTypeMaker.GetDefType("FilterEventSources"), 1));
-                Controls(form).OfType<NumericUpDown>().First().Value = 3;
+                Controls(form).OfType<NumericUpDown>().First().Text = "3";
                 Click(form, "okBtn");
             });
 
