@@ -528,7 +528,14 @@ namespace DL500GUI
                             string saveRes = SaveReportAs(mDeleteEvents);
                             if (saveRes != null)
                             {
-                                System.Diagnostics.Process.Start(saveRes);
+                                // No program may open the report; it stays written all the same.
+                                try
+                                {
+                                    System.Diagnostics.Process.Start(saveRes);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
                         DeleteEvents(date);
@@ -1057,7 +1064,14 @@ namespace DL500GUI
             string saveRes = SaveReportAs(mEventLogList);
             if (saveRes != null)
             {
-                System.Diagnostics.Process.Start(saveRes);
+                // No program may open the report; it stays written all the same.
+                try
+                {
+                    System.Diagnostics.Process.Start(saveRes);
+                }
+                catch
+                {
+                }
             }
         }
 

@@ -145,7 +145,14 @@ namespace DL500GUI
                         writer.Close();
                     }
 
-                    Process.Start( filePath );
+                    // No program may open the report; it stays written all the same.
+                    try
+                    {
+                        Process.Start( filePath );
+                    }
+                    catch
+                    {
+                    }
                 }
             }
         }

@@ -860,7 +860,14 @@ namespace DL500GUI
                             string reportFilePath = CreateReport();
                             if (reportFilePath != null)
                             {
-                                System.Diagnostics.Process.Start(reportFilePath);
+                                // No program may open the report; it stays written all the same.
+                                try
+                                {
+                                    System.Diagnostics.Process.Start(reportFilePath);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
                         return true;

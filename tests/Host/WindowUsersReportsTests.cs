@@ -250,7 +250,7 @@ namespace DL500.Tests.Host
             string file = Temp(extension);
             AnswerFile(file);
 
-            Opening(() => Click(log, "cmiReport"));
+            Click(log, "cmiReport");
 
             string report = File.ReadAllText(file);
             Assert.Contains(line, report);
@@ -282,7 +282,7 @@ namespace DL500.Tests.Host
             string file = Temp(".html");
             AnswerFile(file);
 
-            Opening(() => Click(users, "cmiReport"));
+            Click(users, "cmiReport");
 
             string report = File.ReadAllText(file);
             Assert.Contains("Installer", report);
@@ -362,21 +362,6 @@ namespace DL500.Tests.Host
         {
             return string.Join(",", Enumerable.Range(0, log.VirtualListSize).Select(i => log.Items[i]).Select(item =>
                 DateTime.Parse(item.Text).ToString("yyyy-MM-dd") + " " + item.SubItems[2].Text + " " + item.SubItems[1].Text));
-        }
-
-        /// <summary>
-        /// Runs a job that ends by opening the written report with the program the system has for
-        /// it; the test machine has none, which mono reports as a Win32Exception.
-        /// </summary>
-        private static void Opening(Action job)
-        {
-            try
-            {
-                job();
-            }
-            catch (System.ComponentModel.Win32Exception)
-            {
-            }
         }
 
         /// <summary>
