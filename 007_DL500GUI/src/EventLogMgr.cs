@@ -1116,7 +1116,7 @@ namespace DL500GUI
             
             if (mListView.Items.Count > 0)
             {
-                foreach (int index in mListView.SelectedIndices)
+                foreach (int index in new ArrayList(mListView.SelectedIndices))
                 {
                     mListView.Items[index].Selected = false;
                 }

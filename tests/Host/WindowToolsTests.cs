@@ -7,7 +7,8 @@ using static DL500.Tests.Host.HostJobTests;
 namespace DL500.Tests.Host
 {
     /// <summary>
-    /// The tool strips of the left-hand pages as mono lays them out.
+    /// The tool strips of the left-hand pages as mono lays them out, and the event log's filter
+    /// with an event selected.
     /// </summary>
     public partial class WindowUsersReportsTests
     {
@@ -27,6 +28,19 @@ namespace DL500.Tests.Host
             Assert.Equal(2, groups.Items.Count);
             Assert.InRange(groups.ClientSize.Height, 2 * groups.ItemHeight, 1000);
             selector.HideDropDown();
+        }
+
+        [Fact]
+        public void EventLogFilterWithAnEventSelectedSelectsTheFirstShownEvent()
+        {
+            AddEvents();
+            ListView log = Page<ListView>("eventLog");
+            log.SelectedIndices.Add(1);
+
+            Button(Controls(log.Parent.Parent).OfType<ToolStrip>().Single(), "C+F").PerformClick();
+
+            Assert.Equal(new[] { 0 }, log.SelectedIndices.Cast<int>());
+            Assert.Empty(unexpected);
         }
     }
 }
