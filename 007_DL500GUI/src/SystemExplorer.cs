@@ -224,6 +224,7 @@ namespace DL500GUI
                 // On failure the panel is unregistered from the active system and its database
                 // record removed, and -1 is returned as the "no panel" result, the same value
                 // CreateDummyPanel gives when no slot is free.
+                ctl.Disconnect(panelIndex);
                 ctl.RemovePanel(panelIndex);
                 // Setting this flag makes the finally block skip the disconnect and view refresh,
                 // since the panel no longer exists.

@@ -104,7 +104,7 @@ namespace DL500.Tests.Online
             }
         }
 
-        private object Dial()
+        internal object Dial()
         {
             Close();
             var dialled = Panel.Dial();

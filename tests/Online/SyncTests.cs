@@ -23,7 +23,7 @@ namespace DL500.Tests.Online
     /// </summary>
     public class SyncTests
     {
-        private const string NewPanel = "<panel serial='0000000ABCDE'/>";
+        internal const string NewPanel = "<panel serial='0000000ABCDE'/>";
         private const string PanelWithEvents = "<panel serial='0000000ABCDE'>"
             + "<event><p>timeStamp#0=l:1000</p><p>unique_id#0=i:7</p><p>logType#0=i:1</p><p>event_ID#0=i:40</p><p>event_source#0=i:1</p>"
             + "<p>source_ID#0=i:3</p><p>event_text#0=s:Zone%203</p><p>Area#0=i:1</p></event>"
