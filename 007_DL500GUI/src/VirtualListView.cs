@@ -467,6 +467,11 @@ namespace DL500GUI
                             mCashItem = e.Item;
                             mCashItemIndex = e.ItemIndex;
                         }
+                        else
+                        {
+                            // The key is gone (a transfer rewrites the rows): a blank row until the list is refreshed.
+                            e.Item = new ListViewItem(new string[] { "", "" });
+                        }
                     }
                 }
             }

@@ -391,7 +391,7 @@ namespace DL500.Tests.Host
         /// <summary>
         /// The numbers of the users the list shows, as it shows them.
         /// </summary>
-        private static string Shown(ListView list)
+        internal static string Shown(ListView list)
         {
             return string.Join(",", Enumerable.Range(0, list.VirtualListSize).Select(i => list.Items[i].Text));
         }
@@ -431,7 +431,7 @@ namespace DL500.Tests.Host
         /// <summary>
         /// Opens the list's context menu and clicks the item of the given action.
         /// </summary>
-        private static void Click(ListView list, string action)
+        internal static void Click(ListView list, string action)
         {
             Assert.Contains(action, Enabled(list));
             list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(entry => (string)entry.Tag == action).PerformClick();

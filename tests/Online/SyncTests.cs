@@ -179,7 +179,7 @@ namespace DL500.Tests.Online
             });
         }
 
-        private static string AddUser(string state)
+        internal static string AddUser(string state)
         {
             XElement root = XElement.Parse(state);
             root.Add(new XElement("block", new XAttribute("kind", 16), new XElement("record", new XAttribute("index", 2), new XAttribute("stamp", 500),
