@@ -176,6 +176,8 @@ namespace DL500.Tests.Online
                 string user = Record(system.Panel.State, 16, 2);
                 Assert.Contains("name#0=s:Berta", user);
                 Assert.Contains("userPIN#0=s:5678", user);
+                // The installer, stored by the upload with a zero-length PIN, gets none.
+                Assert.Contains("userPIN#0=s:", Record(system.Panel.State, 16, 1).Split(' '));
             });
         }
 

@@ -374,8 +374,9 @@ WHERE
 			return message =>
 			{
 				var blob = new byte[16];
-				// A user without a PIN (user 1 of a template) gets an empty one, as AssignText gives.
-				if (reader.IsDBNull(columnIndex))
+				// A user without a PIN (user 1 of a template, or a zero-length one as a users upload
+				// stores when the panel sent none) gets an empty one, as AssignText gives.
+				if (reader.IsDBNull(columnIndex) || reader.GetBytes(columnIndex, 0, null, 0, 0) == 0)
 				{
 					message.SetProperty(propertyName, 0, string.Empty);
 					return;
