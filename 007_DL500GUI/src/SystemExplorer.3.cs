@@ -412,7 +412,6 @@ namespace DL500GUI
 
         void popup_ViewUserReport(object s, EventArgs e) 
         {
-            TreeViewMS activeViewTree = GetActiveTree();
             DateTime actualDateTime = DateTime.Now;
             string actualPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             TMenuNodeData nodeData = GetActiveTree().SelectedNode.Tag as TMenuNodeData;
@@ -437,7 +436,11 @@ namespace DL500GUI
                 // actualDateTime is the same time used in the file name, so the report header and
                 // the file name agree.
                 ReportBuilder reportBuilder = new ReportBuilder(mCurrentOperatorName, actualDateTime.ToString(), this);
-                reportBuilder.BuildReport(activeViewTree.Nodes, saveDialog.FileName, CultureResources.GetString("USERS_NAME"), true);
+                // The users are not in the programming tree: the panel's are built as the users
+                // tree defines them, under the selected panel's key.
+                TreeNode users = new TreeNode();
+                mTreeBulder.BuildTree(users.Nodes, nodeData.devKeyValue.Value, nodeData.sortFieldValue, GetSelectedCBPanelData().DBVersion, TabPageType.userTree.ToString());
+                reportBuilder.BuildReport(users.Nodes, saveDialog.FileName, CultureResources.GetString("USERS_NAME"), true);
             }
         }
 

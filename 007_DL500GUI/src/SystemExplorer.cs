@@ -256,6 +256,17 @@ namespace DL500GUI
 
         public void ConvertPanelToVersion(int panelIndex, string firmwareVer)
         {
+            // A firmware that the model's definitions cannot load is refused to the caller before
+            // anything changes.
+            string model = GetSelectedCBPanelData().Model.ToString();
+            try
+            {
+                DL500.Utilities.Configuration.PanelModelData.ValueOf(model).GetEntitiesDefinition(firmwareVer);
+            }
+            catch (Exception)
+            {
+                throw new NotSupportedPanelException(model, firmwareVer);
+            }
             // Stays empty until the backup file path is known; the ProgressDialogException handler
             // restores from it only when it has been set.
             String filePath = "";

@@ -49,6 +49,7 @@ namespace DL500GUI
             // 
             resources.ApplyResources(this.splitContainer1, "splitContainer1");
             this.splitContainer1.Name = "splitContainer1";
+            this.splitContainer1.SplitterDistance = 360;
             // 
             // splitContainer1.Panel1
             // 

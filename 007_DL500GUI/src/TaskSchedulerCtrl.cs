@@ -310,20 +310,25 @@ namespace DL500GUI
         {
             if (selectedMode == TaskSchedulMode.Week)
             {
+                // A value is set only when it changes: setting one repaints the cell, which formats
+                // it again, so under mono the window would never finish painting.
                 if (e.RowIndex > 0)
                 {
                     // Row r shows hour r - 1: row 1 is "00:00", row 24 is "23:00".
                     string message = string.Format("{0:00}:00", e.RowIndex - 1);
-                    dataGridView1.Rows[e.RowIndex].HeaderCell.Value = message;
+                    if (!message.Equals(dataGridView1.Rows[e.RowIndex].HeaderCell.Value))
+                        dataGridView1.Rows[e.RowIndex].HeaderCell.Value = message;
                 }
                 else
                 {
-                    dataGridView1.Rows[e.RowIndex].HeaderCell.Value = "[hh:mm]";
+                    if (!"[hh:mm]".Equals(dataGridView1.Rows[e.RowIndex].HeaderCell.Value))
+                        dataGridView1.Rows[e.RowIndex].HeaderCell.Value = "[hh:mm]";
 
                     // The column index is the offset from Monday, so column 3 shows
                     // firstDayOnWeekView plus 3 days.
                     int day = (firstDayOnWeekView.AddDays(e.ColumnIndex)).Day;
-                    dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = day.ToString();
+                    if (!day.ToString().Equals(dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value))
+                        dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = day.ToString();
                 }
 
             }

@@ -409,8 +409,6 @@ namespace DL500GUI
             // 
             // UISelectRelatedItems
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
-            this.ClientSize = new System.Drawing.Size(783, 441);
             this.Margin = new System.Windows.Forms.Padding(5);
             this.Name = "UISelectRelatedItems";
             this.Load += new System.EventHandler(this.UISelectRelatedItems_Load);

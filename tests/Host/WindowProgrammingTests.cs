@@ -167,6 +167,29 @@ namespace DL500.Tests.Host
             Assert.Equal("BulletUnsync", Mark(Node("Condition filters").Nodes[0]));
         }
 
+        [Fact]
+        public void ActionsSelectorOfACalendarShowsItsButtonsAtTheirSize()
+        {
+            tree.SelectedNode = Node("Calendar", "Calendars");
+            Answer<AddNewRecord>(form => Click(form, "okBtn"));
+            Popup("popup_New");
+            tree.SelectedNode = Node("Calendar", "Calendars").Nodes[0];
+            string buttons = null;
+            Answer<UISelectRelatedItems>(form =>
+            {
+                buttons = string.Join(" ", new[] { "ok", "cancel" }.Select(name => Find<Button>(form, name)).Select(button => button.Text + " " + button.Size));
+                Click(form, "cancel");
+            });
+            // Every weekday's selector shows as Monday's in the grid; the first is opened.
+            GridItem item = GridItems(Root(Controls(window).OfType<PropertyGrid>().First())).First(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == "MonActions");
+
+            ((UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor))).EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value);
+
+            // Mono draws a button's text only where it fits: scaled down to 66 x 20, they showed none.
+            Assert.Equal("OK {Width=75, Height=23} Cancel {Width=75, Height=23}", buttons);
+            AssertDialogsAnswered();
+        }
+
         [Theory]
         [InlineData(2, 1, "1 1 1234 1 2 3 4;2 1 1234 1 2 3 4")]
         [InlineData(1, 2, "1 1 1234 1 2 3 4")]

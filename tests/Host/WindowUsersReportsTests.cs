@@ -181,6 +181,8 @@ namespace DL500.Tests.Host
             string file = Temp(".html");
             Answer<CompareTemplatesDialog>(form =>
             {
+                // Mono draws a label's text only where its line fits.
+                Assert.All(Controls(form).OfType<Label>(), label => Assert.InRange(TextRenderer.MeasureText(label.Text, label.Font).Height, 1, label.Height));
                 Find<ComboBox>(form, "comboBoxRight").SelectedIndex = 2;
                 form.BeginInvoke(new MethodInvoker(Find<Button>(form, "buttonCompare").PerformClick));
             });
@@ -274,15 +276,24 @@ namespace DL500.Tests.Host
             Assert.Empty(unexpected);
         }
 
-        [Fact]
-        public void UsersReportListsTheUsers()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void UsersReportListsTheUsers(bool ofThePanel)
         {
             ListView users = Page<ListView>("userTree");
             AddUsers(users, 2, 2);
             string file = Temp(".html");
             AnswerFile(file);
 
-            Click(users, "cmiReport");
+            if (ofThePanel)
+            {
+                TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+                tree.SelectedNode = tree.Nodes[0];
+                Popup("popup_ViewUserReport");
+            }
+            else
+                Click(users, "cmiReport");
 
             string report = File.ReadAllText(file);
             Assert.Contains("Installer", report);
@@ -299,9 +310,11 @@ namespace DL500.Tests.Host
             Popup("popup_New");
             tree.SelectedNode = Node(tree, "Calendar", "Calendars").Nodes[0];
             string week = null, month = null;
+            int grid = 0;
             Answer<SchedulerForm>(form =>
             {
                 DataGridView days = Controls(form).OfType<DataGridView>().Single();
+                grid = days.Height * 100 / form.ClientSize.Height;
                 week = Days(days.Rows[0]);
                 ((ToolStripComboBox)Find<ToolStrip>(form, "toolStrip1").Items["periode"]).SelectedIndex = 1;
                 month = string.Join(" ", days.Rows.Cast<DataGridViewRow>().Select(Days));
@@ -314,6 +327,8 @@ namespace DL500.Tests.Host
             Assert.Equal(string.Join(",", Enumerable.Range(0, 7).Select(day => monday.AddDays(day).Day)), week);
             Assert.StartsWith("1,2", month.Trim());
             Assert.EndsWith(DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month).ToString(), month.Trim());
+            // In percent of the window: more than the half it had, the details below it the rest.
+            Assert.InRange(grid, 70, 75);
             Assert.Empty(unexpected);
         }
 
