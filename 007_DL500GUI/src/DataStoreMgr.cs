@@ -367,6 +367,10 @@ namespace DL500GUI
                                         ));
                                 }
                                 item.AllValues = extList;
+                                // The numbers of the linked items, which the selector shows chosen.
+                                item.ExtEditorData_SelectedValues = new List<int>();
+                                foreach (UIDeviceData linked in devColl)
+                                    item.ExtEditorData_SelectedValues.Add(linked.Index);
                                 propBuilder.SetPropValue(item.Id, devColl);
                             }                                                          
                         }

@@ -351,7 +351,7 @@ namespace DL500GUI
             #endregion
             #region PropertySpecDescriptor constructor
             public PropertySpecDescriptor(PropertySpec ps, PropBag pb, Attribute[] attrs)
-                : base(ps.Caption, attrs)
+                : base(ps.Id, attrs)
                 {
                 pSpec = ps;
                 propertyBag = pb;

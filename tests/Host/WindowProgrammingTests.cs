@@ -180,8 +180,7 @@ namespace DL500.Tests.Host
                 buttons = string.Join(" ", new[] { "ok", "cancel" }.Select(name => Find<Button>(form, name)).Select(button => button.Text + " " + button.Size));
                 Click(form, "cancel");
             });
-            // Every weekday's selector shows as Monday's in the grid; the first is opened.
-            GridItem item = GridItems(Root(Controls(window).OfType<PropertyGrid>().First())).First(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == "MonActions");
+            GridItem item = GridItem("MonActions");
 
             ((UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor))).EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value);
 
@@ -251,61 +250,6 @@ namespace DL500.Tests.Host
         private TreeNode Node(params string[] path)
         {
             return Node(tree, path);
-        }
-
-        /// <summary>
-        /// Types a value into the grid of the selected device, as a user does.
-        /// </summary>
-        private void Edit(string property, object value)
-        {
-            Edit(GridItem(property), value);
-        }
-
-        /// <summary>
-        /// Stores a value typed or chosen in a grid item as the grid does: mono's grid entry sets
-        /// the property, reads it back and raises the grid's change event if it then equals the
-        /// value set.
-        /// </summary>
-        internal static void Edit(GridItem item, object value)
-        {
-            item.GetType().GetMethod("SetValue").Invoke(item, new[] { value, null });
-            Application.DoEvents();
-        }
-
-        /// <summary>
-        /// Opens the editor of a property of the selected device, as its button in the grid does,
-        /// and stores what the editor gives back.
-        /// </summary>
-        private void EditWithEditor(string property)
-        {
-            GridItem item = GridItem(property);
-            UITypeEditor propertyEditor = (UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
-            Edit(property, propertyEditor.EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value));
-        }
-
-        private GridItem GridItem(string property)
-        {
-            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
-            return GridItems(Root(grid)).Single(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == property);
-        }
-
-        internal static GridItem Root(PropertyGrid grid)
-        {
-            GridItem root = grid.SelectedGridItem;
-            while (root.Parent != null)
-                root = root.Parent;
-            return root;
-        }
-
-        internal static IEnumerable<GridItem> GridItems(GridItem parent)
-        {
-            foreach (GridItem item in parent.GridItems)
-            {
-                if (item.GridItemType == GridItemType.Property)
-                    yield return item;
-                foreach (GridItem child in GridItems(item))
-                    yield return child;
-            }
         }
 
         /// <summary>

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing.Design;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DL500.Api;
 using DL500.Tests.Database;
+using DL500GUI;
 using Xunit;
+using static DL500.Tests.GUI.DialogTestHelp;
 using static DL500.Tests.Host.HostJobTests;
 
 namespace DL500.Tests.Host
@@ -102,6 +106,71 @@ namespace DL500.Tests.Host
             foreach (string text in path)
                 node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == text);
             return node;
+        }
+
+        /// <summary>
+        /// Types a value into the grid of the selected device, as a user does.
+        /// </summary>
+        protected void Edit(string property, object value)
+        {
+            Edit(GridItem(property), value);
+        }
+
+        /// <summary>
+        /// Stores a value typed or chosen in a grid item as the grid does: mono's grid entry sets
+        /// the property, reads it back and raises the grid's change event if it then equals the
+        /// value set.
+        /// </summary>
+        protected static void Edit(GridItem item, object value)
+        {
+            item.GetType().GetMethod("SetValue").Invoke(item, new[] { value, null });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Opens the editor of a property of the selected device, as its button in the grid does,
+        /// and stores what the editor gives back.
+        /// </summary>
+        protected void EditWithEditor(string property)
+        {
+            GridItem item = GridItem(property);
+            UITypeEditor propertyEditor = (UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
+            Edit(property, propertyEditor.EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value));
+        }
+
+        protected GridItem GridItem(string property)
+        {
+            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
+            return GridItems(Root(grid)).Single(entry => ((PropBag.PropertySpecDescriptor)entry.PropertyDescriptor).GetPropId == property);
+        }
+
+        protected static GridItem Root(PropertyGrid grid)
+        {
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            return root;
+        }
+
+        protected static IEnumerable<GridItem> GridItems(GridItem parent)
+        {
+            foreach (GridItem item in parent.GridItems)
+            {
+                if (item.GridItemType == GridItemType.Property)
+                    yield return item;
+                foreach (GridItem child in GridItems(item))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Selects the left-hand page of the given id, as a click on its tab does, and gives its view.
+        /// </summary>
+        protected T Page<T>(string id) where T : Control
+        {
+            TabControl tabs = Find<TabControl>(window, "treeTabControl");
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => (string)page.Tag == id);
+            return Controls(tabs.SelectedTab).OfType<T>().Single();
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace DL500.Tests.Host
                 users.SelectedIndices.Clear();
                 users.SelectedIndices.Add(user);
                 PropertyGrid grid = Controls(window).OfType<PropertyGrid>().Single(shown => shown.Text == "UserDev");
-                WindowProgrammingTests.Edit(WindowProgrammingTests.GridItems(WindowProgrammingTests.Root(grid)).Single(item => ((PropBag.PropertySpecDescriptor)item.PropertyDescriptor).GetPropId == "USER_PIN"), pin);
+                Edit(GridItems(Root(grid)).Single(item => ((PropBag.PropertySpecDescriptor)item.PropertyDescriptor).GetPropId == "USER_PIN"), pin);
             }
 
             Assert.Equal(new[] { pin, pins[1] }, Pins());
@@ -431,16 +431,6 @@ namespace DL500.Tests.Host
         private static ToolStripButton Button(ToolStrip strip, string shortcut)
         {
             return strip.Items.OfType<ToolStripButton>().Single(button => (string)button.Tag == shortcut);
-        }
-
-        /// <summary>
-        /// Selects the left-hand page of the given id, as a click on its tab does, and gives its view.
-        /// </summary>
-        private T Page<T>(string id) where T : Control
-        {
-            TabControl tabs = Find<TabControl>(window, "treeTabControl");
-            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => (string)page.Tag == id);
-            return Controls(tabs.SelectedTab).OfType<T>().Single();
         }
 
         /// <summary>

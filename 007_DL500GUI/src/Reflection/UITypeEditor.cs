@@ -559,7 +559,12 @@ namespace DL500GUI.Reflection
 
             if (uisel.ShowDialog() == DialogResult.OK)
             {
-                value = 5;
+                // The chosen items as the property holds them when read (id, index and name), so
+                // that the grid's write of the property's write SQL stores the same links.
+                DeviceDataCollection chosen = new DeviceDataCollection();
+                foreach (UISelectItems.TListItemData item in uisel.GetSelectedItems)
+                    chosen.Add(new UIDeviceData(Convert.ToInt32(item.values[1]), Convert.ToInt32(item.values[0]), item.values[2].ToString()));
+                value = chosen;
 
                 // Property ids are compared case-insensitively.
                 if (builtProp.GetPropId.Equals("AreaCtrl", StringComparison.InvariantCultureIgnoreCase))//controlled areas

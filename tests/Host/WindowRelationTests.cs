@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using DL500GUI;
+using Xunit;
+using static DL500.Tests.GUI.DialogTestHelp;
+using static DL500.Tests.Host.HostJobTests;
+
+namespace DL500.Tests.Host
+{
+    /// <summary>
+    /// The related lists and functions of the programming grid, opened through the real DL500Api
+    /// as the host example opens it: a user's groups, a calendar's and an action list's actions.
+    /// Each is edited with its editor in the grid and read back from the database.
+    /// </summary>
+    public class WindowRelationTests : WindowTest
+    {
+        public WindowRelationTests()
+        {
+            editor.CreatePanel();
+            Show();
+        }
+
+        [Fact]
+        public void AUserIsPutInTheGroupChosenInItsGridBesidesTheGroupItHas()
+        {
+            Sql(database, "INSERT INTO UsersUsersGroups (ID_PANELUSER, ID_USER_GROUP) SELECT u.ID_PANELUSER, g.ID_USER_GROUP FROM PANELUSERS u, USER_GROUPS g WHERE g.UGA_NAME = 'Installer'");
+            ListView users = Page<ListView>("userTree");
+            users.SelectedIndices.Add(0);
+            Answer<UISelectRelatedItems>(form => Choose(form, "Master"));
+
+            EditWithEditor("UserGroups");
+
+            AssertDialogsAnswered();
+            Assert.Equal("1 Installer,1 Master", Sql(database, "SELECT group_concat(u.ID_INDEX || ' ' || g.UGA_NAME) FROM UsersUsersGroups x JOIN PANELUSERS u ON u.ID_PANELUSER = x.ID_PANELUSER JOIN USER_GROUPS g ON g.ID_USER_GROUP = x.ID_USER_GROUP"));
+            Assert.Equal("1- Installer  2- Master", GridItem("UserGroups").Value.ToString().Trim());
+        }
+
+        [Theory]
+        [InlineData("Calendars", "TuActions", "Tuesday", "SELECT ID_CALENDAR || ' ' || WEEKDAY || ' ' || ID_ACTION FROM REL_CALENDAR_ACTION", "1 2 2", "2- Close")]
+        [InlineData("Calendars", "SunActionLists", "Sunday", "SELECT ID_CALENDAR || ' ' || WEEKDAY || ' ' || ID_LIST FROM REL_CALENDAR_ACTION_LIST", "1 7 1", "1- Night")]
+        [InlineData("Action lists", "Actions", "", "SELECT ID_LIST || ' ' || ID_ACTION FROM REL_LIST_ACTION", "1 2", "2- Close")]
+        public void ARelationListChosenInTheGridIsStoredUnderItsDay(string folder, string property, string day, string stored, string rows, string shown)
+        {
+            Sql(database, "INSERT INTO CALENDARS (ID_PANEL, ID_INDEX, CALENDAR_NAME, START_DAY, STOP_DAY, START_MONTH, STOP_MONTH, ACTIVE) SELECT ID_PANEL, 1, 'Week', 1, 31, 1, 12, 1 FROM PANELS");
+            Sql(database, "INSERT INTO ACTIONS (ID_PANEL, ID_INDEX, ACTION_NAME, ACTIVATION, START_TIME) SELECT ID_PANEL, 1, 'Open', 1, 570 FROM PANELS UNION ALL SELECT ID_PANEL, 2, 'Close', 1, 1080 FROM PANELS");
+            Sql(database, "INSERT INTO ACTION_LISTS (ID_PANEL, ID_INDEX, LIST_NAME, ACTIVATION) SELECT ID_PANEL, 1, 'Night', 0 FROM PANELS");
+            editor.RefreshEditor();
+            TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+            tree.SelectedNode = Node(tree, "Calendar", folder).Nodes[0];
+            Answer<UISelectRelatedItems>(form => Choose(form, shown.Substring(3)));
+
+            EditWithEditor(property);
+
+            AssertDialogsAnswered();
+            Assert.Equal(rows, Sql(database, stored));
+            Assert.Equal(day, GridItem(property).Parent.Label);
+            Assert.Equal(shown, GridItem(property).Value.ToString().Trim());
+        }
+
+        /// <summary>
+        /// Moves the item of the given name to the chosen list and clicks OK, after this answer, so
+        /// that a message box the save shows is answered too.
+        /// </summary>
+        private static void Choose(Form form, string name)
+        {
+            ListBox records = Find<ListBox>(form, "recordList");
+            records.SelectedItem = records.Items.Cast<object>().Single(item => item.ToString().EndsWith(name));
+            Click(form, "add");
+            form.BeginInvoke((MethodInvoker)(() => Click(form, "ok")));
+        }
+
+        /// <summary>
+        /// The dialog on top, if any.
+        /// </summary>
+        protected override IEnumerable<Form> Dialogs()
+        {
+            return Application.OpenForms.Cast<Form>().Where(open => open.Modal && open.Visible).Reverse().Take(1);
+        }
+    }
+}
