@@ -191,7 +191,7 @@ namespace DL500.Tests.Host
         /// <summary>
         /// The backups that a conversion writes to the documents folder.
         /// </summary>
-        private static string[] Backups()
+        internal static string[] Backups()
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             return Directory.Exists(folder) ? Directory.GetFiles(folder, "PanelTemplate*.dtl") : new string[0];

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using DL500.Utilities.Configuration;
 using DL500GUI;
 using Xunit;
 using static DL500.Tests.GUI.DialogTestHelp;
@@ -10,8 +12,9 @@ namespace DL500.Tests.Host
 {
     /// <summary>
     /// The related lists and functions of the programming grid, opened through the real DL500Api
-    /// as the host example opens it: a user's groups, a calendar's and an action list's actions.
-    /// Each is edited with its editor in the grid and read back from the database.
+    /// as the host example opens it: a user's groups, a calendar's and an action list's actions,
+    /// an action's function. Each is edited with its editor in the grid and read back from the
+    /// database.
     /// </summary>
     public class WindowRelationTests : WindowTest
     {
@@ -58,6 +61,45 @@ namespace DL500.Tests.Host
             Assert.Equal(shown, GridItem(property).Value.ToString().Trim());
         }
 
+        [Fact]
+        public void TheFunctionOfANewActionIsStoredShownAgainAndKeptByAConversion()
+        {
+            TreeViewMS tree = Page<TreeViewMS>("programmingTree");
+            tree.SelectedNode = Node(tree, "Calendar", "Actions");
+            Answer<AddNewRecord>(form => Click(form, "okBtn"));
+            Popup("popup_New");
+            tree.SelectedNode = Node(tree, "Calendar", "Actions").Nodes[0];
+            string function = null;
+            Answer<CalendarFunctionsForm>(form =>
+            {
+                ComboBox functions = Find<ComboBox>(form, "functionCombo");
+                functions.SelectedIndex = 2;
+                function = functions.Text;
+                Click(form, "okBtn");
+            });
+
+            EditWithEditor("function");
+
+            AssertDialogsAnswered();
+            Assert.Equal("1 1 2", Sql(database, "SELECT ID_RELATION || ' ' || ID_INDEX || ' ' || FUNCTION_TYPE FROM FUNCTIONS"));
+            Assert.StartsWith(function, GridItem("function").Value.ToString());
+
+            // A conversion goes through the panel's template.
+            editor.ActivateSystem(null);
+            string[] backups = Backups();
+            try
+            {
+                editor.Convert(1, PanelModelData.ValueOf((string)Sql(database, "SELECT ID_MODEL FROM PANELS")).LatestFirmware);
+            }
+            finally
+            {
+                foreach (string backup in Backups().Except(backups))
+                    File.Delete(backup);
+            }
+            Assert.Equal("1 1 2", Sql(database, "SELECT ID_RELATION || ' ' || ID_INDEX || ' ' || FUNCTION_TYPE FROM FUNCTIONS"));
+            Assert.Empty(unexpected);
+        }
+
         /// <summary>
         /// Moves the item of the given name to the chosen list and clicks OK, after this answer, so
         /// that a message box the save shows is answered too.
@@ -71,11 +113,11 @@ namespace DL500.Tests.Host
         }
 
         /// <summary>
-        /// The dialog on top, if any.
+        /// The dialog on top, if any, but for the progress of a conversion.
         /// </summary>
         protected override IEnumerable<Form> Dialogs()
         {
-            return Application.OpenForms.Cast<Form>().Where(open => open.Modal && open.Visible).Reverse().Take(1);
+            return Application.OpenForms.Cast<Form>().Where(open => open.Modal && open.Visible && !(open is ProgressDialog)).Reverse().Take(1);
         }
     }
 }
