@@ -82,6 +82,8 @@ namespace DL500.Tests.Host
 
             AssertDialogsAnswered();
             Assert.Equal("1 1 2", Sql(database, "SELECT ID_RELATION || ' ' || ID_INDEX || ' ' || FUNCTION_TYPE FROM FUNCTIONS"));
+            tree.SelectedNode = Node(tree, "Calendar", "Actions");
+            tree.SelectedNode = Node(tree, "Calendar", "Actions").Nodes[0];
             Assert.StartsWith(function, GridItem("function").Value.ToString());
 
             // A conversion goes through the panel's template.
