@@ -22,15 +22,17 @@ namespace DL500.Host
             "Host delete DB SYSTEM\n" +
             "Host rights\n" +
             "Host discover HOST:PORT\n" +
-            "Host add-panel DB SYSTEM [--panel HOST:PORT --pin PIN]\n" +
+            "Host add-panel DB SYSTEM [--panel HOST:PORT --pin PIN [--key KEY]]\n" +
             "Host convert DB SYSTEM PANEL FIRMWARE\n" +
-            "Host edit DB SYSTEM [--panel HOST:PORT | --listen PORT] [--pin PIN]";
+            "Host edit DB SYSTEM [--panel HOST:PORT | --listen PORT] [--pin PIN] [--key KEY]";
 
         private readonly IDL500Api api = new DL500GUI.Api.DL500Api();
         private readonly ITitanUtilities titan = new TitanUtilities();
         private readonly List<string> arguments = new List<string>();
         private string endpoint;
         private string pin;
+        // The panel's encryption key in hex, handed to SetupEncryptionKey before each connection.
+        private string key;
         private string listenPort;
         private IActiveSystemControl control;
         // The channel to the panel: dialled to the endpoint, or the one the panel called in on.
@@ -65,6 +67,8 @@ namespace DL500.Host
                     endpoint = args[++i];
                 else if (args[i] == "--pin" && i + 1 < args.Length)
                     pin = args[++i];
+                else if (args[i] == "--key" && i + 1 < args.Length)
+                    key = args[++i];
                 else if (args[i] == "--listen" && i + 1 < args.Length)
                     listenPort = args[++i];
                 else
@@ -172,7 +176,11 @@ namespace DL500.Host
                     Print(info);
                     if (info == null)
                         return;
-                    index = editor.CreateOnlinePanel(info, channel, pin, Timeout, Retries, this, true);
+                    // With a key the panel is added offline, then synchronised through ConnectAcquire,
+                    // which sets the key before it connects.
+                    index = editor.CreateOnlinePanel(info, channel, pin, Timeout, Retries, this, key == null);
+                    if (key != null && index != -1)
+                        control.Synchronize(index, SynchronizeMaster.Database, this, true);
                 }
                 if (index == -1)
                     Console.WriteLine("No panel added.");
@@ -259,6 +267,8 @@ namespace DL500.Host
             {
                 Dial();
             }
+            if (key != null)
+                sender.SetupEncryptionKey(panel, key);
             sender.Connect(panel, channel, Timeout, Retries);
             sender.SetUser(panel, pin);
             return null;
@@ -279,6 +289,9 @@ namespace DL500.Host
         void IEncryptionKeyChanged.EncryptionKeyChanged(int panel, int keyCounter, string key1, string key2, string key3, string key4)
         {
             control.ChangeEncryptionKey(panel, keyCounter, key1, key2, key3, key4);
+            // The key a host started later is given (--key).
+            Console.WriteLine("Panel {0} key: {1}", panel,
+                BitConverter.ToString((byte[])titan.ConvertPasswordToEncryptionKey(keyCounter, key1, key2, key3, key4)).Replace("-", ""));
         }
 
         void IProgressIndicator.Progress(int percent, string message)

@@ -203,6 +203,8 @@ namespace Ace.Ats
                 if (current == null || current != link)
                     return;
                 link = null;
+                // The key was this link's: the next link starts in clear.
+                key = null;
                 pingTimer.Dispose();
                 pingTimer = null;
                 failed = new List<Action<Frame, Exception>>(pending.Values);

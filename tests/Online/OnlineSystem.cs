@@ -25,6 +25,8 @@ namespace DL500.Tests.Online
         internal IDBEditor Editor;
         internal IActiveSystemControl Control;
         internal string Pin = "1234";
+        // As the host example's --key: handed to SetupEncryptionKey before each connection.
+        internal string Key;
         private IDisposable channel;
 
         /// <summary>
@@ -122,6 +124,8 @@ namespace DL500.Tests.Online
         string IApplicationControl.ConnectAcquire(IActiveSystemControl sender, int panel)
         {
             Calls.Add("acquire " + panel);
+            if (Key != null)
+                sender.SetupEncryptionKey(panel, Key);
             sender.Connect(panel, Dial(), Timeout, 0);
             sender.SetUser(panel, Pin);
             return null;

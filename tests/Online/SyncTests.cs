@@ -242,7 +242,8 @@ namespace DL500.Tests.Online
                     timer.Dispose();
                     GlobalData.encryptionKey = null;
                 }
-                system.Control.Disconnect(1);
+                // The link is lost (the panel restarts): the next connection starts in clear.
+                system.RestartPanel(state => state);
                 system.Control.ReadLogEvents(1, system);
 
                 Assert.Equal("acquire 1, key changed 1, acquire 1", string.Join(", ", system.Calls.Where(call => !call.StartsWith("o", StringComparison.Ordinal))));

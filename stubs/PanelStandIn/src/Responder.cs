@@ -56,6 +56,8 @@ namespace PanelStandIn
         private byte[] sessionKey;
         private bool monitor;
         private bool encrypted;
+        // Opened while the encryption was on: only the discovery request may come in clear.
+        private readonly bool keyed;
 
         internal Responder(PanelState state, Definitions definitions, ICommunicationChannel channel, Action<Exception> closed)
         {
@@ -64,6 +66,7 @@ namespace PanelStandIn
             link = new FrameLink(channel, Received, closed);
             if (state.EncryptionMode != 0)
                 link.Key = state.MasterKey;
+            keyed = state.EncryptionMode != 0;
             // Users and user groups are records too; a missing one is invalid data to the reader.
             var blocks = new List<SyncBlock>(definitions.Blocks)
             {
@@ -107,6 +110,8 @@ namespace PanelStandIn
                 try
                 {
                     IMessage request = WireCodec.DecodeMessage(factory, frame.Body);
+                    if (keyed && !frame.Encrypted && request.Info.Id != "device.getDescription")
+                        throw Fault(AtsFaultCode.NoAccess);
                     IMessage answer = device ? AnswerDevice(factory, frame.Target, request) : AnswerPanel(factory, request, after);
                     reply = new Frame('R', frame.Sequence, frame.Target, WireCodec.EncodeMessage(answer));
                 }
