@@ -122,13 +122,13 @@ namespace DL500.CommandControl
 				systemFlowLayout.Controls.Clear();
 				for (int i = 0; i < statusDeviceDataList.Count; i++)
 				{
-					// Ids 8, 17 and 24 are drawn as LED flag groups in the flow layout and are not
+					// Ids 8, 17 and 20 are drawn as LED flag groups in the flow layout and are not
 					// offered in the device combo.
 					if (statusDeviceDataList[i].Id == 8)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("PANEL_FLAGS"));
 					else if (statusDeviceDataList[i].Id == 17)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("SYSTEM_FLAGS"));
-					else if (statusDeviceDataList[i].Id == 24)
+					else if (statusDeviceDataList[i].Id == 20)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("CALENDAR_NAME"));
 					else
 					{
@@ -599,6 +599,9 @@ namespace DL500.CommandControl
 		{
 			ToolStripComboBox toolStripComboBox = sender as ToolStripComboBox;
 			DeviceData selectedItem = toolStripComboBox.SelectedItem as DeviceData;
+			// The grid still shows the previous type: its columns are kept under that type.
+			if (!this.initInProgress)
+				this.UpdateColumnOrderList();
 			this.selectedDeviceType = (ATSDevices)selectedItem.Id;
 			SelectedDeviceTypeChanged();
 		}
@@ -609,7 +612,6 @@ namespace DL500.CommandControl
 			{
 				if (this.initInProgress)
 					return;
-				this.UpdateColumnOrderList();
 				foreach (StatusDeviceData data in statusDeviceDataList)
 				{
 					if (data.Id == (int)selectedDeviceType)

@@ -120,6 +120,11 @@ namespace DL500.CommandControl
 
 			foreach (DataGridViewColumn column in Columns)
 				row.Cells[column.Index].Value = column is DataGridViewImageColumn ? (object)neutral : name;
+			// Mono sizes the name column as a row is added, before the row has its name: a longer
+			// name widens it here.
+			foreach (DataGridViewColumn column in Columns)
+				if (!(column is DataGridViewImageColumn))
+					column.Width = Math.Max(column.Width, row.Cells[column.Index].PreferredSize.Width);
 		}
 
 		public void SetRowsToDisable(int[] ids)

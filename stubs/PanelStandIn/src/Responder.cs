@@ -397,8 +397,8 @@ namespace PanelStandIn
             HashSet<int> indexes;
             changed.TryGetValue(status.Type, out indexes);
             changed.Remove(status.Type);
-            // Bit i-1 is set for a changed object i; 256 objects at least.
-            int size = Math.Max(256, routes.Values.Where(r => r.Block.Kind == status.Type).Select(r => r.Block.Maximum).DefaultIfEmpty(0).Max());
+            // Bit i-1 is set for a changed object i; 368 objects at least (zones 257 to 368 from database version 19).
+            int size = Math.Max(368, routes.Values.Where(r => r.Block.Kind == status.Type).Select(r => r.Block.Maximum).DefaultIfEmpty(0).Max());
             byte[] bitSet = new byte[(size + 7) / 8];
             foreach (int index in (IEnumerable<int>)indexes ?? new int[0])
                 if (index >= 1 && index <= size)
