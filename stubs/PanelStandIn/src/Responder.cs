@@ -44,6 +44,13 @@ namespace PanelStandIn
             new StatusObject("FOB", 25, "APPOBJ_FOB", EventSourceType.FobEventType)
         };
 
+        // The event type (the definitions' EventType) logged for a zone flag change; any other change
+        // logs as Generic fault, as the definitions name none for a set, an output or the clock.
+        private static readonly Dictionary<string, int> flagEvents = new Dictionary<string, int>
+        {
+            { "ALARM", 1 }, { "ACTIVE", 31 }, { "INHIBITED", 35 }, { "ISOLATED", 40 }
+        };
+
         private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
 
         private readonly PanelState state;
@@ -424,8 +431,9 @@ namespace PanelStandIn
             IMessage logEvent = factory.CreateMessage("msg.MONITOR");
             logEvent.SetProperty("timeStamp", 0, Now());
             logEvent.SetProperty("unique_id", 0, ++state.EventCounter);
-            logEvent.SetProperty("logType", 0, (int)EventCategory.System);
-            logEvent.SetProperty("event_ID", 0, 0);
+            // Category 4 is Information in the definitions' PanelEventCategory.
+            logEvent.SetProperty("logType", 0, 4);
+            logEvent.SetProperty("event_ID", 0, type == 0 && flagEvents.ContainsKey(flag) ? flagEvents[flag] : 16);
             logEvent.SetProperty("event_source", 0, (int)statusObjects.First(s => s.Type == type).Source);
             logEvent.SetProperty("source_ID", 0, index);
             logEvent.SetProperty("event_text", 0, flag + (on ? " on" : " off"));
