@@ -30,38 +30,15 @@ namespace DL500.Tests.Online
         private IDisposable channel;
 
         /// <summary>
-        /// Runs a job on its own thread (the window is made there); after two minutes it stops
-        /// the stand-in and fails.
+        /// Runs a job on the test's thread, where the window tests make their windows too (mono
+        /// hands a BackgroundWorker's completion to the first thread that made one); after two
+        /// minutes it stops the stand-in, so that a job waiting on it fails.
         /// </summary>
         internal static void Run(string state, Action<OnlineSystem> job)
         {
-            Exception failure = null;
-            OnlineSystem started = null;
-            var thread = new Thread(() =>
-            {
-                try
-                {
-                    using (var system = new OnlineSystem(state))
-                    {
-                        started = system;
-                        job(system);
-                    }
-                }
-                catch (Exception exception)
-                {
-                    failure = exception;
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            if (!thread.Join(TimeSpan.FromMinutes(2)))
-            {
-                if (started != null)
-                    started.Panel.Dispose();
-                Assert.True(false, "the job did not end");
-            }
-            if (failure != null)
-                throw new Exception(failure.Message, failure);
+            using (var system = new OnlineSystem(state))
+            using (new Timer(_ => system.Panel.Dispose(), null, TimeSpan.FromMinutes(2), System.Threading.Timeout.InfiniteTimeSpan))
+                job(system);
         }
 
         private OnlineSystem(string state)
