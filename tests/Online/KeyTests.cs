@@ -14,7 +14,7 @@ namespace DL500.Tests.Online
         [Fact]
         public void AfterAKeyChangeAHostStartedLaterConnectsOnlyWithTheKey()
         {
-            OnlineSystem.Run("<panel serial='0000000ABCDE'/>", system =>
+            OnlineSystem.Run(SyncTests.NewPanel, system =>
             {
                 system.AddOnline();
                 system.Control.ChangeEncryptionKey(1, EncryptionKeysTypes.Physical, "first", "second", null, null);
