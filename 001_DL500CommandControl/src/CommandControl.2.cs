@@ -51,6 +51,8 @@ namespace DL500.CommandControl
 		{
 			InitializeComponent();
 			toolStripTextBox1.TextBox.PasswordChar = '*';
+			fromTextBox.Control.MinimumSize = new Size(fromTextBox.Width, 0);
+			toTextBox.Control.MinimumSize = new Size(toTextBox.Width, 0);
 			this.CreateDateTimeItems();
 
 			columnsOrder = new Dictionary<string, List<ColumnOrder>>();

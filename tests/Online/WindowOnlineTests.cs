@@ -45,6 +45,34 @@ namespace DL500.Tests.Online
             });
         }
 
+        [Fact]
+        public void ARangeTypedInTheFromAndToBoxesListsOnlyThoseRows()
+        {
+            OnlineSystem.Run("<panel serial='0000000ABCDE'/>", system =>
+            {
+                system.AddOnline();
+                // Zones the panel has (the template synchronised has none), zone 4 active.
+                system.RestartPanel(state => state.Replace("</panel>", "<block kind='0'><record index='3' stamp='1'/><record index='4' stamp='1'/><record index='5' stamp='1'/></block>"
+                    + "<status type='0' index='4' flags='ACTIVE'/></panel>"));
+                Form window = Page(system, "commandControl").FindForm();
+                // Statuses are asked for once the panel's time is shown.
+                Assert.True(ControlFixture.Until(() => Controls(window).OfType<TextBox>().Any(box => box.Name == "dateTimeTextBox" && box.Text.Length > 0)));
+                DataGridView grid = Controls(window).OfType<DataGridView>().Single(view => view.Columns.Contains("devName"));
+                ToolStrip strip = Controls(window).OfType<ToolStrip>().Single(tools => tools.Items.ContainsKey("fromTextBox"));
+                ToolStripComboBox method = (ToolStripComboBox)strip.Items["filterMethod"];
+                ToolStripTextBox[] range = { (ToolStripTextBox)strip.Items["fromTextBox"], (ToolStripTextBox)strip.Items["toTextBox"] };
+
+                method.SelectedItem = method.Items.Cast<object>().Single(item => item.ToString() == "Selected");
+                range[0].Text = "3";
+                range[1].Text = "5";
+                strip.Items["startFiltrtingBtn"].PerformClick();
+
+                Assert.All(range, box => Assert.InRange(box.Control.Width, 30, 200));
+                Assert.Equal(new[] { "3. Panel - ", "4. Panel - ", "5. Panel - " }, grid.Rows.Cast<DataGridViewRow>().Select(row => row.Cells["devName"].Value));
+                Assert.True(ControlFixture.Until(() => grid.Rows[1].Cells["ACTIVE"].Value != grid.Rows[0].Cells["ACTIVE"].Value));
+            });
+        }
+
         /// <summary>
         /// Shows the window and selects its left-hand page of the given id, as a click on its tab does.
         /// </summary>
