@@ -112,6 +112,39 @@ namespace DL500.Tests.Data
         }
 
         [Fact]
+        public void ACalendarsActionSavedInATemplateIsADifferenceFromTheBuiltInOne()
+        {
+            TemplateInfo builtIn = TemplateInfo.Available()[1];
+            int panel = LoadBuiltIn(builtIn, 1);
+            Scalar("INSERT INTO CALENDARS (ID_PANEL, ID_INDEX, CALENDAR_NAME) VALUES (" + panel + ", 1, 'Week')");
+            Scalar("INSERT INTO ACTIONS (ID_PANEL, ID_INDEX, ACTION_NAME) VALUES (" + panel + ", 2, 'Open')");
+            Scalar("INSERT INTO REL_CALENDAR_ACTION (ID_CALENDAR, WEEKDAY, ID_ACTION) SELECT ID_CALENDAR, 1, ID_ACTION FROM CALENDARS, ACTIONS");
+            StringWriter saved = new StringWriter();
+            new Manager(connection, 1, 1).Save(saved);
+
+            StringWriter comparison = new StringWriter();
+            using (Stream template = new LoaderStream(builtIn.Source))
+            using (XmlReader a = Report(XmlReader.Create(new StringReader(saved.ToString()))))
+            using (XmlReader b = Report(XmlReader.Create(template)))
+            using (XmlWriter writer = XmlWriter.Create(comparison))
+                DL500GUI.XmlReportComparer.CompareReports(a, b, writer);
+
+            XmlDocument result = new XmlDocument();
+            result.LoadXml(comparison.ToString());
+            Assert.Equal("1", result.SelectSingleNode("/comparison/area[@name='REL_CALENDAR_ACTION']/@differences").Value);
+            Assert.Equal("1.1.2", result.SelectSingleNode("/comparison/area[@name='REL_CALENDAR_ACTION']/item/value/@a").Value);
+        }
+
+        private static XmlReader Report(XmlReader template)
+        {
+            StringWriter report = new StringWriter();
+            using (template)
+            using (XmlWriter writer = XmlWriter.Create(report))
+                Manager.ConvertToReport(template, writer, 21);
+            return XmlReader.Create(new StringReader(report.ToString()));
+        }
+
+        [Fact]
         public void UpgradedTemplateOfAnotherModelLoads()
         {
             TemplateInfo[] templates = TemplateInfo.Available();

@@ -87,6 +87,40 @@ namespace DL500.Tests.Host
             Assert.StartsWith(function, GridItem("function").Value.ToString());
 
             // A conversion goes through the panel's template.
+            ConvertToTheLatestFirmware();
+            Assert.Equal("1 1 2", Sql(database, "SELECT ID_RELATION || ' ' || ID_INDEX || ' ' || FUNCTION_TYPE FROM FUNCTIONS"));
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
+        public void TheLinksOfCalendarsExceptionsAndActionListsAreKeptByAConversion()
+        {
+            Sql(database, "INSERT INTO CALENDARS (ID_PANEL, ID_INDEX, CALENDAR_NAME) SELECT ID_PANEL, 1, 'Week' FROM PANELS");
+            Sql(database, "INSERT INTO EXCEPTIONS (ID_PANEL, ID_INDEX, EXCEPTION_NAME) SELECT ID_PANEL, 1, 'Holiday' FROM PANELS");
+            Sql(database, "INSERT INTO ACTIONS (ID_PANEL, ID_INDEX, ACTION_NAME) SELECT ID_PANEL, 1, 'Open' FROM PANELS UNION ALL SELECT ID_PANEL, 2, 'Close' FROM PANELS");
+            Sql(database, "INSERT INTO ACTION_LISTS (ID_PANEL, ID_INDEX, LIST_NAME) SELECT ID_PANEL, 1, 'Night' FROM PANELS");
+            // Identities 1 and 2 are the records just made; after the conversion the links are read by number.
+            Sql(database, "INSERT INTO REL_CALENDAR_ACTION (ID_CALENDAR, WEEKDAY, ID_ACTION) VALUES (1, 1, 1)");
+            Sql(database, "INSERT INTO REL_CALENDAR_ACTION_LIST (ID_CALENDAR, WEEKDAY, ID_LIST) VALUES (1, 7, 1)");
+            Sql(database, "INSERT INTO REL_EXCEPTION_ACTION (ID_EXCEPTION, ID_ACTION) VALUES (1, 2)");
+            Sql(database, "INSERT INTO REL_EXCEPTION_ACTION_LIST (ID_EXCEPTION, ID_LIST) VALUES (1, 1)");
+            Sql(database, "INSERT INTO REL_LIST_ACTION (ID_LIST, ID_ACTION) VALUES (1, 2)");
+            ConvertToTheLatestFirmware();
+
+            Assert.Equal("Week 1 Open,Week 7 Night,Holiday Close,Holiday Night,Night Close", Sql(database, "SELECT group_concat(link) FROM ("
+                + "SELECT c.CALENDAR_NAME || ' ' || r.WEEKDAY || ' ' || a.ACTION_NAME AS link FROM REL_CALENDAR_ACTION r JOIN CALENDARS c ON c.ID_CALENDAR = r.ID_CALENDAR JOIN ACTIONS a ON a.ID_ACTION = r.ID_ACTION"
+                + " UNION ALL SELECT c.CALENDAR_NAME || ' ' || r.WEEKDAY || ' ' || l.LIST_NAME FROM REL_CALENDAR_ACTION_LIST r JOIN CALENDARS c ON c.ID_CALENDAR = r.ID_CALENDAR JOIN ACTION_LISTS l ON l.ID_LIST = r.ID_LIST"
+                + " UNION ALL SELECT e.EXCEPTION_NAME || ' ' || a.ACTION_NAME FROM REL_EXCEPTION_ACTION r JOIN EXCEPTIONS e ON e.ID_EXCEPTION = r.ID_EXCEPTION JOIN ACTIONS a ON a.ID_ACTION = r.ID_ACTION"
+                + " UNION ALL SELECT e.EXCEPTION_NAME || ' ' || l.LIST_NAME FROM REL_EXCEPTION_ACTION_LIST r JOIN EXCEPTIONS e ON e.ID_EXCEPTION = r.ID_EXCEPTION JOIN ACTION_LISTS l ON l.ID_LIST = r.ID_LIST"
+                + " UNION ALL SELECT l.LIST_NAME || ' ' || a.ACTION_NAME FROM REL_LIST_ACTION r JOIN ACTION_LISTS l ON l.ID_LIST = r.ID_LIST JOIN ACTIONS a ON a.ID_ACTION = r.ID_ACTION)"));
+            Assert.Empty(unexpected);
+        }
+
+        /// <summary>
+        /// Converts panel 1 to its model's latest firmware, as the window does, and deletes the backup it writes.
+        /// </summary>
+        private void ConvertToTheLatestFirmware()
+        {
             editor.ActivateSystem(null);
             string[] backups = Backups();
             try
@@ -98,8 +132,6 @@ namespace DL500.Tests.Host
                 foreach (string backup in Backups().Except(backups))
                     File.Delete(backup);
             }
-            Assert.Equal("1 1 2", Sql(database, "SELECT ID_RELATION || ' ' || ID_INDEX || ' ' || FUNCTION_TYPE FROM FUNCTIONS"));
-            Assert.Empty(unexpected);
         }
 
         /// <summary>

@@ -22,20 +22,30 @@
 			<out:for-each select="record[@name='{@name}']">
 				<item>
 					<out:attribute name="key">
-						<xsl:for-each select="p:index|p:int[@key='true']|p:ref[@record!='PANELS' and @record!='systems']">
-							<xsl:if test="position() &gt; 1">
-								<out:text>.</out:text>
-							</xsl:if>
-							<out:value-of select="field[@name='{.}']"/>
-						</xsl:for-each>
+						<xsl:call-template name="key"/>
 					</out:attribute>
 					<xsl:for-each select="p:text|p:int[not(@key='true')]|p:bit|p:bin">
 						<value name="{.}">
 							<out:value-of select="field[@name='{.}']"/>
 						</value>
 					</xsl:for-each>
+					<!-- A record of keys alone (a link) has its key as its one value, so that a link in one report alone differs. -->
+					<xsl:if test="not(p:text|p:int[not(@key='true')]|p:bit|p:bin)">
+						<value name="{@name}">
+							<xsl:call-template name="key"/>
+						</value>
+					</xsl:if>
 				</item>
 			</out:for-each>
 		</area>
+	</xsl:template>
+
+	<xsl:template name="key">
+		<xsl:for-each select="p:index|p:int[@key='true']|p:ref[@record!='PANELS' and @record!='systems']">
+			<xsl:if test="position() &gt; 1">
+				<out:text>.</out:text>
+			</xsl:if>
+			<out:value-of select="field[@name='{.}']"/>
+		</xsl:for-each>
 	</xsl:template>
 </xsl:stylesheet>
