@@ -489,9 +489,22 @@ namespace DL500GUI
                     }
                 }
 
+            /// <summary>
+            /// A default starting with '#' names a localized text, looked up as for a new record,
+            /// and an Int32 default is handed on as the int that the grid itself sets.
+            /// </summary>
             public override void ResetValue(object component)
                 {
-                SetValue(component, pSpec.DefaultValue);
+                object value = pSpec.DefaultValue;
+                if (value.ToString().StartsWith("#", StringComparison.Ordinal))
+                    {
+                    value = CultureResources.GetString(value.ToString().Substring(1));
+                    }
+                else if (PropertyType == typeof(int))
+                    {
+                    value = Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                    }
+                SetValue(component, value);
                 }
 
             public override bool ShouldSerializeValue(object component)

@@ -52,6 +52,26 @@ namespace DL500.Tests.Host
         }
 
         [Fact]
+        public void ResetStoresTheDefaultNumberAndTheDefaultNameText()
+        {
+            tree.SelectedNode = Node("User groups", "2. Master");
+            Edit("UGA_NAME", "Boss");
+            PropertyGrid grid = Controls(window).OfType<PropertyGrid>().First();
+
+            foreach (string property in new[] { "UGA_TYPE", "UGA_NAME" })
+            {
+                GridItem(property).Select();
+                grid.ResetSelectedProperty();
+                Application.DoEvents();
+            }
+
+            AssertDialogsAnswered();
+            Assert.Equal("User group 0", Sql(database, "SELECT UGA_NAME || ' ' || UGA_TYPE FROM USER_GROUPS WHERE ID_INDEX = 2"));
+            Assert.Equal(0, GridItem("UGA_TYPE").Value);
+            Assert.Equal("2. User group", tree.SelectedNode.Text);
+        }
+
+        [Fact]
         public void AMonthChosenInTheGridIsStoredAndShownAgain()
         {
             tree.SelectedNode = tree.Nodes[0];
