@@ -731,6 +731,10 @@ namespace DL500.CommandControl
                         Dialog.DisplayError(CultureResources.GetString("TEST_CALL_CANNOT_START"));
                         Dialog.Close();
                     }
+                    else
+                    {
+                        StartStateTimer();
+                    }
                     return;
                 case ControlState.Created:
                     // The timer is stopped while the test state is read and shown. Restarting it

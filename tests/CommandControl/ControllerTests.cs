@@ -164,6 +164,16 @@ namespace DL500.Tests.CommandControl
             }
         }
 
+        [Fact]
+        public void TestCallPollsTheStateOfACallThatStarted()
+        {
+            var fake = new FakeTestCall { State = ControlState.CTS_Ready, RunsAs = ControlState.Created, TestState = (short)TestCallState.Dialing };
+            var view = new FakeTestCallDialog();
+
+            using (new TestCallController(fake, view, 3))
+                Assert.True(Online.ControlFixture.Until(() => Log(view.Calls) == "State False Ready|State False Ready|State True Dialing"), Log(view.Calls));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

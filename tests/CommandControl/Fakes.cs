@@ -132,8 +132,15 @@ namespace DL500.Tests.CommandControl
     {
         internal bool Starts = true;
         internal short TestState;
+        internal ControlState? RunsAs;
 
-        public bool StartTest(int index) { Calls.Add("StartTest " + index); return Starts; }
+        public bool StartTest(int index)
+        {
+            Calls.Add("StartTest " + index);
+            if (RunsAs.HasValue)
+                State = RunsAs.Value;
+            return Starts;
+        }
         public short GetTestState() { return TestState; }
     }
 
