@@ -40,9 +40,9 @@ namespace DL500.Panel.Connection
 
 		internal void Start()
 		{
-			// A thread that is still alive is stopped and joined first, because a Thread object
-			// cannot be started twice.
-			if (this.thread.IsAlive) {
+			// A thread that has already been started is stopped and joined first and then replaced,
+			// because a Thread object cannot be started twice.
+			if ((this.thread.ThreadState & System.Threading.ThreadState.Unstarted) == 0) {
 				lock (wait) {
 					this.stop = true;
 					Monitor.Pulse(this.wait);
