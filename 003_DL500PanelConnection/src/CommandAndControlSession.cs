@@ -249,10 +249,6 @@ namespace DL500.Panel.Connection
 		
 		private bool RefreshStatus(IMessage eventMessage)
 		{
-			// Change messages are ignored until RequestStatus has chosen a device type.
-			if (this.deviceType == -1)
-				return false;
-			
 			bool update = false;
 			if ((bool) eventMessage.GetProperty("APPOBJ_SYS", 0, typeof(bool)))
 				update |= !this.updateSystem.GetAndSet(true);
@@ -266,8 +262,9 @@ namespace DL500.Panel.Connection
 					update |= !this.updateCalendar.GetAndSet(true);
 			}
 			
+			// Device changes are ignored until RequestStatus has chosen a device type.
 			int index = this.deviceType;
-			if (statusProgram.ContainsKey(index)) {
+			if ((index != -1) && statusProgram.ContainsKey(index)) {
 				if ((bool) eventMessage.GetProperty(statusProgram[index].GlobalName, 0, typeof(bool)))
 					update |= !this.updateStatus.GetAndSet(true);
 			}

@@ -288,12 +288,15 @@ namespace DL500.Tests.Online
             }
         }
 
-        [Fact]
-        public void SetDateAndTimeMovesThePanelClockAndTheViewFollows()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SetDateAndTimeMovesThePanelClockAndTheViewFollows(bool devicesRequested)
         {
             using (var fixture = new ControlFixture(""))
             {
-                fixture.Control.RequestStatus(Panel, 0, new int[0]);
+                if (devicesRequested)
+                    fixture.Control.RequestStatus(Panel, 0, new int[0]);
                 DateTime now = DateTime.Now;
                 DateTime target = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second).AddDays(1);
 
