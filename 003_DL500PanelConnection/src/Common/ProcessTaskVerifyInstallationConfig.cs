@@ -25,6 +25,7 @@ namespace DL500.Panel.Connection.Common
         {
             IPanelInstallationConfig installationConfig = panel.LoadInstallationConfig();
             int? duress = null, pinlen = null, authorization = null;
+            bool nullMismatch = false;
             using(DbCommand command = connection.CreateCommand())
             {
                 command.CommandText = "SELECT SYO_DURESS, SYS_PINLENGTH, SYS_AUTHORIZATION FROM PANELS WHERE ID_PANEL=@ID_PANEL";
@@ -48,11 +49,14 @@ namespace DL500.Panel.Connection.Common
                     // Values that match are reset to null, so the exception lists only the fields
                     // that differ.
                     if (duress == installationConfig.Duress) duress = null;
+                    else if (duress == null) nullMismatch = true;
                     pinlen = reader.IsDBNull(pinlenIndex) ? null : new int?(reader.GetInt32(pinlenIndex));
                     if (pinlen == installationConfig.PinLength) pinlen = null;
+                    else if (pinlen == null) nullMismatch = true;
                     authorization = reader.IsDBNull(authIndex) ? null : new int?(reader.GetInt32(authIndex));
                     if (authorization == installationConfig.Authorization) authorization = null;
-                    if ((null != duress) || (null != pinlen) || (null != authorization))
+                    else if (authorization == null) nullMismatch = true;
+                    if (nullMismatch || (null != duress) || (null != pinlen) || (null != authorization))
                         throw new IncorrectPanelConfigException(duress, pinlen, authorization);
                 }
             }
