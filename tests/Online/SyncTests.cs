@@ -97,6 +97,22 @@ namespace DL500.Tests.Online
         }
 
         [Fact]
+        public void DownloadRecordsTheTypeOfADgpThatTheDatabaseHadNoneFor()
+        {
+            OnlineSystem.Run("<panel serial='0000000ABCDE'><device target='dgp:1' version='ATS1201 V01' unit='1'/></panel>", system =>
+            {
+                system.AddOnline();
+
+                system.Sql("INSERT INTO DGPS (ID_PANEL, ID_INDEX, DGPA_NAME) SELECT ID_PANEL, 1, 'Dgp' FROM PANELS");
+                system.Sql("DELETE FROM SYNC_FLAG WHERE ID_TYPE=3 AND ID_INDEX=1");
+
+                Assert.True(system.Control.Synchronize(1, SynchronizeMaster.Database, system, false));
+
+                Assert.Equal(0, system.Sql("SELECT DGP_TYPE FROM DGPS WHERE ID_INDEX=1"));
+            });
+        }
+
+        [Fact]
         public void ReportListsTheRecordsChangedInThePanelTheDatabaseOrBoth()
         {
             OnlineSystem.Run(NewPanel, system =>

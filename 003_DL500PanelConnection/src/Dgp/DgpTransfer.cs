@@ -241,7 +241,7 @@ UPDATE DGPS SET DGP_TYPE=@TYPE WHERE ID_DGP=@DGP
             // the unit instead.
             if (current == DBNull.Value)
             {
-                UploadData();
+                Upload(false);
             }
             else
             {
