@@ -383,12 +383,19 @@ INSERT INTO WDGP_FOB (ID_DGP, ID_INDEX, SENSOR_TYPE, SENSOR_ID, BS1_TYPE, BS2_TY
 @"
 DELETE FROM WDGP_GENERAL WHERE ID_DGP=@DGP
 ";
+            private const string ZoneCommandText = "DELETE FROM WDGP_ZONE WHERE ID_DGP=@DGP";
+            private const string FobCommandText = "DELETE FROM WDGP_FOB WHERE ID_DGP=@DGP";
             internal DeleteData(DbConnection connection) : base(connection) {
                 Command.CommandText = CommandText;
                 Command.Prepare();
             }
             internal int ExecuteNonQuery() {
-                return Command.ExecuteNonQuery();
+                Command.CommandText = ZoneCommandText;
+                var count = Command.ExecuteNonQuery();
+                Command.CommandText = FobCommandText;
+                count += Command.ExecuteNonQuery();
+                Command.CommandText = CommandText;
+                return count + Command.ExecuteNonQuery();
             }
         }
 
@@ -405,9 +412,8 @@ DELETE FROM WDGP_GENERAL WHERE ID_DGP=@DGP
                 throw ex;
             }
 
-            // Only the general row is deleted here; zone and fob rows are inserted afterwards
-            // without being deleted first, so existing rows for this device can make those inserts
-            // fail and turn into warnings.
+            // The zone, fob and general rows of this device are deleted here before the new rows
+            // are inserted.
             using (var command = new DeleteData(DatabaseConnection)) {
                 command.Dgp = Id;
                 command.ExecuteNonQuery();
