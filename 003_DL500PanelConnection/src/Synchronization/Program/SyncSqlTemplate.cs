@@ -89,9 +89,9 @@ namespace DL500.Panel.Connection.Synchronization.Program
                             databaseParameter.DbType = System.Data.DbType.Boolean;
                             break;
                         case SyncDataType.Int:
-                            // Int maps to UInt32, while the commands built in this program's other
-                            // files use Int32.
-                            databaseParameter.DbType = System.Data.DbType.UInt32;
+                            // Int maps to Int32, as in the commands built in this program's other
+                            // files.
+                            databaseParameter.DbType = System.Data.DbType.Int32;
                             break;
                         case SyncDataType.Text:
                             databaseParameter.DbType = System.Data.DbType.String;
