@@ -453,6 +453,7 @@ WHERE
 
 			var protocol = panel.Info.PanelVersion.Protocol;
 			using (var reader = command.ExecuteReader())
+			using (var groupCommand = command.Connection.CreateCommand())
 			{
 				// One array is reused for every user; the group setters read it by reference.
 				var userGroups = new int[8];
@@ -464,7 +465,7 @@ WHERE
 					var message = panel.CreateMessage("add.Users");
 					// This runs a second reader on the same connection while the user reader is
 					// still open, which depends on the connection allowing several open readers.
-					PrepareUserGroups(panel, userGroups, reader.GetInt32(indexColumn), command);
+					PrepareUserGroups(panel, userGroups, reader.GetInt32(indexColumn), groupCommand);
 					foreach (var property in properties)
 					{
 						property(message);
