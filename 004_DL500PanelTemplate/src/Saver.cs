@@ -162,7 +162,7 @@ namespace DL500.Panel.Template
         joins++;
       }
 
-      sqlBuilder.Append(" WHERE ");
+      if (panelId != null || joinedFields.Count > 0) sqlBuilder.Append(" WHERE ");
       // Write the panel conditions
       if (panelId != null)
       {
@@ -179,7 +179,7 @@ namespace DL500.Panel.Template
         // The cast is unchecked, so every field that NeedJoin returns non-null for must be an
         // OtherReferenceField, or the loop throws InvalidCastException. Without a panel column, a
         // row is kept only when every joined row carries this panel, so a record with neither a
-        // panel field nor any join ends with a bare WHERE.
+        // panel field nor any join is selected without a WHERE clause.
         foreach(OtherReferenceField field in joinedFields)
         {
           if (joins > 0) sqlBuilder.Append(" AND ");
