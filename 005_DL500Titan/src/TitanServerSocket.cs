@@ -105,7 +105,14 @@ namespace DL500.Titan
             // loop.
             if (newSocket != null)
             {
-                BeginAccept();
+                try
+                {
+                    BeginAccept();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The listener was closed during the accept callback, so the loop ends here.
+                }
             }
         }
 
