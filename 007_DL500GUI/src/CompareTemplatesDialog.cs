@@ -180,13 +180,13 @@ namespace DL500GUI
 			}
 
 			// The same database or built-in entry on both sides gives nothing to compare.
-			if ((indexLeft == indexRight && indexLeft <= buildInCount))
+			if ((indexLeft == indexRight && indexLeft < buildInCount))
 			{
 				return false;
 			}
 
 			// Two browsed files are compared by their path strings.
-			if (indexLeft > buildInCount && indexRight > buildInCount)
+			if (indexLeft >= buildInCount && indexRight >= buildInCount)
 			{
 				//then check different custom template.
 				string leftFile = comboBoxLeft.Items[indexLeft].ToString();
