@@ -117,8 +117,8 @@ namespace DL500GUI
 
         protected override void ReadControlsData()
         {
-            // Safe to parse only after EncryptionKeyValidation; the key press filter keeps the
-            // text to hex digits, so six characters always parse.
+            // Safe to parse only after EncryptionKeyValidation, which checks for exactly six hex
+            // digits.
             mFieldsData["STRONG_KEY"] = Int32.Parse(encKeyTextBox.Text,
                     System.Globalization.NumberStyles.AllowHexSpecifier);
             base.ReadControlsData();
@@ -132,9 +132,12 @@ namespace DL500GUI
 
         private string EncryptionKeyValidation()
         {
-            // Only the length is checked, since key presses already restrict the characters; focus
-            // moves to the box so the user can correct it.
-            if (encKeyTextBox.Text.Length != ENC_KEY_LEN)
+            // The length and the hex digits are both checked, since pasted text skips the key press
+            // filter; focus moves to the box so the user can correct it.
+            int parsedKey;
+            if (encKeyTextBox.Text.Length != ENC_KEY_LEN ||
+                !Int32.TryParse(encKeyTextBox.Text, System.Globalization.NumberStyles.AllowHexSpecifier,
+                    System.Globalization.CultureInfo.InvariantCulture, out parsedKey))
             {
                 encKeyTextBox.Focus();
                 return CultureResources.GetString("ENCRYPTION_KEY_VALIDATION");
