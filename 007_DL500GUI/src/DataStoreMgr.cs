@@ -54,7 +54,8 @@ namespace DL500GUI
             string sql = "";
             string queryField = string.Format("{0}.{1}",tableName, keyField);            
             string condition = DL500GUI.SqlCommandBuilder.BuildINConditions(queryField, keyValues);
-            condition = string.Format("{0} ORDER BY {1}", condition, sortField);
+            if (sortField != null)
+                condition = string.Format("{0} ORDER BY {1}", condition, sortField);
             if (sortField != null)
             {
                 retData.sortedFieldData = new ArrayList();
@@ -186,6 +187,8 @@ namespace DL500GUI
                     bool singleData = true;
                     ArrayList data1 = new ArrayList();                   
                     string tmpStr = "";
+                    if (item.ReadSQL.Length == 0)
+                        continue;
                     //some fields can have special select queries. e.g. the UIAccountCodeEditor.
                     if (item.EditorTypeName.Equals("DL500GUI.Reflection.UIAccountCodeEditor", StringComparison.InvariantCultureIgnoreCase))
                     {
