@@ -191,9 +191,9 @@ namespace DL500GUI
                     imIndex = GlobalData.imageList.Images.IndexOfKey("Bullet");
 
                     // User group items show the empty bullet and never touch the sync table.
-                    if (!nodeData.menuTemplate.devType.Equals("UserGrpDev", StringComparison.InvariantCultureIgnoreCase))
+                    if (!nodeData.childMenuTemplate.devType.Equals("UserGrpDev", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        if ( !SyncTableMgr.IsItemSynchronized( (int)nodeData.filterParam, nodeData.menuTemplate.devType, customnodeData.sortFieldValue, dbComm ) )
+                        if ( !SyncTableMgr.IsItemSynchronized( (int)nodeData.filterParam, nodeData.childMenuTemplate.devType, customnodeData.sortFieldValue, dbComm ) )
                         {
                             // imIndex is always "Bullet" at this point, so this test only differs
                             // when the panel-device icon shares that index.
