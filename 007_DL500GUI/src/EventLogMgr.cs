@@ -167,7 +167,10 @@ namespace DL500GUI
                     {
                         string getID = SELECT_SQL;
                         getID = string.Format(SELECT_SQL, "ID_EVENTLOG", " = ", mEventLogList[e.ItemIndex]);
-                        tmp = DBMgr.GetArray(mSystemExplorer.mDbCommand, getID);
+                        lock (mSystemExplorer.mDbCommand)
+                        {
+                            tmp = DBMgr.GetArray(mSystemExplorer.mDbCommand, getID);
+                        }
 
                         if (tmp.Count > 0)
                         {
@@ -247,7 +250,11 @@ namespace DL500GUI
             {
                 DeviceData devData = mDeviceList[deviceType];
                 string sqlString = string.Format("select {0} from {1} where id_index = {2} and id_panel = {3}", devData.DescriptionName, devData.TableName, deviceIndex, panelId);     
-                ArrayList nameList = DBMgr.GetSingleValuesArray(mSystemExplorer.mDbCommand, sqlString);
+                ArrayList nameList;
+                lock (mSystemExplorer.mDbCommand)
+                {
+                    nameList = DBMgr.GetSingleValuesArray(mSystemExplorer.mDbCommand, sqlString);
+                }
                 if (nameList != null && nameList.Count > 0)
                 {
                     return nameList[0].ToString();
@@ -508,7 +515,7 @@ namespace DL500GUI
                 {
                     mDeleteEvents.Clear();
                     // Deletion covers the whole chosen day up to 23:59:59.
-                    DateTime date = new DateTime(setTime.Date.Year, setTime.Date.Month, setTime.Date.Day, 23, 59, 59);
+                    DateTime date = new DateTime(setTime.Date.Year, setTime.Date.Month, setTime.Date.Day, 23, 59, 59).ToUniversalTime();
                     DbParameter par = mSystemExplorer.mDbCommand.CreateParameter();
                     par.ParameterName = "@TIMESTAMP";
                     par.DbType = DbType.DateTime;
@@ -589,7 +596,11 @@ namespace DL500GUI
             StringBuilder rowStr = new StringBuilder();
             string getID = SELECT_SQL;
             getID = string.Format(SELECT_SQL, "ID_EVENTLOG", " = ", eventIndex);
-            List<object[]> tmp = DBMgr.GetArray(mSystemExplorer.mDbCommand, getID);
+            List<object[]> tmp;
+            lock (mSystemExplorer.mDbCommand)
+            {
+                tmp = DBMgr.GetArray(mSystemExplorer.mDbCommand, getID);
+            }
 
             if (tmp.Count > 0)
             {
