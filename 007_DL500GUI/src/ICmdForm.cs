@@ -152,7 +152,12 @@ namespace DL500GUI {
             if (SplashThread == null) {
                 return;
             }
+            // Waits until the splash thread has created the form and its handle, or has ended.
+            while ((SplashForm == null || !SplashForm.IsHandleCreated) && SplashThread.IsAlive) {
+                Thread.Sleep(10);
+            }
             if (SplashForm == null) {
+                SplashThread = null;
                 return; 
             }
 
@@ -818,8 +823,8 @@ namespace DL500GUI {
 
         /// <summary>
         /// Turns a wildcard pattern into a regex: ? becomes ".", and a run of * becomes a single
-        /// ".*". The pattern is anchored with ^ and $ unless it starts or ends with *. Only ( ) [ ]
-        /// are escaped, so other regex characters keep their regex meaning. Example: "ab*" gives
+        /// ".*". The pattern is anchored with ^ and $ unless it starts or ends with *. All other
+        /// characters are escaped, so they match literally. Example: "ab*" gives
         /// "^ab.*", and "a?c" gives "^a.c$".
         /// </summary>
         private static string BuildRegularExpresion( string inputString) {
@@ -841,10 +846,7 @@ namespace DL500GUI {
                     }
                 }
                 else {
-                    if (c == '(' || c == ')' || c == '[' || c == ']') {
-                        builder.Append('\\');
-                    }
-                    builder.Append(c);
+                    builder.Append(inputString[i] == '?' ? c.ToString() : System.Text.RegularExpressions.Regex.Escape(c.ToString()));
                     skipStar = false;
                 }
                 if (i == inputString.Length - 1 && c != '*') {
