@@ -390,6 +390,11 @@ namespace DL500GUI
                 pd = GetPanel(pageId);
             }
 
+            if (pd == null)
+            {
+                return;
+            }
+
             if (pd.PanelType == DeviceMenuControlType.TreeView)
             {
                 TreeViewMS tv = (TreeViewMS)pd.View;
