@@ -211,9 +211,11 @@ namespace DL500GUI
             fulFilledFWList = RemoveLowerDBVer(Utils.GetDBVer(firmwareData.Text), fwList);
             firmwareComboBox.DataSource = fulFilledFWList;
             // Index 0 needs a non-empty list.
-            firmwareComboBox.SelectedIndex = 0;
+            if (fulFilledFWList.Length > 0)
+                firmwareComboBox.SelectedIndex = 0;
             templateComboBox.DataSource = temlateList;
-            templateComboBox.SelectedIndex = 0;
+            if (temlateList.Length > 0)
+                templateComboBox.SelectedIndex = 0;
         }
     }
 }
