@@ -280,7 +280,7 @@ namespace DL500GUI
             {
                 if (spec.SubProperty == null)
                 {
-                    if ((spec.ReadSQL == null && (spec.DefaultValue == null || !spec.DefaultValue.ToString()[0].Equals('@'))))
+                    if ((spec.ReadSQL == null && (spec.DefaultValue == null || !spec.DefaultValue.ToString().StartsWith("@", StringComparison.Ordinal))))
                         continue;
                     if (spec.DefaultValue != null && spec.DefaultValue.ToString().Length > 0)
                         foreignDefaultValues.Add(spec.DefaultValue.ToString());
@@ -412,7 +412,9 @@ namespace DL500GUI
             if (type == null)
             {
                 type = mPropertyBag.typeMaker.GetDefType(typeName);
-                return Enum.GetName(type, value);
+                if (value is System.DBNull)
+                    return "";
+                return Enum.GetName(type, value) ?? "";
             }
             return value.ToString();
         }
@@ -589,9 +591,9 @@ namespace DL500GUI
                 // check. Rows 1 to 10 give rcNotDef.
                 for (int i = 0; i < indexes.Count; i++)
                 {
-                    // prevouseIndex is still 0 only on the first row, so the else-branch tests
-                    // only whether the range start itself is unused.
-                    if (prevouseIndex > 0)
+                    // Only the first row reaches the else-branch, so it tests only whether the
+                    // range start itself is unused.
+                    if (i > 0)
                     {
                         if (prevouseIndex + 1 != (int)indexes[i][0])
                         {
@@ -791,6 +793,8 @@ namespace DL500GUI
                     sql = sValues.Sql;
                     sql = string.Format(sValues.Sql, currentPanelId);
                     resultIndexes = DBMgr.GetSingleValuesArray(mDbCommand, sql);
+                    if (resultIndexes.Count == 0)
+                        continue;
                     index = (int)resultIndexes[0];
                     if (sValues.ValueItems.ContainsKey(index))
                     {
@@ -893,7 +897,7 @@ namespace DL500GUI
                                     foreach (object obj in propSpec.MultiSelectValues)
                                     {
                                         if (obj is System.DBNull)
-                                            return;
+                                            continue;
                                         index2 = Convert.ToInt32(obj, (IFormatProvider)CultureInfo.InvariantCulture);
                                         if (propSpec.GrayOutData.ContainsKey(index2))
                                         {
