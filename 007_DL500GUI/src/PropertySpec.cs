@@ -535,9 +535,8 @@ namespace DL500GUI
                     {
                     if ((value is int) || (value is short))
                         {
-                        // The cast unboxes to int, so a boxed short that got past the test above
-                        // throws InvalidCastException here.
-                        int val = (int)value;
+                        // Convert widens a boxed short to int as well as reading a boxed int.
+                        int val = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                         if(pSpec.DevTypeConverter != null)
                             {
                             Type converterType =  Type.GetType(pSpec.DevTypeConverter);
@@ -564,7 +563,7 @@ namespace DL500GUI
                                 // than as decimal integers.
                                 object min = converterType.InvokeMember("ConvertFrom", BindingFlags.InvokeMethod, null, obj, new Object[] { null, null, pSpec.MinValue }, CultureInfo.InvariantCulture);
                                 object max = converterType.InvokeMember("ConvertFrom", BindingFlags.InvokeMethod, null, obj, new Object[] { null, null, pSpec.MaxValue }, CultureInfo.InvariantCulture);
-                                if (MinMaxValidate((int)value, (int)min, (int)max) == false)
+                                if (MinMaxValidate(val, (int)min, (int)max) == false)
                                     {
                                         String strValError = CultureResources.GetString("s_outOfRange");
                                         throw new ArgumentOutOfRangeException(pSpec.Caption, strValError);
