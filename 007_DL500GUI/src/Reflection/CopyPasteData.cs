@@ -21,8 +21,8 @@ namespace DL500GUI.Reflection
             string[] c = new string[] { ", " };
 
             // Fields and record values are both split on ", ", so a value holding ", " moves every
-            // later column. RemoveEmptyEntries also drops empty values, which shifts the columns
-            // the same way.
+            // later column. RemoveEmptyEntries also drops empty field names, which shifts the
+            // columns the same way.
             string[] fields = sqlFieldsData.Split(c, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < fields.Length; i++)
             {
@@ -43,7 +43,7 @@ namespace DL500GUI.Reflection
                 
                 foreach (string s in recordsList)
                 {
-                    string[] values = s.Split(c, StringSplitOptions.RemoveEmptyEntries);
+                    string[] values = s.Split(c, StringSplitOptions.None);
                     // A record with fewer values than fieldNo + 1 throws IndexOutOfRangeException
                     // here.
                     if (values[fieldNo].Equals("NULL", StringComparison.InvariantCultureIgnoreCase))
