@@ -447,6 +447,8 @@ namespace DL500GUI.Reflection
         {
             if (value is string)
             {
+                if (!mPrepareExtList)
+                    return Convert.ToInt32(System.Enum.Parse(this.type, value.ToString(), true));
                 int index = 0;
                 foreach (string s in list)
                 {
@@ -468,6 +470,8 @@ namespace DL500GUI.Reflection
             {
                 if (value == DBNull.Value)
                     return "";
+                if (!mPrepareExtList)
+                    return System.Enum.ToObject(this.type, value).ToString();
                 return list[Convert.ToInt32(value)];
             }
             return base.ConvertTo(context, culture, value, destinationType);
