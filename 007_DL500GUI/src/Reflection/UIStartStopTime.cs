@@ -62,12 +62,12 @@ namespace DL500GUI.Reflection
             string queryString = String.Format("SELECT START_MONTH, START_DAY, STOP_MONTH, STOP_DAY FROM EXCEPTIONS WHERE ID_EXCEPTION = {0}",
                                                                                                         execptionId);
             List<object[]> results = DBMgr.GetArray(dbComm, queryString);
-            // A DBNull in any column makes Convert.ToInt32 return 0, so unset dates reach the
+            // A DBNull in any column is read as 0, so unset dates reach the
             // dialog as 0.
-            startMonth = Convert.ToInt32(results[0][0]);
-            startDay = Convert.ToInt32(results[0][1]);
-            stopMonth = Convert.ToInt32(results[0][2]);
-            stopDay = Convert.ToInt32(results[0][3]);
+            startMonth = results[0][0] is DBNull ? 0 : Convert.ToInt32(results[0][0]);
+            startDay = results[0][1] is DBNull ? 0 : Convert.ToInt32(results[0][1]);
+            stopMonth = results[0][2] is DBNull ? 0 : Convert.ToInt32(results[0][2]);
+            stopDay = results[0][3] is DBNull ? 0 : Convert.ToInt32(results[0][3]);
         }
     }
 }
