@@ -588,9 +588,8 @@ namespace DL500GUI
                 index++;
                 // A row holds two items. It closes after the second one, or after a lone last item
                 // so an odd count still leaves the row closed. When a subtitle set index to 1,
-                // index runs one ahead of the items written, so the end test and the pairing count
-                // from that start.
-                if ((!newline) || (index == reportItemList.Count))
+                // index runs one ahead of the items written, so the end test takes that start off.
+                if ((!newline) || (index - (subTitle != null ? 1 : 0) == reportItemList.Count))
                 {
                     writer.WriteEndElement();
                 }
@@ -608,11 +607,11 @@ namespace DL500GUI
                     gridData = (AdditionalGridData)obj1;
 
                     probBuilder.GetPropertyValue(gridData.FieldName, SpecType.value, out obj);
-                    // An empty field value leaves the whole method, so later grid entries are
-                    // skipped and the closing of the "record" div below is not reached.
+                    // An empty field value skips only this grid entry; later grid entries and the
+                    // closing of the "record" div below still run.
                     if (obj.ToString().Length == 0)
                     {
-                        return;
+                        continue;
                     }
                     // The field value is parsed as a 16-bit number with the invariant culture; a
                     // non-numeric or out-of-range value throws.
