@@ -141,25 +141,30 @@ namespace DL500GUI
                 PropertyBuilder pb = mPropGrids.GetPropertyBuilder(deviceType);
                 pb.SetSEDlgPointer(this);
 
-                // The extended record is missing, so it is created first and then its new key is
-                // read back. That key replaces the null placeholder as the only entry in the key
-                // list.
-                if (check4Ext && (!devKeyValue.HasValue))
+                // An extended record is missing, so it is created first and then its new key is
+                // read back. That key replaces the node's null placeholder in the key list.
+                if (check4Ext && mSelectedKeyList.Contains(null))
                 {
                     // create dependent record in database using SQL defined in config file
                     TMenuNodeData parentNodeData;
 
-                    // menuNodeData here is the last node from the loop, while the parent is taken
+                    // Each missing record is created from its own node, while the parent is taken
                     // from SelectedNode.
                     parentNodeData = treeView.SelectedNode.Parent.Tag as TMenuNodeData;
                     if (parentNodeData != null)
                     {
-                        DataStoreMgr.CreateNewRec(menuNodeData.extKeys, pb, mDbCommand);
+                        for (int k = 0; k < mSelectedKeyList.Count; k++)
+                        {
+                            if (mSelectedKeyList[k] != null)
+                                continue;
 
-                        // After creation of dependent rec we need to collect database key of new record
-                        mSelectedKeyList.Clear();
-                        devKeyValue = GetKeyValue(menuNodeData.fillReadKeySQL, mDbCommand);
-                        mSelectedKeyList.Add(devKeyValue);                        
+                            TMenuNodeData extNodeData = (treeView.SelectedNodes[k] as TreeNode).Tag as TMenuNodeData;
+                            DataStoreMgr.CreateNewRec(extNodeData.extKeys, pb, mDbCommand);
+
+                            // After creation of dependent rec we need to collect database key of new record
+                            devKeyValue = GetKeyValue(extNodeData.fillReadKeySQL, mDbCommand);
+                            mSelectedKeyList[k] = devKeyValue;
+                        }
                     }
                 }
 
