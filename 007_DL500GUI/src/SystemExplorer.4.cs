@@ -580,7 +580,7 @@ namespace DL500GUI
             {
                 PanelModel model = PanelModel.Undefined;
                 // Model values not defined in PanelModel fall back to Undefined.
-                if (Enum.IsDefined(typeof(PanelModel), obj[3])) model = (PanelModel)Enum.Parse(typeof(PanelModel), obj[3].ToString());
+                if (obj[3] != DBNull.Value && Enum.IsDefined(typeof(PanelModel), obj[3])) model = (PanelModel)Enum.Parse(typeof(PanelModel), obj[3].ToString());
                 DeviceItemData item = new DeviceItemData();
                 if (obj[2] != DBNull.Value) item.Caption = (String)obj[2];
                 if (obj[1] != DBNull.Value) item.Index = (int)obj[1];
@@ -769,7 +769,11 @@ namespace DL500GUI
                 {
                     ChangePanelData("SYO_LANG", language, panelIndex);
                     // language must have a value here, because Value throws when it is null.
-                    UpdateCurrentPanelLang(language.Value);
+                    foreach (DeviceItemData panelItem in mPanelList)
+                    {
+                        if (panelItem.Index == panelIndex)
+                            panelItem.Language = language.Value;
+                    }
                 };
                 if (this.InvokeRequired)
                     this.Invoke(methDel);
