@@ -232,7 +232,7 @@ namespace DL500GUI
                 TreeNode currentNode = tree.GetNodeAt(e.X, e.Y);
                 for (int i = 0; i < tree.SelectedNodes.Count; i++)
                 {
-                    if (currentNode.Equals((TreeNode)tree.SelectedNodes[i]))
+                    if (currentNode != null && currentNode.Equals((TreeNode)tree.SelectedNodes[i]))
                     {
                         ArrayList selectedNodesList = new ArrayList();
                         // The list is cloned because setting SelectedNode below is expected to
