@@ -620,10 +620,10 @@ namespace DL500GUI
             foreach( UIDeviceData actionListId in actionListIds )
             {
                 var res = GetActionListData( actionListId );
-                // An inactive action list returns null and stops processing of the remaining
-                // action lists for this day, not just this one.
+                // An inactive action list returns null and is skipped; the remaining action
+                // lists for this day are still processed.
                 if( res == null )
-                    break;
+                    continue;
 
                 foreach( var item in res )
                     if( item != null ) item . WeekDay = date.DayOfWeek;
@@ -645,7 +645,7 @@ namespace DL500GUI
                 if( resExceptions == null )
                     continue;
 
-                if( resExceptions.Length == 0 )
+                if( resExceptions.Length == 0 && !substituteTmp )
                     break;
 
                 foreach( var item in resExceptions )
@@ -773,7 +773,7 @@ namespace DL500GUI
             {
                 var res = GetActionListData( actionListId );
                 if( res == null )
-                    break;
+                    continue;
 
                 foreach( var item in res )
                 {
