@@ -270,6 +270,7 @@ namespace DL500GUI
             // Stays empty until the backup file path is known; the ProgressDialogException handler
             // restores from it only when it has been set.
             String filePath = "";
+            bool panelDeleted = false;
             try
             {
                 Control ctrl = mLeftPanelList.GetViewControl(DL500GUI.Reflection.TabPageType.programmingTree.ToString());
@@ -302,6 +303,7 @@ namespace DL500GUI
                 mEventLogMgr.RemoveAllEventsFromLog(panelData.Id, true);
 
                 DataStoreMgr.DeletePanelRec(panelIndex, mActiveSystemId, mDbCommand);
+                panelDeleted = true;
 
                 MemoryStream memStream = null;
 
@@ -318,7 +320,7 @@ namespace DL500GUI
                 string templatePath = templateList[selIndex].Source;
 
                 // The conversion runs inside the progress dialog; memStream stays null if it
-                // produces nothing, and the method then returns with the panel already deleted.
+                // produces nothing, and the backup is then reloaded before the method returns.
                 ProgressStartDelegate action = delegate(IProgressIndicator pi)
                 {
                     memStream = ConvertTemplate(filePath, templatePath, fieldToReplace, panelIndex, false, pi);
@@ -326,7 +328,14 @@ namespace DL500GUI
 
                 ProgressDialog.Run(CultureResources.GetString("CONVERTING_TEMPLATE"), action);
 
-                if (memStream == null) return;
+                if (memStream == null)
+                {
+                    ReadTemplateFromFileToDB(filePath, panelIndex);
+                    ActiveSystemControl backupCtl = activeSystemControl;
+                    if (backupCtl != null) backupCtl.RefreshPanel(panelIndex);
+                    GetPanelList(mActiveSystemId);
+                    return;
+                }
                 // The converted template is loaded back under the same panel index, so the panel
                 // keeps its slot.
                 using (TextReader reader = new StreamReader(memStream))
@@ -334,8 +343,10 @@ namespace DL500GUI
                     DataStore.Manager newManager = new DL500.Panel.Template.Manager(mDbConn, mActiveSystemId, panelIndex);
                     newManager.Load(reader, false);
                 }
+                panelDeleted = false;
 
-                activeSystemControl.RefreshPanel(panelIndex);
+                ActiveSystemControl systemCtl = activeSystemControl;
+                if (systemCtl != null) systemCtl.RefreshPanel(panelIndex);
                 if (tree != null)
                 {
                     // BeginUpdate and EndUpdate bracket the refresh and filter so the tree redraws
@@ -368,7 +379,8 @@ namespace DL500GUI
                 if (filePath != string.Empty)
                 {
                     ReadTemplateFromFileToDB(filePath, panelIndex);
-                    activeSystemControl.RefreshPanel(panelIndex);
+                    ActiveSystemControl systemCtl = activeSystemControl;
+                    if (systemCtl != null) systemCtl.RefreshPanel(panelIndex);
                     GetPanelList(mActiveSystemId);
                     if (mCurrentTypeMaker != null)
                     {
@@ -379,6 +391,13 @@ namespace DL500GUI
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
+                if (panelDeleted)
+                {
+                    ReadTemplateFromFileToDB(filePath, panelIndex);
+                    ActiveSystemControl systemCtl = activeSystemControl;
+                    if (systemCtl != null) systemCtl.RefreshPanel(panelIndex);
+                    GetPanelList(mActiveSystemId);
+                }
             }
         }
         #endregion
