@@ -94,9 +94,12 @@ namespace DL500GUI
                 if ((int)m.LParam == -1)
                 {
                     // A keypress generated the code (e.g. application key)
-                    Rectangle r = this.SelectedNode.Bounds;
-                    pos.X = r.X;
-                    pos.Y = r.Y + r.Height;
+                    if (this.SelectedNode != null)
+                    {
+                        Rectangle r = this.SelectedNode.Bounds;
+                        pos.X = r.X;
+                        pos.Y = r.Y + r.Height;
+                    }
                     currNode = this.SelectedNode;
                 }
                 else
