@@ -126,8 +126,8 @@ namespace DL500GUI
                 for ( int j = 0; j < recordList.Items.Count; j++ )
                 {
                     TListItemData value = recordList.Items[j] as TListItemData;
-                    if ( Convert.ToInt16(mExtEditorData.selectedValues[i], CultureInfo.InvariantCulture) ==
-                         Convert.ToInt16(value.values[0], CultureInfo.InvariantCulture) )
+                    if ( Convert.ToInt64(mExtEditorData.selectedValues[i], CultureInfo.InvariantCulture) ==
+                         Convert.ToInt64(value.values[0], CultureInfo.InvariantCulture) )
                     {
                         selectedList.Items.Add(recordList.Items[j]);
                         recordList.Items.Remove(recordList.Items[j]);
