@@ -233,7 +233,7 @@ namespace DL500GUI
         {
             List<String> selectionList = new List<String>();
 
-            selectionList.Add(string.Format("{0}: {1}", CultureResources.GetString("PANEL_NAME"), mCurrentPanel.ToString()));
+            selectionList.Add(string.Format("{0}: {1}", CultureResources.GetString("PANEL_NAME"), mCurrentPanel));
 
             if (mFilteringOn)
             {
