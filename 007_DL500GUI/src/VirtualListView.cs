@@ -913,7 +913,7 @@ namespace DL500GUI
                         queryStrPart = this.mToolStripBuilder.GetSelectedPanel(out panelId);
                         // Paste needs a selected panel. The string returned for that panel is also
                         // the column name that receives the panel id in each insert.
-                        if (queryStrPart != null && mCopyPasteData.recordsList.Count > 0)
+                        if (queryStrPart != null && mCopyPasteData != null && mCopyPasteData.recordsList.Count > 0)
                         {
                             // operator has rights: paste data to database
                             string message = string.Format("{0} {1}",
@@ -1796,6 +1796,7 @@ namespace DL500GUI
             // The loop tries the random PIN first and then consecutive numbers until the panel
             // accepts one. Validation uses the panel's duress position, so a candidate is judged
             // the same way as a PIN typed in the grid.
+            ulong startRndVal = rndVal;
             do
             {
                 if (PINValidation.IsPanelUserPINValid(
@@ -1812,6 +1813,10 @@ namespace DL500GUI
                     if (rndVal > Convert.ToUInt64(pinLengthMax))
                     {
                         rndVal = 0;
+                    }
+                    if (rndVal == startRndVal)
+                    {
+                        exhaustedAllCombintions = true;
                     }
                     pinCode = String.Format("{0:" + PinFormatString + "}", rndVal);
                 }
