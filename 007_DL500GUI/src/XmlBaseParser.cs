@@ -17,8 +17,7 @@ namespace DL500GUI
         protected string mNameSpace;
 
         /// <summary>
-        /// Errors while loading are only shown to the user, so after a failed load mXmlDoc,
-        /// mXmlRoot and mNsmgr can stay null and later queries throw.
+        /// Errors while loading are shown to the user and then rethrown to the caller.
         /// </summary>
         public XmlBaseParser(string filePath , string nameSpace)
         {
@@ -43,6 +42,7 @@ namespace DL500GUI
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                throw;
             }
         }
         
