@@ -162,6 +162,8 @@ namespace DL500GUI
                 // handle devices one by one
                 foreach (XmlNode devItem in devNodes[0].ChildNodes)
                 {
+                    if (devItem.NodeType != XmlNodeType.Element)
+                        continue;
                     XmlAttributeCollection atrCollection = devItem.Attributes;
                     string sql = null;
 
@@ -186,6 +188,8 @@ namespace DL500GUI
                             }
                             foreach (XmlNode node2 in node1.ChildNodes)
                             {
+                                if (node2.NodeType != XmlNodeType.Element)
+                                    continue;
                                 atrCollection = node2.Attributes;
                                 string devType= null;
                                 LimitItem limarg = new LimitItem();
@@ -198,8 +202,9 @@ namespace DL500GUI
                                 }
                                 limarg.Field = node2.InnerText;
                                 // Each devtype collects a list of entries, each with one value and
-                                // one field. A missing devtype attribute leaves devType null,
-                                // which throws in ContainsKey and is caught below.
+                                // one field. An entry without a devtype attribute is skipped.
+                                if (devType == null)
+                                    continue;
                                 if (mListOfGlint.ContainsKey(devType))
                                 {
                                     List<SqlValues> lSqlVal = mListOfGlint[devType];
