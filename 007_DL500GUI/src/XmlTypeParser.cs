@@ -206,7 +206,10 @@ namespace DL500GUI
                     foreach (StringData str in list)
                     {
                         // A range of 1 to 8 adds 8 items; an end of -1 with start 0 adds 0.
-                        dimension += str.endId - str.startId+1;
+                        if (str.endId >= str.startId)
+                        {
+                            dimension += str.endId - str.startId+1;
+                        }
                     }
 
                     sValueList = new string[dimension];
