@@ -94,6 +94,8 @@ namespace DL500GUI
                         data.DeviceStatusList = new List<StatusData>();
                         foreach (XmlNode flags in child.ChildNodes)
                         {
+                            if (flags.NodeType != XmlNodeType.Element)
+                                continue;
                             StatusData statusData = new StatusData();
                             foreach (XmlNode atr in flags.Attributes)
                             {
