@@ -348,13 +348,13 @@ namespace DL500.Utilities.Configuration
 				string entities = reader.ReadElementContentAsString("entities", string.Empty);
 				string enums = reader.ReadElementContentAsString("enums", string.Empty);
 				string sync = reader.ReadElementContentAsString("sync", string.Empty);
-				string isis = null;
+				string control = null;
 
 				// Control stays null for variants without a control element.
 				if (reader.NodeType == XmlNodeType.Element)
-					isis = reader.ReadElementContentAsString("control", string.Empty);
+					control = reader.ReadElementContentAsString("control", string.Empty);
 
-				list.Add(new Variant(version, entities, enums, sync, isis));
+				list.Add(new Variant(version, entities, enums, sync, control));
 
 				reader.ReadEndElement();
 			}
