@@ -35,18 +35,18 @@ namespace DL500.Panel.Connection.Synchronization
 
 			protected internal void RunSimple(Action<int> action)
 			{
-				for (int i2 = BlockSynchronizer.Block.Minimum; i2 <= BlockSynchronizer.Block.Maximum; i2++)
+				for (int index = BlockSynchronizer.Block.Minimum; index <= BlockSynchronizer.Block.Maximum; index++)
 				{
-					action(i2);
+					action(index);
 					MoveProgress(1);
 				}
 			}
 
 			protected internal void RunSimpleReverse(Action<int> action)
 			{
-				for (int i2 = BlockSynchronizer.Block.Maximum; i2 >= BlockSynchronizer.Block.Minimum; i2--)
+				for (int index = BlockSynchronizer.Block.Maximum; index >= BlockSynchronizer.Block.Minimum; index--)
 				{
-					action(i2);
+					action(index);
 					MoveProgress(1);
 				}
 			}
@@ -68,7 +68,7 @@ namespace DL500.Panel.Connection.Synchronization
 				LoadSynchronizationStamps();
 				if (topLevelStamps != null)
 				{
-					UploadSynchronizationStamps1(this.BlockSynchronizer.stamps.CalculateTopLevel(), 1);
+					UploadSynchronizationStampRuns(this.BlockSynchronizer.stamps.CalculateTopLevel(), 1);
 				} else {
 					UploadSynchronizationStamps(this.BlockSynchronizer.stamps.CalculateTopLevel(), 1);
 				}
@@ -191,7 +191,7 @@ namespace DL500.Panel.Connection.Synchronization
 			/// One request returns stamps for a run of consecutive nodes starting at index, not
 			/// just one node.
 			/// </summary>
-			private void UploadSynchronizationStamps1(int level, int index)  // New level supported
+			private void UploadSynchronizationStampRuns(int level, int index)  // New level supported
 			{
 				int[] newLevelStamps = null;
 
@@ -207,12 +207,12 @@ namespace DL500.Panel.Connection.Synchronization
 					}
 					else
 					{
-						newLevelStamps = BlockSynchronizer.RequestSynchronizationStamp1(level, index);
+						newLevelStamps = BlockSynchronizer.RequestSynchronizationStamps(level, index);
 					}
 				}
 				else
 				{
-					newLevelStamps = BlockSynchronizer.RequestSynchronizationStamp1(level, index);
+					newLevelStamps = BlockSynchronizer.RequestSynchronizationStamps(level, index);
 				}
 
 				// Entries returned past the last block of this level are ignored. For example, if
@@ -257,7 +257,7 @@ namespace DL500.Panel.Connection.Synchronization
 							// stamps for.
 							for (int child = i1; child <= i2; child += 16)
 							{
-								UploadSynchronizationStamps1(level - 1, child);
+								UploadSynchronizationStampRuns(level - 1, child);
 							}
 						}
 
@@ -801,7 +801,7 @@ INSERT INTO SYNC_FLAG (ID_PANEL,ID_TYPE,ID_INDEX) VALUES (@PANEL, @KIND, @INDEX)
 			}
 		}
 
-		private int[] RequestSynchronizationStamp1(int level, int index)
+		private int[] RequestSynchronizationStamps(int level, int index)
 		{
 			int[] stamps;
 			lock (crcMessage)

@@ -179,10 +179,10 @@ WHERE
 				// the panel uncommitted.
 				Panel.EndSend(Panel.BeginSend(Panel.CreateMessage("commit.Users"), null), "return.void");
 				MoveProgress(1);
-				// Types 1 to 50 match the 50 progress steps reserved in the constructor.
-				for (int type = 1; type <= 50; type++)
+				// Users 1 to 50 match the 50 progress steps reserved in the constructor.
+				for (int user = 1; user <= 50; user++)
 				{
-					utilities.UploadUserSynchronizationData(type);
+					utilities.UploadUserSynchronizationData(user);
 					MoveProgress(1);
 				}
 			}

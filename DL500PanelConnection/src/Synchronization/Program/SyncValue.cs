@@ -177,7 +177,7 @@ namespace DL500.Panel.Connection.Synchronization.Program
         {
             private readonly SyncMessage message;
             private readonly string property;
-            private readonly Type aux;
+            private readonly Type valueType;
 
             internal Property(SyncDataType type, SyncMessage message, string property)
                 : base(type)
@@ -189,16 +189,16 @@ namespace DL500.Panel.Connection.Synchronization.Program
                 switch (type)
                 {
                     case SyncDataType.Bit:
-                        this.aux = typeof(bool);
+                        this.valueType = typeof(bool);
                         break;
                     case SyncDataType.Int:
-                        this.aux = typeof(int);
+                        this.valueType = typeof(int);
                         break;
                     case SyncDataType.Text:
-                        this.aux = typeof(string);
+                        this.valueType = typeof(string);
                         break;
                     default:
-                        this.aux = null;
+                        this.valueType = null;
                         break;
                 }
             }
@@ -215,7 +215,7 @@ namespace DL500.Panel.Connection.Synchronization.Program
                     case PropertyStatus.Disabled:
                         return null;
                     case PropertyStatus.Enabled:
-                        return response.GetProperty(this.property, 0, this.aux);
+                        return response.GetProperty(this.property, 0, this.valueType);
                     default:
                         throw new NotSupportedException("The property status is unknown.");
                 }
