@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Threading;
 using DL500.Api;
+using DL500.Config;
 using BlockSynchronizer = DL500.Panel.Connection.Synchronization.BlockSynchronizer;
 using SynchronizeReport = DL500.Panel.Connection.Synchronization.SynchronizeReport;
-using ResourceManager = DL500.Config.CultureResources;
 using ProcessTask = DL500.Panel.Connection.Common.ProcessTask;
 using DbConnection = System.Data.Common.DbConnection;
 using StandardPanelSession = DL500.Panel.Connection.Common.StandardPanelSession;
@@ -51,7 +51,7 @@ namespace DL500.Panel.Connection
             private PanelSessionSynchronizationReport parent;
 
             internal ReportCreating(PanelSessionSynchronizationReport parent)
-                : base(parent.BlockSynchronizers.Length, ResourceManager.GetString("SYNCHRONIZATION_REPORT_CREATING")) {
+                : base(parent.BlockSynchronizers.Length, CultureResources.GetString("SYNCHRONIZATION_REPORT_CREATING")) {
                 this.parent = parent;
             }
 
