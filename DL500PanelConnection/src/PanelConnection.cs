@@ -497,8 +497,7 @@ namespace DL500.Panel.Connection {
 		internal IMessage EndSend(IAsyncResult ar, int silentFault) {
 			var request = (IMessage)ar.AsyncState;
 			try {
-				var response = this.panel.EndSend(ar);
-				return response;
+				return this.panel.EndSend(ar);
 			}
 			catch (AtsFaultException faultException) {
 				// The given fault code yields null instead of an exception.
@@ -872,8 +871,7 @@ namespace DL500.Panel.Connection {
 			internal ActivationProcess Begin(ActivationProcess process) {
 				// This returns the previous state. Free means this caller now owns the guard, and
 				// any other value means another connect or disconnect is running.
-				var current = (ActivationProcess)Interlocked.CompareExchange(ref this.currentStatus, (int)process, (int)ActivationProcess.Free);
-				return current;
+				return (ActivationProcess)Interlocked.CompareExchange(ref this.currentStatus, (int)process, (int)ActivationProcess.Free);
 			}
 
 			internal bool IsActive(ActivationProcess process, ActivationProcess priorState) {

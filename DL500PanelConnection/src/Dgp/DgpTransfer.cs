@@ -299,8 +299,7 @@ UPDATE DGPS SET DGP_TYPE=@TYPE WHERE ID_DGP=@DGP
 
             try
             {
-                IMessage answer = Send(dgp, message, CommandTimeout);
-                return answer;
+                return Send(dgp, message, CommandTimeout);
             } catch( Exception e)
             {
                 throw new AtsFaultException(CultureResources.GetString("SYNCHRONIZATION_DGP_UNABLE_TO_CONNECT"), e);

@@ -803,7 +803,6 @@ INSERT INTO SYNC_FLAG (ID_PANEL,ID_TYPE,ID_INDEX) VALUES (@PANEL, @KIND, @INDEX)
 
 		private int[] RequestSynchronizationStamps(int level, int index)
 		{
-			int[] stamps;
 			lock (crcMessage)
 			{
 				crcMessage.SetProperty("level", 0, level);
@@ -814,9 +813,8 @@ INSERT INTO SYNC_FLAG (ID_PANEL,ID_TYPE,ID_INDEX) VALUES (@PANEL, @KIND, @INDEX)
 				{
 					newStamps[i - 1] = (int) response.GetProperty("blockIDM", i, typeof(int));
 				}
-				stamps = newStamps;
+				return newStamps;
 			}
-			return stamps;
 		}
 
 		private void UpdateSync(int index)

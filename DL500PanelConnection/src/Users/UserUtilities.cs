@@ -296,8 +296,7 @@ namespace DL500.Panel.Connection.Users
 
             // The call blocks until the panel answers with "return.BlockId".
             Ace.IMessage response = panel.EndSend(panel.BeginSend(request, null), new string[] { "return.BlockId" });
-            int value = (int)response.GetProperty("blockID", 0, typeof(int));
-            return value;
+            return (int)response.GetProperty("blockID", 0, typeof(int));
         }
 
         /// <summary>

@@ -943,8 +943,7 @@ namespace DL500.Panel.Connection.Synchronization.Program {
                 reader.ReadStartElement("param");
                 SyncValue value = ReadValue(reader);
                 reader.ReadEndElement();
-                SyncParameter parameter = new SyncParameter(name, value);
-                return parameter;
+                return new SyncParameter(name, value);
             }
         }
     }
