@@ -791,8 +791,7 @@ namespace DL500.CommandControl
 					filterMgr.From = 1;
 				if (filterMgr.To == null)
 					filterMgr.To = filterMgr.From;
-				StatusDeviceData range = CalculateMinMax(filterMgr.From.Value, filterMgr.To.Value, selectedLabels);
-				return range;
+				return CalculateMinMax(filterMgr.From.Value, filterMgr.To.Value, selectedLabels);
 			}
 			return null;
 		}
