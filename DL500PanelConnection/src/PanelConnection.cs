@@ -389,7 +389,7 @@ namespace DL500.Panel.Connection {
 			}
 			catch (AtsFaultException e) {
 				// Code 2 is FAULT_NO_ACCESS. Any other fault is passed on unchanged.
-				if (e.Code == 2) {
+				if (e.Code == (int)AtsFaultCode.NoAccess) {
 					throw new NoAccessOnConnectException(CultureResources.GetString(errorMessage), e);
 				}
 				else {
@@ -779,7 +779,7 @@ namespace DL500.Panel.Connection {
 			}
 			catch (AtsFaultException e) {
 				this.panel.SetEncryptionKey(null);
-				if (e.Code == 2) {
+				if (e.Code == (int)AtsFaultCode.NoAccess) {
 					throw new NoAccessOnConnectException(CultureResources.GetString(errorMessage), e);
 				}
 				else {

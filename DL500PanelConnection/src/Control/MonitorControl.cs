@@ -67,7 +67,7 @@ namespace DL500.Panel.Connection.Control
 			{
 				// Fault code 2 is reported as false instead of an exception; every other fault
 				// reaches the caller.
-				if (exception.Code == 2)
+				if (exception.Code == (int)AtsFaultCode.NoAccess)
 					return false;
 				throw;
 			}

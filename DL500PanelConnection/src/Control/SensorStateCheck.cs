@@ -93,7 +93,7 @@ namespace DL500.Panel.Connection.Control
 				}
 				catch (AtsFaultException exception)
 				{
-					if (exception.Code != 21 || attempt > 5)
+					if (exception.Code != (int)AtsFaultCode.DeviceOffline || attempt > 5)
 						throw;
 					Thread.Sleep(1000);
 				}

@@ -324,7 +324,7 @@ UPDATE DGPS SET DGP_TYPE=@TYPE WHERE ID_DGP=@DGP
                 {
                     // Fault code 21 is retried up to five more times, one second apart; any other
                     // fault is thrown at once.
-                    if ((exception.Code != 21) || (attempts > 5)) throw;
+                    if ((exception.Code != (int)AtsFaultCode.DeviceOffline) || (attempts > 5)) throw;
                     System.Threading.Thread.Sleep(1000);
                     continue;
                 }

@@ -62,7 +62,7 @@ namespace DL500.Panel.Connection.Synchronization
                 {
                 // Only fault code 3 is absorbed here; every other panel fault propagates to the
                 // caller.
-                if (exception.Code != 3)
+                if (exception.Code != (int)AtsFaultCode.NoObject)
                     throw;
                 }
 
