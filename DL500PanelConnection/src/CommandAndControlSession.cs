@@ -119,23 +119,23 @@ namespace DL500.Panel.Connection
 		private static IDictionary<int, StatusProgram> LoadStatusProgram()
 		{
 			return new Dictionary<int, StatusProgram>() {
-				{ 8,	new StatusProgram("APPOBJ_DGP0",	null,		"getSTAT.DGP0") },		// system
-				{ 17,	new StatusProgram("APPOBJ_SYS",		null,		"getSTAT.SYS") },		// SYS
-				{ 20,	new StatusProgram("APPOBJ_SCHDL_CAL",null,		"getSTAT.SCAL") },		// Schedule calendar
+				{ (int) ATSDevices.PanelDev,		new StatusProgram("APPOBJ_DGP0",	null,		"getSTAT.DGP0") },		// system
+				{ (int) ATSDevices.SystemDev,		new StatusProgram("APPOBJ_SYS",		null,		"getSTAT.SYS") },		// SYS
+				{ (int) ATSDevices.CalendarDev,		new StatusProgram("APPOBJ_SCHDL_CAL",null,		"getSTAT.SCAL") },		// Schedule calendar
 				
-				{ 0,	new StatusProgram("APPOBJ_ZN",		"getCOS.ZONE",	"getSTAT.ZONE") },		// zone
-				{ 1,	new StatusProgram("APPOBJ_AREA",	"getCOS.AREA",	"getSTAT.AREA") },		// Area
-				{ 9,	new StatusProgram("APPOBJ_RAS",		"getCOS.RAS",	"getSTAT.RAS") },		// ras
-				{ 3,	new StatusProgram("APPOBJ_DGP",		"getCOS.DGP",	"getSTAT.DGP") },		// dgp
-				{ 16,	new StatusProgram("APPOBJ_USER",	"getCOS.USER",	"getSTAT.USER") },		// user
-				{ 14,	new StatusProgram("APPOBJ_OUT",		"getCOS.OUT",	"getSTAT.OUT") },		// output
-				{ 15,	new StatusProgram("APPOBJ_CEVFLT",	"getCOS.FILTER","getSTAT.FILTER") },	// cev filter
-				{ 2,	new StatusProgram("APPOBJ_UG",		"getCOS.UG",	"getSTAT.UG") },		// user group
-				{ 10,	new StatusProgram("APPOBJ_CS",		"getCOS.CS",	"getSTAT.CS") },		// cs
-				{ 11,	new StatusProgram("APPOBJ_PCC",		"getCOS.PCC",	"getSTAT.PCC") },		// pcc
-				{ 19,	new StatusProgram("APPOBJ_TRIGG",	"getCOS.TRIGG",	"getSTAT.TRIGG") },		// trigger
-				{ 23,	new StatusProgram("APPOBJ_SCHDL_EXC","getCOS.EXCP",	"getSTAT.EXCP") },		// schedule exception
-				{ 25,	new StatusProgram("APPOBJ_FOB",		"getCOS.FOB",	"getSTAT.FOB") },		// fob
+				{ (int) ATSDevices.ZonesDev,		new StatusProgram("APPOBJ_ZN",		"getCOS.ZONE",	"getSTAT.ZONE") },		// zone
+				{ (int) ATSDevices.AreasDev,		new StatusProgram("APPOBJ_AREA",	"getCOS.AREA",	"getSTAT.AREA") },		// Area
+				{ (int) ATSDevices.RasDev,			new StatusProgram("APPOBJ_RAS",		"getCOS.RAS",	"getSTAT.RAS") },		// ras
+				{ (int) ATSDevices.DgpDev,			new StatusProgram("APPOBJ_DGP",		"getCOS.DGP",	"getSTAT.DGP") },		// dgp
+				{ (int) ATSDevices.UserDev,			new StatusProgram("APPOBJ_USER",	"getCOS.USER",	"getSTAT.USER") },		// user
+				{ (int) ATSDevices.OutputDev,		new StatusProgram("APPOBJ_OUT",		"getCOS.OUT",	"getSTAT.OUT") },		// output
+				{ (int) ATSDevices.FilterDev,		new StatusProgram("APPOBJ_CEVFLT",	"getCOS.FILTER","getSTAT.FILTER") },	// cev filter
+				{ (int) ATSDevices.UserGrpDev,		new StatusProgram("APPOBJ_UG",		"getCOS.UG",	"getSTAT.UG") },		// user group
+				{ (int) ATSDevices.CSDev,			new StatusProgram("APPOBJ_CS",		"getCOS.CS",	"getSTAT.CS") },		// cs
+				{ (int) ATSDevices.PCConnDev,		new StatusProgram("APPOBJ_PCC",		"getCOS.PCC",	"getSTAT.PCC") },		// pcc
+				{ (int) ATSDevices.TriggerDev,		new StatusProgram("APPOBJ_TRIGG",	"getCOS.TRIGG",	"getSTAT.TRIGG") },		// trigger
+				{ (int) ATSDevices.ExceptionDev,	new StatusProgram("APPOBJ_SCHDL_EXC","getCOS.EXCP",	"getSTAT.EXCP") },		// schedule exception
+				{ (int) ATSDevices.FobDev,			new StatusProgram("APPOBJ_FOB",		"getCOS.FOB",	"getSTAT.FOB") },		// fob
 			};
 		}
 		
@@ -220,17 +220,17 @@ namespace DL500.Panel.Connection
 			// GetAndSet clears each flag before its request, so a change reported during the
 			// request sets the flag again and is picked up on the next pass.
 			if (this.updateSystem.GetAndSet(false)) {
-				IMessage message = RefreshSystemStatus(17, "getSTAT.SYS");
+				IMessage message = RefreshSystemStatus((int) ATSDevices.SystemDev, "getSTAT.SYS");
 				bool timeChanged = (bool) message.GetProperty("SYSEV_TIMECHG", 0, typeof(bool));
 				if (timeChanged)
 					LoadDateTime();
 			}
 			
 			if (this.updatePanel.GetAndSet(false))
-				RefreshSystemStatus(8, "getSTAT.DGP0");
+				RefreshSystemStatus((int) ATSDevices.PanelDev, "getSTAT.DGP0");
 			
 			if (this.updateCalendar.GetAndSet(false))
-				RefreshSystemStatus(20, "getSTAT.SCAL");
+				RefreshSystemStatus((int) ATSDevices.CalendarDev, "getSTAT.SCAL");
 			
 			if (this.updateStatus.GetAndSet(false))
 				RefreshDevicesStatus();
