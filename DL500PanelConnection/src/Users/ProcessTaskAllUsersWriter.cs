@@ -122,7 +122,7 @@ WHERE
 		/// </summary>
 		ProcessTaskAllUsersWriter(PanelConnection panel, IList<IMessage> messages) :
             base(
-                messages.Count + 50 + 5,
+                messages.Count + UserUtilities.MaximumUser + 5,
                 CultureResources.GetString("TRANSFERING_USERS_FROM_DATABASE_TO_PANEL"))
 		{
 			Panel = panel;
@@ -180,7 +180,7 @@ WHERE
 				Panel.EndSend(Panel.BeginSend(Panel.CreateMessage("commit.Users"), null), "return.void");
 				MoveProgress(1);
 				// Users 1 to 50 match the 50 progress steps reserved in the constructor.
-				for (int user = 1; user <= 50; user++)
+				for (int user = 1; user <= UserUtilities.MaximumUser; user++)
 				{
 					utilities.UploadUserSynchronizationData(user);
 					MoveProgress(1);
