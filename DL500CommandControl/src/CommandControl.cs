@@ -126,11 +126,11 @@ namespace DL500.CommandControl
 				{
 					// Ids 8, 17 and 20 are drawn as LED flag groups in the flow layout and are not
 					// offered in the device combo.
-					if (statusDeviceDataList[i].Id == 8)
+					if (statusDeviceDataList[i].Id == (int)ATSDevices.PanelDev)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("PANEL_FLAGS"));
-					else if (statusDeviceDataList[i].Id == 17)
+					else if (statusDeviceDataList[i].Id == (int)ATSDevices.SystemDev)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("SYSTEM_FLAGS"));
-					else if (statusDeviceDataList[i].Id == 20)
+					else if (statusDeviceDataList[i].Id == (int)ATSDevices.CalendarDev)
 						AddFlags(statusDeviceDataList[i], CultureResources.GetString("CALENDAR_NAME"));
 					else
 					{
@@ -242,7 +242,7 @@ namespace DL500.CommandControl
 				{
 					// Types 17, 8 and 20 update the LED flag labels in systemFlowLayout rather
 					// than the grid.
-					if(deviceType == 17 || deviceType == 8 || deviceType == 20)
+					if(deviceType == (int)ATSDevices.SystemDev || deviceType == (int)ATSDevices.PanelDev || deviceType == (int)ATSDevices.CalendarDev)
 						UpdateFlags(systemFlowLayout.Controls, deviceFlags);
 					else
 					{

@@ -608,7 +608,7 @@ namespace DL500.CommandControl
         {
             foreach (var record in statusDeviceData)
             {
-                if (record.Id == 14)
+                if (record.Id == (int)ATSDevices.OutputDev)
                 {
                     return record;
                 }
@@ -669,7 +669,7 @@ namespace DL500.CommandControl
             var result = new Dictionary<int, WirelessSensorData>();
 
             // With no entry of Id 3, the result is empty and the control is never queried.
-            var repeat = deviceList.Find(x => x.Id == 3);
+            var repeat = deviceList.Find(x => x.Id == (int)ATSDevices.DgpDev);
 
             if (repeat == null)
             {
