@@ -385,7 +385,7 @@ namespace PanelStandIn
         {
             StatusObject status = statusObjects.FirstOrDefault(s => s.Name == name);
             // The system objects always exist; a device when its record does.
-            if (status == null || (status.Type != 17 && status.Type != 8 && status.Type != 20 && !Exists(status.Type, index)))
+            if (status == null || (status.Type != (int)ATSDevices.SystemDev && status.Type != (int)ATSDevices.PanelDev && status.Type != (int)ATSDevices.CalendarDev && !Exists(status.Type, index)))
                 throw Fault(AtsFaultCode.NoObject);
             List<string> flags;
             HashSet<string> on;
