@@ -493,7 +493,7 @@ namespace DL500.Panel.Connection {
 			}
 		}
 
-		[Obsolete("Workaround for bug #2255")]
+		[Obsolete("Workaround: returns null instead of throwing when the panel replies with the given fault code")]
 		internal IMessage EndSend(IAsyncResult ar, int silentFault) {
 			var request = (IMessage)ar.AsyncState;
 			try {

@@ -184,7 +184,7 @@ WHERE
             // MULTI/RESERVED FLAG ADJUSTMENTS:
             // DGP protocol expects adjacent zones of the same type to define continuous
             // range of sensor IDs. SAMComm ignored multi bit completely, which may have
-            // caused all sorts of faults (CodeBlue 510022), but became a real problem
+            // caused all sorts of faults, but became a real problem
             // with 16 zone devices. To to workaround the problem, configuration changes 
             // has been accepted through SAMComm. It's time to fix things once and for all!
             // Multi-flags and reserved flags are redefined based on the actual configuration
@@ -486,8 +486,8 @@ DELETE FROM WDGP_GENERAL WHERE ID_DGP=@DGP
                     command.Id = id.Value;
                     // A button with no value is stored as type 2, so a NONE button sent as type 0
                     // with a null user value comes back as type 2.
-                    command.Type1 = value1 == null ? 2 : type1; // No button assigned - See 467886 for details.
-                    command.Type2 = value2 == null ? 2 : type2; // No button assigned - See 467886 for details.
+                    command.Type1 = value1 == null ? 2 : type1; // No button assigned
+                    command.Type2 = value2 == null ? 2 : type2; // No button assigned
                     command.Value1 = value1;
                     command.Value2 = value2;
                     // As with zones, a failing fob insert becomes a warning and the remaining fobs
