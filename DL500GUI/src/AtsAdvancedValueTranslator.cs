@@ -192,10 +192,10 @@ namespace DL500GUI
             // The third part is a bit mask; bit j set means item j+1 is listed, so 5 gives "1, 3".
             var number = new BitArray(new[] { !string.IsNullOrEmpty(portions[2]) ? int.Parse(portions[2]) : 0 });
 
-            var propagateu0 = !string.IsNullOrEmpty(portions[3]) ? int.Parse(portions[3]) : 0;
-            var propagateu1 = !string.IsNullOrEmpty(portions[4]) ? int.Parse(portions[4]) : 0;
-            var propagateu3 = !string.IsNullOrEmpty(portions[5]) ? int.Parse(portions[5]) : 0;
-            var propagateu4 = !string.IsNullOrEmpty(portions[6]) ? int.Parse(portions[6]) : 0;
+            var deviceIndex = !string.IsNullOrEmpty(portions[3]) ? int.Parse(portions[3]) : 0;
+            var deviceIndex2 = !string.IsNullOrEmpty(portions[4]) ? int.Parse(portions[4]) : 0;
+            var deviceIndex3 = !string.IsNullOrEmpty(portions[5]) ? int.Parse(portions[5]) : 0;
+            var deviceIndex4 = !string.IsNullOrEmpty(portions[6]) ? int.Parse(portions[6]) : 0;
 
             var resultBuilder = new StringBuilder();
 
@@ -231,20 +231,20 @@ namespace DL500GUI
                 case FunctionType.OutputTest:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     // Zero entries are skipped, so an unscheduled slot adds nothing.
-                    if (propagateu0 != 0)
-                        resultBuilder.Append(" #").Append(propagateu0);
-                    if (propagateu1 != 0)
-                        resultBuilder.Append(" #").Append(propagateu1);
-                    if (propagateu3 != 0)
-                        resultBuilder.Append(" #").Append(propagateu3);
-                    if (propagateu4 != 0)
-                        resultBuilder.Append(" #").Append(propagateu4);
+                    if (deviceIndex != 0)
+                        resultBuilder.Append(" #").Append(deviceIndex);
+                    if (deviceIndex2 != 0)
+                        resultBuilder.Append(" #").Append(deviceIndex2);
+                    if (deviceIndex3 != 0)
+                        resultBuilder.Append(" #").Append(deviceIndex3);
+                    if (deviceIndex4 != 0)
+                        resultBuilder.Append(" #").Append(deviceIndex4);
                     break;
 
                 case FunctionType.Trigger:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(' ').Append(FormatEnumeratorValue("CalendarSetTrigger", actionType));
-                    resultBuilder.Append(" #").Append(propagateu0);
+                    resultBuilder.Append(" #").Append(deviceIndex);
                     break;
 
                 case FunctionType.DoorBell:
@@ -257,12 +257,12 @@ namespace DL500GUI
                 case FunctionType.RasControl:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append(' ').Append(FormatEnumeratorValue("CalendarRAS", actionType));
-                    resultBuilder.Append(" #").Append(propagateu0);
+                    resultBuilder.Append(" #").Append(deviceIndex);
                     break;
 
                 case FunctionType.UserGroupControl:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
-                    resultBuilder.Append(" #").Append(propagateu0).Append(' ');
+                    resultBuilder.Append(" #").Append(deviceIndex).Append(' ');
                     resultBuilder.Append('[').Append(FormatEnumSet(number, "UGOptions", 1)).Append(']');
                     break;
 
@@ -270,7 +270,7 @@ namespace DL500GUI
                 default:
                     resultBuilder.Append(FormatEnumeratorValue("FunctionTypeNames", functionType));
                     resultBuilder.Append('-').Append(actionType).Append(' ');
-                    resultBuilder.Append('#').Append(propagateu0).Append(' ');
+                    resultBuilder.Append('#').Append(deviceIndex).Append(' ');
                     resultBuilder.Append('[').Append(FormatIntSet(number, 1)).Append(']');
                     break;
             }
@@ -329,14 +329,14 @@ namespace DL500GUI
             if (portions[0].Length <= 0)
                 return string.Empty;
 
-            var gitSource = (EventSourceType)TakeIntegerValue(portions[0]);
+            var sourceType = (EventSourceType)TakeIntegerValue(portions[0]);
 
             // The fourth part must be "True" or "False" in any case; anything else throws and the
             // raw value is returned.
             var formatCondition = !bool.Parse(portions[3]) ? formatNormalCondition : formatInvertedCondition;
 
             // The event value is looked up in the enum definition named after the source type.
-            return string.Format(formatCondition, FormatSourceName(gitSource, TakeIntegerValue(portions[1])), FormatEnumeratorValue(gitSource.ToString(), TakeIntegerValue(portions[2])));
+            return string.Format(formatCondition, FormatSourceName(sourceType, TakeIntegerValue(portions[1])), FormatEnumeratorValue(sourceType.ToString(), TakeIntegerValue(portions[2])));
         }
 
         private string FormatSourceName(EventSourceType type, int index)

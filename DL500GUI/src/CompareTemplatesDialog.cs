@@ -122,15 +122,15 @@ namespace DL500GUI
 			using (var memoryFull = new  MemoryStream())
 			{
 	
-				using (Stream rightStream = LoadSourceFromSelector(comboBoxLeft))
-				using (Stream leftStream = LoadSourceFromSelector(comboBoxRight))
-				using (Stream rightInput = ConvertTemplateToReport(rightStream))
+				using (Stream leftStream = LoadSourceFromSelector(comboBoxLeft))
+				using (Stream rightStream = LoadSourceFromSelector(comboBoxRight))
 				using (Stream leftInput = ConvertTemplateToReport(leftStream))
-				using (var rightReader = XmlReader.Create(rightInput))
+				using (Stream rightInput = ConvertTemplateToReport(rightStream))
 				using (var leftReader = XmlReader.Create(leftInput))
+				using (var rightReader = XmlReader.Create(rightInput))
 				using (var complareWriter = XmlWriter.Create(memoryFull))
 				{
-					  XmlReportComparer.CompareReports(rightReader, leftReader, complareWriter);
+					  XmlReportComparer.CompareReports(leftReader, rightReader, complareWriter);
 				}
 
 

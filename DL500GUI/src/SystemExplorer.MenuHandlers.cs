@@ -396,9 +396,9 @@ namespace DL500GUI
                     // file. The usings close them innermost first, so gzip writes its trailer
                     // before the outer streams close. A reader must undo them in the reverse
                     // order.
-                    using (Stream compress = new ScrambleStream(stream, false)) 
+                    using (Stream scramble = new ScrambleStream(stream, false)) 
                     {
-                        using (Stream zip = new GZipStream(compress, CompressionMode.Compress)) 
+                        using (Stream zip = new GZipStream(scramble, CompressionMode.Compress)) 
                         {
                             using (TextWriter targetWriter = new StreamWriter(zip)) 
                             {
@@ -537,7 +537,7 @@ namespace DL500GUI
             // before the new page is set up.
             mSelectedKeyList.Clear();
 
-            string ss=mLeftPanelList.GetActivePageID();
+            string activePageId=mLeftPanelList.GetActivePageID();
             if (previousPageId.Equals(TabPageType.commandControl.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
                 mCommandControl.CleanUp();
                 statusStrip1.Items["synchronized"].Text = "";
@@ -549,8 +549,8 @@ namespace DL500GUI
             }
             // previousPageId must be updated before the early return further down. Otherwise the
             // next tab switch would run the cleanup against the wrong page.
-            previousPageId = ss;
-            PanelData panelRec = mLeftPanelList.GetPanel(ss);
+            previousPageId = activePageId;
+            PanelData panelRec = mLeftPanelList.GetPanel(activePageId);
             // On pages without a property editor, the splitter position is saved before collapsing
             // so it can be restored later. The position is only saved while the panel is open, so
             // a collapsed width is never stored.
@@ -587,7 +587,7 @@ namespace DL500GUI
                 viewMgr.SelectedPanelChanged(GetSelectedCBPanelData());
             }
 
-            if (ss.Equals(TabPageType.commandControl.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
+            if (activePageId.Equals(TabPageType.commandControl.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
                 if (EnableCommadControl() == false) {
                     mLeftPanelList.AlternativeViewPanel(TabPageType.commandControl.ToString(), CultureResources.GetString("OPERATION_IS_NOT_AVAILABLE"));
                 }

@@ -440,11 +440,11 @@ namespace DL500GUI
 
                 string SQL = string.Format( "SELECT CALENDAR_NAME, ID_INDEX FROM CALENDARS WHERE ID_PANEL = {0} ORDER BY ID_INDEX DESC",
                                             GetSelectedCBPanelId() );
-                var people = DBMgr.GetArray( mDbCommand, SQL );
+                var calendars = DBMgr.GetArray( mDbCommand, SQL );
 
-                for( int i = 0; i < people.Count; i++ )
+                for( int i = 0; i < calendars.Count; i++ )
                 {
-                    var tmpResults = DateChangedQuery( date, (int)people[ i ][ 1 ], mode );
+                    var tmpResults = DateChangedQuery( date, (int)calendars[ i ][ 1 ], mode );
 
                     foreach( KeyValuePair<int, List<CalendarTaskData>> pair in tmpResults )
                     {
@@ -872,16 +872,16 @@ namespace DL500GUI
 
             string SQL = string.Format( "SELECT CALENDAR_NAME, ID_INDEX FROM CALENDARS WHERE ID_PANEL = {0}",
                                     GetSelectedCBPanelId() );
-            var people = DBMgr.GetArray( mDbCommand, SQL );
+            var calendars = DBMgr.GetArray( mDbCommand, SQL );
 
             // The "all" entry uses index 0, which DateChanged treats as "merge every calendar".
             ItemData2 allItems = new ItemData2( CultureResources . GetString( "SCHEDULER_ALL" ), 0 );
             result . Add( allItems );
 
-            for( int i = 0; i < people.Count; i++ )
+            for( int i = 0; i < calendars.Count; i++ )
             {
-                ItemData2 id2 = new ItemData2( (string)( people )[i][0],
-                                          (int)people[i][1]
+                ItemData2 id2 = new ItemData2( (string)( calendars )[i][0],
+                                          (int)calendars[i][1]
                                );
                 result . Add( id2 );
             }

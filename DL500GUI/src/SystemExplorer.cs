@@ -291,8 +291,8 @@ namespace DL500GUI
                 // ScrambleStream; disposing the writers in this nested order flushes each layer
                 // before the file closes.
                 using (Stream stream = File.Create(filePath))
-                using (Stream zipStream = new DL500.Utilities.ScrambleStream(stream, false))
-                using (Stream gzipStream = new GZipStream(zipStream, CompressionMode.Compress))
+                using (Stream scrambleStream = new DL500.Utilities.ScrambleStream(stream, false))
+                using (Stream gzipStream = new GZipStream(scrambleStream, CompressionMode.Compress))
                 using (TextWriter writer = new StreamWriter(gzipStream))
                 {
                     manager.Save(writer);

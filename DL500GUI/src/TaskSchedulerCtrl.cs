@@ -177,7 +177,7 @@ namespace DL500GUI
         {
             Dictionary<int, object[]> weeks = new Dictionary<int, object[]>();
             int maxWeekCount = 6;
-            int ddd = 0;
+            int week = 0;
 
             int currentDay = 0;
 
@@ -196,7 +196,7 @@ namespace DL500GUI
             // starting Wednesday give 1-5, 6-12, 13-19, 20-26, 27-31, then an empty row.
             for (int i = 1; i <= maxWeekCount; i++)
             {
-                ddd++;
+                week++;
                 object[] days = new object[] { null, null, null, null, null, null, null };
                 for (int j = 0; j <= 6; j++)
                 {
@@ -206,7 +206,7 @@ namespace DL500GUI
                     }
 
                     // Only the first row starts at the offset column; later rows fill from Monday.
-                    if (ddd == 1)
+                    if (week == 1)
                     {
                         if (j >= currentDay)
                         {
@@ -222,7 +222,7 @@ namespace DL500GUI
 
                 }
 
-                weeks.Add(ddd, days);
+                weeks.Add(week, days);
             }
 
             return weeks;

@@ -192,15 +192,15 @@ namespace DL500GUI
                             }
                         }
 
-                        foreach (XmlNode juice_item in item.ChildNodes)
+                        foreach (XmlNode childNode in item.ChildNodes)
                         {
-                            if (juice_item.LocalName == "section")
+                            if (childNode.LocalName == "section")
                             {
                                 // Any of paramvalue, device or table that is missing is passed on
                                 // as null.
                                 object value = null;
                                 string table = null, device = null;
-                                foreach (XmlNode xNode in juice_item.ChildNodes)
+                                foreach (XmlNode xNode in childNode.ChildNodes)
                                 {
                                     if (xNode.LocalName == "paramvalue")
                                     {

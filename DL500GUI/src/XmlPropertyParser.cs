@@ -152,7 +152,7 @@ namespace DL500GUI
         {
             try
             {
-                Dictionary<string, List<SqlValues>> mListOfGlint = new Dictionary<string, List<SqlValues>>();
+                Dictionary<string, List<SqlValues>> limitationRules = new Dictionary<string, List<SqlValues>>();
                 // The method returns null, not an empty dictionary, when the file has no
                 // global_restrictions section. Callers must treat null as meaning no rules.
                 XmlNodeList devNodes = mXmlRoot.SelectNodes("/ats:devices/ats:global_restrictions", mNsmgr);
@@ -205,9 +205,9 @@ namespace DL500GUI
                                 // one field. An entry without a devtype attribute is skipped.
                                 if (devType == null)
                                     continue;
-                                if (mListOfGlint.ContainsKey(devType))
+                                if (limitationRules.ContainsKey(devType))
                                 {
-                                    List<SqlValues> lSqlVal = mListOfGlint[devType];
+                                    List<SqlValues> lSqlVal = limitationRules[devType];
                                     SqlValues sqlVal = new SqlValues();
                                     sqlVal.ValueItems = new Dictionary<int, LimitItem>();
                                     sqlVal.ValueItems.Add(value, limarg);
@@ -223,14 +223,14 @@ namespace DL500GUI
                                     sqlVal.Sql = sql;
 
                                     lSqlVal.Add(sqlVal);
-                                    mListOfGlint.Add(devType, lSqlVal);
+                                    limitationRules.Add(devType, lSqlVal);
                                 }
 
                             }
                         }
                     }
                 }
-                return mListOfGlint;
+                return limitationRules;
             }
             catch (Exception)
             {

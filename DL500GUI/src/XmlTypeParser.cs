@@ -222,27 +222,27 @@ namespace DL500GUI
                         {
                             iIndexList[j] = i;
                             
-                            int pnan;
-                            int npina;
+                            int dgpNo;
+                            int inputNo;
                             if (sTypeName.Equals("zoneLocationDescription",
                                                 StringComparison.InvariantCultureIgnoreCase))
                             {
-                                DeviceCountingZones(i, out pnan, out npina);
+                                DeviceCountingZones(i, out dgpNo, out inputNo);
                             }
                             else
                             {
-                                DeviceCountingOutputs(i, out pnan, out npina);
+                                DeviceCountingOutputs(i, out dgpNo, out inputNo);
                             }
 
                             // A non-positive device number means the id sits on the panel or an
                             // expander, so only the input number is formatted in.
-                            if (pnan <= 0)
+                            if (dgpNo <= 0)
                             {
-                                sValueList[j] = string.Format(str.Str, npina);
+                                sValueList[j] = string.Format(str.Str, inputNo);
                             }
-                            else if (pnan > 0)
+                            else if (dgpNo > 0)
                             {
-                                sValueList[j] = string.Format(str.Str, pnan, npina);
+                                sValueList[j] = string.Format(str.Str, dgpNo, inputNo);
                             }
                             j++;
                         }

@@ -255,7 +255,7 @@ namespace DL500GUI.Api
       System.IO.TextWriter log = null;
       var file = string.Format("{0}\\synchronization_log.txt", System.Environment.GetFolderPath(Environment.SpecialFolder.Personal));
 
-      ProgressStartDelegate theStartz;
+      ProgressStartDelegate synchronize;
 
       foreach (var item in panelList)
       {
@@ -263,7 +263,7 @@ namespace DL500GUI.Api
         {
           // Take care to save a copy of item.
           var item2 = item;
-          theStartz = pi => systemControl.Synchronize(item2.Key, item2.Value, pi, false);
+          synchronize = pi => systemControl.Synchronize(item2.Key, item2.Value, pi, false);
 
           string title;
 
@@ -283,14 +283,14 @@ namespace DL500GUI.Api
             // The index must advance on both branches, before anything can throw, so later panels
             // still line up with their indicators.
             i++;
-            ProgressDialog.Run(title, theStartz);
+            ProgressDialog.Run(title, synchronize);
 
 
           }
           else
           {
 
-            theStartz(progressIndicator[i++]);
+            synchronize(progressIndicator[i++]);
           }
 
         }
