@@ -539,7 +539,7 @@ namespace DL500GUI
         private static List<object[]> GetData(string tableName, string keyField,ArrayList keyValues,string sql,DbCommand dbComm)
         {
             string s1 = sql;
-            int numOfParams = SqlCommandBuilder.IsStrOfParamType(sql);
+            int numOfParams = SqlCommandBuilder.CountParameters(sql);
             if (numOfParams > 0)
             {               
                 ArrayList newParCols = new ArrayList();
@@ -686,7 +686,7 @@ namespace DL500GUI
             int wrIndex = 0;            
             foreach (TWriteSQLData item in propSpec.ExtEditorData.EditWriteSQL)
             {
-                int numOfParams = SqlCommandBuilder.IsStrOfParamType(item.editWriteSQL);
+                int numOfParams = SqlCommandBuilder.CountParameters(item.editWriteSQL);
                 if (numOfParams > 0)
                 {
                     writeColumns = SqlCommandBuilder.GetParam(item.editWriteSQL);                    

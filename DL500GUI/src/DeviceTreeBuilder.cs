@@ -314,7 +314,7 @@ namespace DL500GUI
 
             if (nodeData.caption == null)
             {
-                sqlParamsCount = SqlCommandBuilder.IsStrOfParamType( nodeData.filterSQL );
+                sqlParamsCount = SqlCommandBuilder.CountParameters( nodeData.filterSQL );
                 if (sqlParamsCount > 0)
                 {
                     // One parameter receives the inherited filter value. Two or more receive the
@@ -424,7 +424,7 @@ namespace DL500GUI
                             // top-level node has a null currentNode.
                             tempMenuData = (TMenuNodeData)currentNode.Tag;
 
-                            loopParamsCount = SqlCommandBuilder.IsStrOfParamType(customnodeData.menuTemplate.readKeySQL);
+                            loopParamsCount = SqlCommandBuilder.CountParameters(customnodeData.menuTemplate.readKeySQL);
                             if (loopParamsCount > 0)
                             {
                                 keyValueList = new Dictionary<string, int>();

@@ -706,14 +706,14 @@ namespace DL500GUI {
             }
             return conditions;
         }
-        #region  IsStrOfParamType(string sqlStr)
+        #region  CountParameters(string sqlStr)
 
         /// <summary>
         /// Returns the number of {name} placeholders. Splitting on braces gives text, name, text,
         /// and so on. Example: "a {x} b {y} c" splits into 5 pieces, giving 2. Split stops at
         /// MAX_PARAMS pieces, so at most 9 placeholders are counted.
         /// </summary>
-        public static int IsStrOfParamType(string sqlStr) {
+        public static int CountParameters(string sqlStr) {
 
             char[] delimiterChars = { '{', '}'};
             string[] words = new string[MAX_PARAMS];
@@ -723,7 +723,7 @@ namespace DL500GUI {
             return strIndex / 2;
 
         }
-        #endregion  IsStrOfParamType(string sqlStr)
+        #endregion  CountParameters(string sqlStr)
         
         #region GetParam(string sqlStr)
 

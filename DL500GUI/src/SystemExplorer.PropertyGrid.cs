@@ -727,7 +727,7 @@ namespace DL500GUI
             foreach (ValidationRule vr in rulesList)
             {
                 string sqlCheckStr = vr.sql;
-                int paramCount = SqlCommandBuilder.IsStrOfParamType(sqlCheckStr);
+                int paramCount = SqlCommandBuilder.CountParameters(sqlCheckStr);
 
                 if (paramCount != 0)
                 {

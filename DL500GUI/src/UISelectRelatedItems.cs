@@ -51,7 +51,7 @@ namespace DL500GUI
 
         private void BuildDispData( string selectSQL )
         {
-            int pIndex = SqlCommandBuilder.IsStrOfParamType(selectSQL);
+            int pIndex = SqlCommandBuilder.CountParameters(selectSQL);
             ArrayList paramsList = new ArrayList();
             List<object[]> valueList = null;
             string mainSQL = "";
@@ -190,7 +190,7 @@ namespace DL500GUI
             {
                 foreach ( TWriteSQLData writeSQLData in mExtEditorData.EditWriteSQL )
                 {
-                    int pIndex = SqlCommandBuilder.IsStrOfParamType(writeSQLData.editWriteSQL);
+                    int pIndex = SqlCommandBuilder.CountParameters(writeSQLData.editWriteSQL);
                     if ( pIndex > 0 )
                     {
                         paramsList = SqlCommandBuilder.GetParam(writeSQLData.editWriteSQL);

@@ -73,9 +73,8 @@ namespace DL500GUI.Reflection
 
             string queryString = String.Format("SELECT ID_EXCEPTION, ID_INDEX FROM REL_CALENDAR_EXCEPTION WHERE ID_CALENDAR = {0}", schedulerId);
             List<object[]> results = DBMgr.GetArray(dbComm, queryString);
-            // Sorts the rows by ID_INDEX so the selection keeps its stored order; the comparer's
-            // name does not describe what it does.
-            results.Sort(CompareDinosByLength);
+            // Sorts the rows by ID_INDEX so the selection keeps its stored order.
+            results.Sort(CompareByIndex);
             foreach (object[] data in results)
             {
                 items.Add((int)data[0]);
@@ -86,7 +85,7 @@ namespace DL500GUI.Reflection
         /// <summary>
         /// Compares rows by their integer ID_INDEX, giving ascending order.
         /// </summary>
-        private static int CompareDinosByLength(object[] x, object[] y)
+        private static int CompareByIndex(object[] x, object[] y)
         {
             if ((int)x[1] == (int)y[1]) { return 0; }
             else if ((int)x[1] > (int)y[1]) { return 1; }
