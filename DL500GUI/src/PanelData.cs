@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using Panel = DL500GUI.Reflection;
+using Reflection = DL500GUI.Reflection;
 
 namespace DL500GUI
 {
@@ -10,16 +10,13 @@ namespace DL500GUI
     internal class PanelData
     {
         private TabPage page;
-        /// <summary>
-        /// Fully qualified because the alias Panel names DL500GUI.Reflection in this file.
-        /// </summary>
         private System.Windows.Forms.Panel panel;
         private ToolStripContainer toolStripContainer;
         private ToolStrip[] toolStrip;
         private ToolStripBuilder toolStripBuilder;
         private bool propEditor;
         private Control view;
-        private Panel.DeviceMenuControlType type;
+        private Reflection.DeviceMenuControlType type;
 
         public bool PropEditor
         {
@@ -46,7 +43,7 @@ namespace DL500GUI
                 return this.view;
             }
         }
-        public Panel.DeviceMenuControlType PanelType
+        public Reflection.DeviceMenuControlType PanelType
         {
             get
             {
@@ -64,7 +61,7 @@ namespace DL500GUI
         /// <summary>
         /// Arguments are stored as given, with no null checks.
         /// </summary>
-        public PanelData(TabPage page, System.Windows.Forms.Panel panel, ToolStrip[] toolStrip, ToolStripContainer toolStripContainer, Control view, Panel.DeviceMenuControlType type, bool propEditor, ToolStripBuilder tsb)
+        public PanelData(TabPage page, System.Windows.Forms.Panel panel, ToolStrip[] toolStrip, ToolStripContainer toolStripContainer, Control view, Reflection.DeviceMenuControlType type, bool propEditor, ToolStripBuilder tsb)
         {
             this.page = page;
             this.panel = panel;

@@ -13,7 +13,7 @@ using DL500.Config;
 using DL500.Utilities;
 using DL500GUI.Api;
 using DL500GUI.Reflection;
-using DataStore = DL500.Panel.Template;
+using Template = DL500.Panel.Template;
 
 namespace DL500GUI
 {
@@ -117,7 +117,7 @@ namespace DL500GUI
             if (index == -1)
                 return -1;
 
-            DataStore.TemplateInfo[] templateList = DataStore.TemplateInfo.Available();
+            Template.TemplateInfo[] templateList = Template.TemplateInfo.Available();
             DataStoreMgr.UseTemplateToFillDB(mActiveSystemId, index, mDbConn, templateList[0].Source);
 
             ActiveSystemControl ctl = activeSystemControl;
@@ -262,7 +262,7 @@ namespace DL500GUI
             using (Stream gzipStream = new GZipStream(scrambleStream, CompressionMode.Decompress))
             using (TextReader reader = new StreamReader(gzipStream))
             {
-                DataStore.Manager manager = new DataStore.Manager(mDbConn, mActiveSystemId, panelIndex);
+                Template.Manager manager = new Template.Manager(mDbConn, mActiveSystemId, panelIndex);
                 manager.Load(reader, false);
             }
         }

@@ -20,7 +20,7 @@ using System.Threading;
 using System.Globalization;
 
 using DL500.Config;
-using DataStore = DL500.Panel.Template;
+using Template = DL500.Panel.Template;
 using GlobalData = DL500GUI.Reflection.GlobalData;
 
 
@@ -275,7 +275,7 @@ namespace DL500GUI
             {
                 Control ctrl = mLeftPanelList.GetViewControl(DL500GUI.Reflection.TabPageType.programmingTree.ToString());
                 TreeViewMS tree = (TreeViewMS)ctrl;
-                DataStore.Manager manager = new DataStore.Manager(mDbConn, mActiveSystemId, panelIndex);
+                Template.Manager manager = new Template.Manager(mDbConn, mActiveSystemId, panelIndex);
                 DeviceItemData panelData = GetSelectedCBPanelData();
 
                 String sqlString = string.Format("SELECT SYO_DEFAULTS FROM PANELS WHERE ID_PANEL = {0}", panelData.Id);
@@ -311,8 +311,8 @@ namespace DL500GUI
                 fieldToReplace.Add("ID_MODEL", panelData.Model.ToString());
                 fieldToReplace.Add("ID_FIRMWARE", firmwareVer);
 
-                DataStore.TemplateInfo[] templateList = Array.FindAll<DataStore.TemplateInfo>(DataStore.TemplateInfo.Available(),
-                delegate(DataStore.TemplateInfo o)
+                Template.TemplateInfo[] templateList = Array.FindAll<Template.TemplateInfo>(Template.TemplateInfo.Available(),
+                delegate(Template.TemplateInfo o)
                 {
                     return panelData.Model.ToString().Equals(o.Model);
                 });
@@ -340,7 +340,7 @@ namespace DL500GUI
                 // keeps its slot.
                 using (TextReader reader = new StreamReader(memStream))
                 {
-                    DataStore.Manager newManager = new DL500.Panel.Template.Manager(mDbConn, mActiveSystemId, panelIndex);
+                    Template.Manager newManager = new DL500.Panel.Template.Manager(mDbConn, mActiveSystemId, panelIndex);
                     newManager.Load(reader, false);
                 }
                 panelDeleted = false;
@@ -406,7 +406,7 @@ namespace DL500GUI
 
         private int CreateDummyPanel(IDeviceDiscoveryData info)
         {
-            DataStore.TemplateInfo[] templateList = DataStore.TemplateInfo.Available();
+            Template.TemplateInfo[] templateList = Template.TemplateInfo.Available();
             // GetFirstFreePanelIndex returns -1 when all slots up to maxPanelNumber are used, and
             // no panel is then created.
             int index = PropertyBuilder.GetFirstFreePanelIndex(mDbCommand, mActiveSystemId, GlobalData.maxPanelNumber);
@@ -414,8 +414,8 @@ namespace DL500GUI
             {
                 // The first template whose model equals the discovered model is used; with no
                 // match, templateList[0] throws.
-                templateList = Array.FindAll<DataStore.TemplateInfo>(templateList,
-                delegate(DataStore.TemplateInfo o)
+                templateList = Array.FindAll<Template.TemplateInfo>(templateList,
+                delegate(Template.TemplateInfo o)
                 {
                     return info.Model.Equals(o.Model);
                 });
