@@ -637,8 +637,8 @@ namespace DL500GUI
                 TPair range = GetMinMaxValue(devType, fieldName, out recLimit);
                 if (range.first > -1)
                 {
-                    if (Convert.ToInt16(minValue, (IFormatProvider)CultureInfo.InvariantCulture) < range.first ||
-                        Convert.ToInt16(maxValue, (IFormatProvider)CultureInfo.InvariantCulture) > range.second)
+                    if (Convert.ToInt16(minValue, CultureInfo.InvariantCulture) < range.first ||
+                        Convert.ToInt16(maxValue, CultureInfo.InvariantCulture) > range.second)
                     {
                         return false;
                     }
@@ -658,8 +658,8 @@ namespace DL500GUI
             {
                 TPair range = GetMinMaxValue(devType, fieldName, out recLimit);
                 if (range.first > -1)
-                    if (Convert.ToInt16(value, (IFormatProvider)CultureInfo.InvariantCulture) >= range.first &&
-                        Convert.ToInt16(value, (IFormatProvider)CultureInfo.InvariantCulture) <= range.second)
+                    if (Convert.ToInt16(value, CultureInfo.InvariantCulture) >= range.first &&
+                        Convert.ToInt16(value, CultureInfo.InvariantCulture) <= range.second)
                         return true;
                     else
                         return false;
@@ -869,7 +869,7 @@ namespace DL500GUI
                                 else if (!(propSpec.Value is int) && !(propSpec.Value is bool))
                                     continue;
                                 else
-                                    index = Convert.ToInt32(propSpec.Value, (IFormatProvider)CultureInfo.InvariantCulture);
+                                    index = Convert.ToInt32(propSpec.Value, CultureInfo.InvariantCulture);
 
                                 if (propSpec.GrayOutData.ContainsKey(index))
                                 {
@@ -898,7 +898,7 @@ namespace DL500GUI
                                     {
                                         if (obj is System.DBNull)
                                             continue;
-                                        index2 = Convert.ToInt32(obj, (IFormatProvider)CultureInfo.InvariantCulture);
+                                        index2 = Convert.ToInt32(obj, CultureInfo.InvariantCulture);
                                         if (propSpec.GrayOutData.ContainsKey(index2))
                                         {
                                             nameDefValues2 = propSpec.GrayOutData[index2];
@@ -962,7 +962,7 @@ namespace DL500GUI
                         {
                             if (!(propSpec.Value is int) && !(propSpec.Value is Enum))
                                 continue;
-                            index = Convert.ToInt32(propSpec.Value, (IFormatProvider)CultureInfo.InvariantCulture);
+                            index = Convert.ToInt32(propSpec.Value, CultureInfo.InvariantCulture);
                         }
                         if (propSpec.TypeModifierData.ContainsKey(index))
                         {

@@ -576,14 +576,14 @@ namespace DL500GUI
                 string devType = null;
                 Control activeControl = mLeftPanelList.GetActiveViewControl(out devType, out controlType);
                 UpdateFWVersionStatus ( this.GetSelectedCBPanelIndex()); 
-                UpdatePropGrid((object)activeControl as TreeViewMS);
+                UpdatePropGrid(activeControl as TreeViewMS);
                 
             }
             else if (panelRec.PanelType == DeviceMenuControlType.ListView) {
                 DeviceMenuControlType controlType;
                 string devType = null;
                 Control activeControl = mLeftPanelList.GetActiveViewControl(out devType, out controlType);
-                IViewMgr viewMgr = (object)activeControl as IViewMgr;
+                IViewMgr viewMgr = activeControl as IViewMgr;
                 viewMgr.SelectedPanelChanged(GetSelectedCBPanelData());
             }
 

@@ -585,7 +585,7 @@ namespace DL500GUI
                 if (obj[2] != DBNull.Value) item.Caption = (String)obj[2];
                 if (obj[1] != DBNull.Value) item.Index = (int)obj[1];
                 if (obj[0] != DBNull.Value) item.Id = (int)obj[0];
-                if (obj[3] != DBNull.Value) item.Model = (PanelModel)model;
+                if (obj[3] != DBNull.Value) item.Model = model;
                 if (obj[4] != DBNull.Value)
                 {
                     item.FwVersion = (string)obj[4];

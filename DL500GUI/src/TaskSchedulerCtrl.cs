@@ -93,11 +93,11 @@ namespace DL500GUI
             currentDateTime = selectedDatetime;
             // The month cache key holds only year and month, not the schedule, so cached months
             // must be dropped whenever another schedule is chosen.
-            if (selectedScheduleIndex != (int)selectedSchedule)
+            if (selectedScheduleIndex != selectedSchedule)
             {
                 cashTaskList.Clear();
             }
-            selectedScheduleIndex = (int)selectedSchedule;
+            selectedScheduleIndex = selectedSchedule;
             DateTime date=selectedDatetime;
 
             // Init must run first: in week mode it sets firstDayOnWeekView, which the lookup below

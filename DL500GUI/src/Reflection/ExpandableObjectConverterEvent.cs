@@ -82,7 +82,7 @@ namespace DL500GUI.Reflection
             Byte[] addressBytes = IPAddress.Parse(value.ToString()).GetAddressBytes();
 
             // check subnet's format
-            for (int i = 0; i < (int)addressBytes.Length; i++)
+            for (int i = 0; i < addressBytes.Length; i++)
             {
                 if (addressBytes[i] > 255)
                     throw new FormatException(CultureResources.GetString("SUBNET_WRONG_FORMAT"));
