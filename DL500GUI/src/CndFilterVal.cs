@@ -60,8 +60,7 @@ namespace DL500GUI
         {
             string[] TkSpace = new string[] {"AND"};
             int ii = 5;
-            string[] TxtArray = new string[ii];
-            TxtArray = sql.Split(TkSpace, ii, StringSplitOptions.None);
+            string[] TxtArray = sql.Split(TkSpace, ii, StringSplitOptions.None);
             return TxtArray[0];
         }
 

@@ -281,8 +281,7 @@ namespace DL500GUI
 						this.templateLoader.Save(temporaryWriter);
 					}
 
-					var returnStream = new MemoryStream(stream.ToArray());
-					return returnStream;
+					return new MemoryStream(stream.ToArray());
 				}
 			}
 

@@ -551,8 +551,7 @@ namespace DL500GUI
                 SqlCommandBuilder.SetParams(ref s1, selectData[0]);
             }
             
-            List<object[]> dBArray = DBMgr.GetArray(dbComm, s1);
-            return dBArray;
+            return DBMgr.GetArray(dbComm, s1);
         }
         
         

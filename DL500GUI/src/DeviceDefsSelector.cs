@@ -41,8 +41,7 @@ namespace DL500GUI
 
             PanelModelData model = PanelModelData.ValueOf(panelData.Model);
             string enumsDef = model.GetEnumsDefinition(panelData.FwVersion);
-            TypeMaker mTypeMaker = new TypeMaker(enumsDef);
-            return mTypeMaker;
+            return new TypeMaker(enumsDef);
         }
 
     }

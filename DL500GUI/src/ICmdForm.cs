@@ -716,8 +716,7 @@ namespace DL500GUI {
         public static int CountParameters(string sqlStr) {
 
             char[] delimiterChars = { '{', '}'};
-            string[] words = new string[MAX_PARAMS];
-            words = sqlStr.Split(delimiterChars, MAX_PARAMS);
+            string[] words = sqlStr.Split(delimiterChars, MAX_PARAMS);
             
             int strIndex = words.Length;
             return strIndex / 2;

@@ -274,8 +274,7 @@ namespace DL500GUI
             }
         public TypeConverter GetConverter()
             {
-            TypeConverter tc = TypeDescriptor.GetConverter(this, true);
-            return tc;
+            return TypeDescriptor.GetConverter(this, true);
             }
         public EventDescriptor GetDefaultEvent()
             {
@@ -415,14 +414,12 @@ namespace DL500GUI
                 if ((pSpec.EditorTypeName != null) && !pSpec.ReadOnly)
                     {
                     Type uiEditorType = Type.GetType(pSpec.EditorTypeName);
-                    object obj = Activator.CreateInstance(uiEditorType);
-                    return obj;
+                    return Activator.CreateInstance(uiEditorType);
                     }
                 else if ((pSpec.DropDownEditor != null) && !pSpec.ReadOnly)
                     {
                     Type uiEditorType = Type.GetType(pSpec.DropDownEditor);
-                    object obj = Activator.CreateInstance(uiEditorType);
-                    return obj;
+                    return Activator.CreateInstance(uiEditorType);
                     }
                 else
                     {

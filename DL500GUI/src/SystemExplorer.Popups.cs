@@ -675,8 +675,7 @@ namespace DL500GUI
             {
                 try
                 {
-                    var tmp = new DateTime( year, month, day );
-                    return tmp;
+                    return new DateTime( year, month, day );
                 }
                 catch( ArgumentOutOfRangeException )
                 {

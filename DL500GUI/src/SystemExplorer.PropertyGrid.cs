@@ -172,7 +172,7 @@ namespace DL500GUI
                 DataStoreMgr.ReadData(pb.GerPropertyMainTable(), keyField, mSelectedKeyList, pb, mDbCommand, mCurrentTypeMaker);
 
                 // Several keys put the builder into multi-edit mode for access limits.
-                bool multiEdit = mSelectedKeyList.Count > 1 ? true : false;
+                bool multiEdit = mSelectedKeyList.Count > 1;
 
                 // Change property and types depending on fields values
                 pb.ApplyAccessLimits(deviceType, (int)menuNodeData.filterParam, multiEdit);
@@ -629,7 +629,7 @@ namespace DL500GUI
             // reload values from db to reflect proper gray properties
             DataStoreMgr.ReadData(pb.GerPropertyMainTable(), keyField, mSelectedKeyList, pb, mDbCommand, mCurrentTypeMaker);
 
-            bool multiEdit = mSelectedKeyList.Count > 1 ? true : false;
+            bool multiEdit = mSelectedKeyList.Count > 1;
 
             pb.ApplyAccessLimits(editedDevType, panelId, multiEdit);
 

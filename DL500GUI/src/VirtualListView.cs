@@ -186,7 +186,7 @@ namespace DL500GUI
             this.mToolStripBuilder.GetSelectedPanel(out panelId);
             // The access limits depend on the selection size. Some properties are limited
             // differently when several users are edited together.
-            bool isMultiSelection = (mSelectedKeyList.Count > 1) ? true : false;
+            bool isMultiSelection = mSelectedKeyList.Count > 1;
             propBuilder.ApplyAccessLimits(mXmlConfigData.devType, panelId, isMultiSelection);
 
             mPropGrids.RefreshGridData(mXmlConfigData.devType);
@@ -1223,8 +1223,7 @@ namespace DL500GUI
                 mXmlConfigData.sortField, 
                 filterParam, null);
             // execute query
-            ArrayList itemIds = DBMgr.GetSingleValuesArray(mSystemExplorer.mDbCommand, queryString);
-            return itemIds;
+            return DBMgr.GetSingleValuesArray(mSystemExplorer.mDbCommand, queryString);
         }
 
         // create report and store it to the given file

@@ -240,8 +240,7 @@ namespace DL500GUI.Api
     /// </summary>
     private ProgressStartDelegate CreateSyncDelegate(int key, SynchronizeMaster value, bool full)
     {
-      ProgressStartDelegate theSyncDelegate = progressIndicator => systemControl.Synchronize(key, value, progressIndicator, full);
-      return theSyncDelegate;
+      return progressIndicator => systemControl.Synchronize(key, value, progressIndicator, full);
     }
 
     /// <summary>

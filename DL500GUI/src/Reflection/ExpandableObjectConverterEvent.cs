@@ -90,9 +90,7 @@ namespace DL500GUI.Reflection
 
             // This is the reverse of ConvertTo: the octets are packed back in array order, so the
             // round trip keeps the same int.
-            int tmpaddress = BitConverter.ToInt32(addressBytes, 0);
-
-            return tmpaddress;
+            return BitConverter.ToInt32(addressBytes, 0);
         }
     }
 
@@ -124,9 +122,7 @@ namespace DL500GUI.Reflection
 
             // The first four bytes of the parsed address are packed in octet order, which mirrors
             // ConvertTo.
-            int tmpaddress = BitConverter.ToInt32(addressBytes, 0);
-
-            return tmpaddress;
+            return BitConverter.ToInt32(addressBytes, 0);
         }
     }
     #endregion
