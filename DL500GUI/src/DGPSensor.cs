@@ -184,7 +184,7 @@ namespace DL500GUI
         private void SensorLabelChanged(string sensor)
         {
             string str;
-            if (sensor.Length == 7)
+            if (sensor.Length == SENSOR_LABEL_LEN)
             {
                 this.mSensorType = this.CheckTypeVlidity(sensor, out str);
                 if (this.IsSensorTypeValid(this.mSensorType))

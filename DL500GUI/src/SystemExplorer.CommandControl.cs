@@ -85,10 +85,10 @@ namespace DL500GUI
                 deviceData.IndexField, deviceData.NameField, deviceData.TableName, panelId);
             List<object[]> rows = DBMgr.GetArray(mDbCommand, query);
 
-            // Device type 19 with no stored rows builds its list through CreateTriggersList and
-            // returns early. DeviceList stays empty here, and LocationList keeps whatever was
+            // Trigger devices with no stored rows build their list through CreateTriggersList and
+            // return early. DeviceList stays empty here, and LocationList keeps whatever was
             // built above.
-            if (deviceData.Id == 19 && rows.Count == 0)
+            if (deviceData.Id == (int)ATSDevices.TriggerDev && rows.Count == 0)
             {
                 CreateTriggersList(deviceData);
                 return;
