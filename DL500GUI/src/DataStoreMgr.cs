@@ -542,8 +542,7 @@ namespace DL500GUI
             int numOfParams = SqlCommandBuilder.CountParameters(sql);
             if (numOfParams > 0)
             {               
-                ArrayList newParCols = new ArrayList();
-                newParCols = SqlCommandBuilder.GetParam(s1);
+                ArrayList newParCols = SqlCommandBuilder.GetParam(s1);
                 
                 string condition1 = string.Format("{0} = {1}", keyField, keyValues[0]);
                 string s5 = SqlCommandBuilder.BuildSelectSQLCommand(tableName, newParCols, condition1, "");

@@ -938,8 +938,7 @@ namespace DL500GUI
                     string dataStr = GetSingleEvent(rec, data.panelId);
                     // Row number column plus up to 10 split fields. Empty cells get a non-breaking
                     // space so the table cell still renders.
-                    string[] fields = new string[10];
-                    fields = dataStr.Split(delimiters, 10);
+                    string[] fields = dataStr.Split(delimiters, 10);
 
                     writer.WriteStartElement("tr");
                     writer.WriteElementString("td", id.ToString());

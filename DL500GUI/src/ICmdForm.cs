@@ -733,8 +733,7 @@ namespace DL500GUI {
         public static ArrayList GetParam(string sqlStr) {                
 
             char[] delimiterChars = { '{', '}'};
-            string[] words = new string[MAX_PARAMS];
-            words = sqlStr.Split(delimiterChars, MAX_PARAMS);
+            string[] words = sqlStr.Split(delimiterChars, MAX_PARAMS);
             
             int paramNum = words.Length / 2;
             ArrayList param = new ArrayList();
@@ -759,8 +758,7 @@ namespace DL500GUI {
         public static bool SetParams(ref string sqlStr, object param, int index) {
 
             char[] delimiterChars = { '{', '}'};
-            string[] words = new string[MAX_PARAMS];
-            words = sqlStr.Split(delimiterChars, MAX_PARAMS);   
+            string[] words = sqlStr.Split(delimiterChars, MAX_PARAMS);   
 
             // index must be less than the placeholder count, or the array access throws.
             int strIndex = index * 2 + 1;
@@ -783,8 +781,7 @@ namespace DL500GUI {
         public static bool SetParams(ref string sqlStr, object [] param) {
 
             char[] delimiterChars = { '{', '}'};
-            string[] words = new string[MAX_PARAMS];
-            words = sqlStr.Split(delimiterChars, MAX_PARAMS);   
+            string[] words = sqlStr.Split(delimiterChars, MAX_PARAMS);   
 
             int strLength = words.Length;
             int strIndex = 0;

@@ -65,8 +65,7 @@ namespace DL500GUI
 				{
                     if (ndSelect != null && ndSelect.Equals(tree.SelectedNodes[Ctr]))
                     {
-                        System.Collections.ArrayList tempNodes = new System.Collections.ArrayList();
-                        tempNodes = (System.Collections.ArrayList)tree.SelectedNodes.Clone();//save
+                        System.Collections.ArrayList tempNodes = (System.Collections.ArrayList)tree.SelectedNodes.Clone();//save
                         tree.SelectedNodes.Clear();
                         //block the event
                         this.AfterSelect -= new TreeViewEventHandler(mFunAfterSelect);

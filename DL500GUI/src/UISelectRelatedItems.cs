@@ -101,8 +101,7 @@ namespace DL500GUI
         private static string GetTableName( string fieldName )
         {
             char[] splitter = { '.' };
-            string[] dispData = new string[2];
-            dispData = fieldName.Split(splitter, 2);
+            string[] dispData = fieldName.Split(splitter, 2);
             return dispData[0];
         }
 
