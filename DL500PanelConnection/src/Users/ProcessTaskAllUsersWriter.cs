@@ -117,7 +117,7 @@ WHERE
 		}
 
 		/// <summary>
-		/// Progress total is one step per message plus 50 synchronization types plus 5 fixed steps:
+		/// Progress total is one step per message plus 50 user stamps plus 5 fixed steps:
 		/// with 12 groups and 30 users, 42 + 50 + 5 = 97.
 		/// </summary>
 		ProcessTaskAllUsersWriter(PanelConnection panel, IList<IMessage> messages) :
