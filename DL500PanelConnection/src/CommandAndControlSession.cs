@@ -264,7 +264,7 @@ namespace DL500.Panel.Connection
 			
 			// Device changes are ignored until RequestStatus has chosen a device type.
 			int index = this.deviceType;
-			if ((index != -1) && statusProgram.ContainsKey(index)) {
+			if (statusProgram.ContainsKey(index)) {
 				if ((bool) eventMessage.GetProperty(statusProgram[index].GlobalName, 0, typeof(bool)))
 					update |= !this.updateStatus.GetAndSet(true);
 			}
