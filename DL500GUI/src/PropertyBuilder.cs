@@ -602,7 +602,7 @@ namespace DL500GUI
                             break;
                         }
                     }
-                    else if (prevouseIndex == 0 && (int)indexes[i][0] > range.first)
+                    else if ((int)indexes[i][0] > range.first)
                     {
                         prevouseIndex = range.first;
                         freeIndexFound = true;
