@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace DL500.Utilities
@@ -13,7 +15,8 @@ namespace DL500.Utilities
         /// Deserialization of data.
         /// </summary>
         /// <param name="fullPath">Full path of the serialized filename.</param>
-        /// <returns>The deserialized object, or null when reading fails.</returns>
+        /// <returns>The deserialized object, or null when reading fails or the file holds a type
+        /// that the saved settings are not made of.</returns>
         public static object DeserializeData(string fullPath)
         {
             try
@@ -21,6 +24,7 @@ namespace DL500.Utilities
                 using (Stream reader = File.Open(fullPath, FileMode.Open))
                 {
                     BinaryFormatter bFormatter = new BinaryFormatter();
+                    bFormatter.Binder = new SettingsBinder();
                     return bFormatter.Deserialize(reader);
                 }
 
@@ -52,6 +56,31 @@ namespace DL500.Utilities
                 
             }
             
+        }
+
+        /// <summary>
+        /// Lets the formatter create only the types the saved settings are made of: the generic
+        /// collections, primitives, strings and column orders; any other type fails the read.
+        /// </summary>
+        private sealed class SettingsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsAllowed(type))
+                    throw new SerializationException(typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic"
+                        && type.GetGenericArguments().All(IsAllowed);
+                return type.IsPrimitive || type == typeof(string) || type == typeof(ColumnOrder);
+            }
         }
     }
 }

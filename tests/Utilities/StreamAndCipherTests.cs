@@ -41,7 +41,7 @@ namespace DL500.Tests.Utilities
         }
 
         [Fact]
-        public void SerializerRoundTripsColumnOrderAndGivesNullForMissingFile()
+        public void SerializerRoundTripsColumnOrderAndStatusFlagsAndGivesNullForMissingFileOrAnotherType()
         {
             var path = Path.GetTempFileName();
             try
@@ -57,6 +57,13 @@ namespace DL500.Tests.Utilities
                 Assert.Equal("devName", column.Name);
                 Assert.Equal(2, column.DisplayIndex);
                 Assert.Equal(80, column.Width);
+
+                Serializer.SerializeData(new Dictionary<int, Dictionary<string, bool>> { { 0, new Dictionary<string, bool> { { "ACTIVE", false } } } }, path);
+                Assert.False(((Dictionary<int, Dictionary<string, bool>>)Serializer.DeserializeData(path))[0]["ACTIVE"]);
+
+                // A file that holds a type the settings are not made of is not read.
+                Serializer.SerializeData(new System.Version(1, 2), path);
+                Assert.Null(Serializer.DeserializeData(path));
             }
             finally
             {
