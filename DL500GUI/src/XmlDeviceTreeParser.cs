@@ -219,9 +219,9 @@ namespace DL500GUI
                                 gridData.AddDeviceData(value, device, table);
                             }
                         }
-                    }
 
-                    gridList.Add(gridData);
+                        gridList.Add(gridData);
+                    }
                 }
             }
         }

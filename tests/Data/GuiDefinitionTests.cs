@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using DL500.Config;
 using DL500.DB;
 using DL500.Tests.Database;
@@ -65,6 +68,19 @@ namespace DL500.Tests.Data
             Run(string.Format(users.readCashSQL, " WHERE ID_PANEL = 1 ORDER BY ID_INDEX"), problems);
             Run(string.Format(users.readSQL, " WHERE PANELUSERS.ID_PANELUSER = 1"), problems);
             Assert.Empty(problems);
+        }
+
+        [Fact]
+        public void AdditionalsSectionGivesOneGridEntryPerAdditionalPassingOverAComment()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<additionals><!-- wireless --><additional paramname='DGP_TYPE'><section><paramvalue>3</paramvalue>"
+                + "<device>WirelessDGP_1235</device><table>WDGP_GENERAL</table></section></additional></additionals>");
+            object[] arguments = { document.DocumentElement.ChildNodes, null };
+
+            typeof(XmlDeviceTreeParser).GetMethod("ReadAdditionalsSection", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
+
+            Assert.Equal("DGP_TYPE", ((AdditionalGridData)((ArrayList)arguments[1]).Cast<object>().Single()).FieldName);
         }
 
         [Fact]
