@@ -870,11 +870,16 @@ namespace DL500.CommandControl
 			try
 			{
 				int[] selectedRows = statusControl.GetSelectedRows();
-				IControlWalkTest walkTest = this.panelConnection.BeginControl<IControlWalkTest>(panelIndex, selectedRows);
-				AreaWalkTestDlg areaWalkTestDlg = new AreaWalkTestDlg();
-				AreaWalkTestController tController = new AreaWalkTestController(walkTest, areaWalkTestDlg);
-
-				areaWalkTestDlg.ShowDialog();
+				using (IControlWalkTest walkTest = this.panelConnection.BeginControl<IControlWalkTest>(panelIndex, selectedRows))
+				{
+					using (AreaWalkTestDlg areaWalkTestDlg = new AreaWalkTestDlg())
+					{
+						using (new AreaWalkTestController(walkTest, areaWalkTestDlg))
+						{
+							areaWalkTestDlg.ShowDialog();
+						}
+					}
+				}
 			}
 			catch(Exception ex)
 			{

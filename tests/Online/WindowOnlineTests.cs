@@ -73,6 +73,33 @@ namespace DL500.Tests.Online
             });
         }
 
+        [Fact]
+        public void WalkTestDialogIsDisposedOnceClosed()
+        {
+            OnlineSystem.Run("<panel serial='0000000ABCDE'/>", system =>
+            {
+                system.AddOnline();
+                Form window = Page(system, "commandControl").FindForm();
+                Assert.True(ControlFixture.Until(() => Controls(window).OfType<TextBox>().Any(box => box.Name == "dateTimeTextBox" && box.Text.Length > 0)));
+                AreaWalkTestDlg shown = null;
+                using (var closer = new Timer { Interval = 100 })
+                {
+                    closer.Tick += delegate
+                    {
+                        AreaWalkTestDlg dialog = Application.OpenForms.OfType<AreaWalkTestDlg>().FirstOrDefault();
+                        if (dialog != null && dialog.Visible)
+                            (shown = dialog).Close();
+                    };
+                    closer.Start();
+
+                    typeof(DL500.CommandControl.CommandControl).GetMethod("tsmiWalkTest_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(Controls(window).OfType<DL500.CommandControl.CommandControl>().Single(), new object[] { null, EventArgs.Empty });
+                }
+
+                Assert.True(shown.IsDisposed);
+            });
+        }
+
         /// <summary>
         /// Shows the window and selects its left-hand page of the given id, as a click on its tab does.
         /// </summary>
