@@ -147,12 +147,13 @@ namespace DL500.CommandControl
 				filterMgr.FillFilterDeviceList(deviceList);
 
 				// The array index is the combo's display order: Configured, Selected, All.
-				// FillFilterMethodList and SetDefaultSettings select index 0.
+				// FillFilterMethodList and SetDefaultSettings select index 0, so the grid is built
+				// with Configured too.
 				filterMethodList[2] = new TextIdData(FilterMethods.All, CultureResources.GetString("ALL_SHORT_NAME"));
 				filterMethodList[1] = new TextIdData(FilterMethods.Selected, CultureResources.GetString("SELECTED_NAME"));
 				filterMethodList[0] = new TextIdData(FilterMethods.Configured, CultureResources.GetString("CONFIGURED_NAME"));
 				filterMgr.FillFilterMethodList(filterMethodList);
-				selectedFilterMethod = FilterMethods.All;
+				selectedFilterMethod = FilterMethods.Configured;
 				filterMgr.From = null;
 				filterMgr.To = null;
 				// An empty list makes this index throw. The catch shows the message and
@@ -1008,7 +1009,7 @@ namespace DL500.CommandControl
 					else
 						selectedDeviceType = ATSDevices.AreasDev;
 
-					this.selectedFilterMethod = FilterMethods.All;
+					this.selectedFilterMethod = FilterMethods.Configured;
 					this.filterMgr.SetDefaultSettings();
 					
 					this.RemoveAllEvents();

@@ -18,7 +18,7 @@ namespace DL500.Tests.Online
     public class ControlTabTests
     {
         [Fact]
-        public void ControlTabOpensOnZonesShowsTheCalendarAsAnLedAndEachDevicesNamesInFull()
+        public void ControlTabOpensOnZonesListedAsItsFilterShowsTheCalendarAsAnLedAndEachDevicesNamesInFull()
         {
             OnlineSystem.Run("<panel serial='0000000ABCDE'><status type='20' index='1' flags='ACTIVE'/></panel>", system =>
             {
@@ -34,8 +34,13 @@ namespace DL500.Tests.Online
                     .Single(combo => combo.Items.Cast<object>().Any(item => item.ToString() == "Users"));
                 DataGridView grid = Controls(page.FindForm()).OfType<DataGridView>().Single(view => view.Columns.Contains("devName"));
 
+                ToolStripComboBox method = Controls(page.FindForm()).OfType<ToolStrip>().Select(strip => strip.Items["filterMethod"]).OfType<ToolStripComboBox>().Single();
+
                 Assert.Equal("Zones", devices.SelectedItem.ToString());
                 Assert.True(grid.Columns.Contains("ISOLATED"));
+                // The filter shown lists the configured zones, and the template synchronised has none.
+                Assert.Equal("Configured", method.SelectedItem.ToString());
+                Assert.Equal(0, grid.RowCount);
                 // Users (one named row) after DGPs (none): the name column fits the name as the grid is made.
                 devices.SelectedItem = devices.Items.Cast<object>().Single(item => item.ToString() == "DGPs");
                 devices.SelectedItem = devices.Items.Cast<object>().Single(item => item.ToString() == "Users");
