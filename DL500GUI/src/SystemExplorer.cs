@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data.Common;
 using System.Collections.Generic;
+using System.Linq;
 
 using DL500.CommandControl;
 using DL500.Utilities;
@@ -256,9 +257,10 @@ namespace DL500GUI
 
         public void ConvertPanelToVersion(int panelIndex, string firmwareVer)
         {
-            // A firmware that the model's definitions cannot load is refused to the caller before
-            // anything changes.
-            string model = GetSelectedCBPanelData().Model.ToString();
+            // The panel given is converted, whichever one the combo box shows. A firmware that its
+            // model's definitions cannot load is refused to the caller before anything changes.
+            DeviceItemData panelData = mPanelList.Cast<DeviceItemData>().Single(item => item.Index == panelIndex);
+            string model = panelData.Model.ToString();
             try
             {
                 DL500.Utilities.Configuration.PanelModelData.ValueOf(model).GetEntitiesDefinition(firmwareVer);
@@ -276,7 +278,6 @@ namespace DL500GUI
                 Control ctrl = mLeftPanelList.GetViewControl(DL500GUI.Reflection.TabPageType.programmingTree.ToString());
                 TreeViewMS tree = (TreeViewMS)ctrl;
                 Template.Manager manager = new Template.Manager(mDbConn, mActiveSystemId, panelIndex);
-                DeviceItemData panelData = GetSelectedCBPanelData();
 
                 String sqlString = string.Format("SELECT SYO_DEFAULTS FROM PANELS WHERE ID_PANEL = {0}", panelData.Id);
                 ArrayList res = DBMgr.GetSingleValuesArray(mDbCommand, sqlString);

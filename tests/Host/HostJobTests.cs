@@ -95,6 +95,41 @@ namespace DL500.Tests.Host
             Assert.Equal("north " + firmware, Sql(database, "SELECT ID_NAME || ' ' || ID_FIRMWARE FROM PANELS"));
         }
 
+        [Fact]
+        public void ConvertTakesThePanelGivenAndNotTheOneTheWindowShows()
+        {
+            api.CreateSystem(database.Path, null, 1, "first");
+            IDBEditor editor = api.OpenSystem(database.Path, null, 1);
+            // The window makes one panel a system; a database may hold more.
+            DL500GUI.Reflection.GlobalData.maxPanelNumber = 2;
+            try
+            {
+                editor.CreatePanel();
+                editor.CreatePanel();
+            }
+            finally
+            {
+                DL500GUI.Reflection.GlobalData.maxPanelNumber = 1;
+            }
+            editor.Close();
+            Sql(database, "UPDATE PANELS SET ID_MODEL='ATS2000A', ID_FIRMWARE='PR_021.021.0001' WHERE ID_INDEX = 2");
+            editor = api.OpenSystem(database.Path, null, 1);
+            string[] backups = Backups();
+            try
+            {
+                editor.ActivateSystem(null);
+
+                Assert.False(RunGuarded(() => editor.Convert(2, PanelModelData.ValueOf("ATS2000A").LatestFirmware)));
+            }
+            finally
+            {
+                editor.Close();
+                foreach (string backup in Backups().Except(backups))
+                    File.Delete(backup);
+            }
+            Assert.Equal("1 ATS1000A, 2 ATS2000A", Sql(database, "SELECT group_concat(ID_INDEX || ' ' || ID_MODEL, ', ') FROM (SELECT * FROM PANELS ORDER BY ID_INDEX)"));
+        }
+
         [Theory]
         [InlineData("User groups", "1. Panel, User groups, 1. Installer, 2. Master")]
         [InlineData("zon*", "1. Panel, Zones")]
