@@ -973,12 +973,10 @@ namespace DL500GUI
                                 {
                                     return true;
                                 }
-                                // delete items with the same index
-                                DeleteItems(existSortedRecords, panelId);
                             }
 
-                            // paste data to DB
-                            PasteDataToDB(queryStrPart, panelId);
+                            // paste data to DB, deleting the items with the same index first
+                            PasteDataToDB(queryStrPart, panelId, existSortedRecords);
                             RefreshListView();
 
                             // DeviceCountChanged
@@ -1294,16 +1292,23 @@ namespace DL500GUI
             return null;
         }
 
-        // CopyPaste functionality
-        private void PasteDataToDB(string paramFieldName, int paramValue)
+        // CopyPaste functionality. The records overwritten are deleted in the transaction of the
+        // inserts, so a failed insert brings them back.
+        private void PasteDataToDB(string paramFieldName, int paramValue, ArrayList overwritten)
         {
             // field names
             string insertString = string.Format("({0}, {1})",
                         mCopyPasteData.sqlFieldsData,
                         paramFieldName);
 
+            DbTransaction transaction = mSystemExplorer.mDbCommand.Connection.BeginTransaction();
+            mSystemExplorer.mDbCommand.Transaction = transaction;
             try
             {
+                // delete items with the same index
+                if (overwritten.Count > 0)
+                    DeleteItems(overwritten, paramValue);
+
                 // convert each record to SQL command and execute it
                 foreach (string record in mCopyPasteData.recordsList)
                 {
@@ -1322,11 +1327,16 @@ namespace DL500GUI
                         DBMgr.ModifyData(mSystemExplorer.mDbCommand, queryString);
                     }
                 }
-
+                transaction.Commit();
             }
             catch (Exception e)
             {
+                transaction.Rollback();
                 MessageBox.Show(e.Message);
+            }
+            finally
+            {
+                mSystemExplorer.mDbCommand.Transaction = null;
             }
         }
 

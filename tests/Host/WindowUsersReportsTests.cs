@@ -108,6 +108,25 @@ namespace DL500.Tests.Host
         }
 
         [Fact]
+        public void PasteThatFailsToInsertKeepsTheUserItWasToOverwrite()
+        {
+            ListView users = Page<ListView>("userTree");
+            AddUsers(users, 2, 2);
+            Click(users, "cmiCopy");
+            Sql("UPDATE PANELUSERS SET USER_PIN = NULL WHERE ID_INDEX = 2");
+            Sql("CREATE TRIGGER refused BEFORE INSERT ON PANELUSERS BEGIN SELECT RAISE(ABORT, 'refused'); END");
+            AnswerBox(DialogResult.OK);
+            AnswerBox(DialogResult.OK);
+            AnswerBox(DialogResult.OK);
+
+            Click(users, "cmiPaste");
+
+            Assert.Empty(answers);
+            Assert.Equal("1,2", Shown(users));
+            Assert.Empty(unexpected);
+        }
+
+        [Fact]
         public void PinTypedInTheGridIsStoredEncryptedAndRefusedToASecondUser()
         {
             ListView users = Page<ListView>("userTree");
