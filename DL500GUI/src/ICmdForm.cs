@@ -938,16 +938,20 @@ namespace DL500GUI {
         public bool isActive { get; set; }
         
         /// <summary>
-        /// The window is inclusive and lies within dt's own year. If the start date falls after the
-        /// stop date, the result is always false. stopTime is midnight, so any time of day on the
-        /// stop day falls outside the window. A day that does not exist in that year, such as Feb
-        /// 29 in a non-leap year, makes the DateTime constructor throw ArgumentOutOfRangeException.
+        /// The window is inclusive and its dates are taken in dt's own year. If the start date falls
+        /// after the stop date, the window runs across the year end: from the start to the end of
+        /// the year and from its beginning to the stop. stopTime is midnight, so any time of day on
+        /// the stop day falls outside the window. A day that does not exist in that year, such as
+        /// Feb 29 in a non-leap year, makes the DateTime constructor throw
+        /// ArgumentOutOfRangeException.
         /// </summary>
         public bool Check(DateTime dt) {
             DateTime initTime = new DateTime(dt.Year, startMonth, startDay);
             DateTime stopTime = new DateTime(dt.Year, stopMonth, stopDay);            
             return isActive && 
-                (dt.CompareTo(initTime) >= 0 && dt.CompareTo(stopTime) <= 0);            
+                (initTime > stopTime ?
+                (dt.CompareTo(initTime) >= 0 || dt.CompareTo(stopTime) <= 0) :
+                (dt.CompareTo(initTime) >= 0 && dt.CompareTo(stopTime) <= 0));
         }
     }
 }

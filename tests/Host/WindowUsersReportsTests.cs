@@ -351,14 +351,23 @@ namespace DL500.Tests.Host
             Assert.Empty(unexpected);
         }
 
-        [Fact]
-        public void SchedulerWeekViewShowsTheActionOfAnActiveCalendarOnItsWeekday()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SchedulerWeekViewShowsTheActionOfAnActiveCalendarOnItsWeekday(bool acrossTheYearEnd)
         {
             TreeViewMS tree = Page<TreeViewMS>("programmingTree");
             tree.SelectedNode = Node(tree, "Calendar", "Calendars");
             Answer<AddNewRecord>(form => Find<Button>(form, "okBtn").PerformClick());
             Popup("popup_New");
             Sql("UPDATE CALENDARS SET ACTIVE = 1");
+            if (acrossTheYearEnd)
+            {
+                // From this week's Monday on to the day before it, the start after the stop.
+                DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+                Sql(string.Format("UPDATE CALENDARS SET START_MONTH = {0}, START_DAY = {1}, STOP_MONTH = {2}, STOP_DAY = {3}",
+                    monday.Month, monday.Day, monday.AddDays(-1).Month, monday.AddDays(-1).Day));
+            }
             Sql("INSERT INTO ACTIONS (ID_PANEL, ID_INDEX, ACTION_NAME, ACTIVATION, START_TIME) SELECT ID_PANEL, 1, 'Open', 1, 570 FROM PANELS");
             // On Wednesdays, the third day of the week.
             Sql("INSERT INTO REL_CALENDAR_ACTION (ID_CALENDAR, WEEKDAY, ID_ACTION) SELECT ID_CALENDAR, 3, ID_ACTION FROM CALENDARS, ACTIONS");
