@@ -8,7 +8,7 @@ namespace DL500.CommandControl
     interface ICommandControlGenericDialog
     {
         /// <summary>
-        /// Raised when the user closes the window, as opposed to a call to Close.
+        /// Raised when the window closes, whether the user or a call to Close closes it.
         /// </summary>
         event EventHandler WindowClose;
 
