@@ -1327,16 +1327,16 @@ namespace DL500GUI
                         DBMgr.ModifyData(mSystemExplorer.mDbCommand, queryString);
                     }
                 }
+                mSystemExplorer.mDbCommand.Transaction = null;
                 transaction.Commit();
             }
             catch (Exception e)
             {
+                // The command is freed first: the list reads its records again while the message
+                // is shown.
+                mSystemExplorer.mDbCommand.Transaction = null;
                 transaction.Rollback();
                 MessageBox.Show(e.Message);
-            }
-            finally
-            {
-                mSystemExplorer.mDbCommand.Transaction = null;
             }
         }
 
